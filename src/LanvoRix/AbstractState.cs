@@ -124,6 +124,11 @@ namespace LanvoRix
             return retVal;
         }
 
+        public virtual object GetValue(string key)
+        {
+            return GetValue(key, null);
+        }
+
         public virtual object GetValue(string key, object defaultValue)
         {
             object value;

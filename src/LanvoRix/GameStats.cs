@@ -1,4 +1,4 @@
-using IXBERO;
+using Storage = IXBERO.Storage;
 using UnityEngine;
 
 namespace LanvoRix

@@ -341,8 +341,8 @@ namespace IXBERO.Scheduling
 
         /// <summary>
         /// A leaf has finished or stopped, so the routines waiting on it are resumed. A non-leaf is
-        /// detached from the child it waits on. The child is stopped too when no other routine
-        /// waits on it.
+        /// detached from the child it waits on, and the routines waiting on it are resumed too. The
+        /// child is stopped when no other routine waits on it.
         /// </summary>
         private void CleanupRoutine(IEnumerator routine, bool leaf, bool executeParents)
         {
@@ -405,10 +405,12 @@ namespace IXBERO.Scheduling
 
                 if (lastChild)
                 {
-                    // child was its last child, so now the parent should be run again
+                    // routine was the child's last waiter, so the child is stopped too, and the
+                    // routines waiting on routine resume as in the other branch
                     _parents.Remove(parent);
                     var parentLeaf = Routines.Remove(parent);
                     CleanupRoutine(parent, parentLeaf, false);
+                    CleanupRoutine(routine, true, executeParents);
                 }
                 else
                 {

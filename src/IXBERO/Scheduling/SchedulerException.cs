@@ -1,0 +1,11 @@
+using System;
+
+namespace IXBERO.Scheduling
+{
+    public class SchedulerException : Exception
+    {
+        public SchedulerException(string message) : base(message)
+        {
+        }
+    }
+}
