@@ -23,8 +23,9 @@ namespace LanvoRix
 
         public override void SetValue(string key, object value)
         {
+            // The first values, set while the new state is made, count as the start of the day.
             Dictionary<string, object> values = StartOfDayValues();
-            if (!values.ContainsKey(key))
+            if (!isNewState && !values.ContainsKey(key))
             {
                 values[key] = GetValue(key);
             }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -139,21 +140,34 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Text files load as TextAsset; anything else in the game's resources becomes a blank asset of the asked type.</summary>
-        public static T Load<T>(string path) where T : Object
+        /// <summary>
+        /// A ".asset" file is a ScriptableObject of the type its name gives, its fields in JSON; other
+        /// files load as TextAsset, or as a blank asset of the asked type (missing art).
+        /// </summary>
+        public static Object Load(string path, Type type)
         {
             string folder = Path.GetDirectoryName(Path.Combine(Application.resourcesPath, path));
             string stem = Path.GetFileName(path);
             if (!Directory.Exists(folder)) return null;
             foreach (string file in Directory.GetFiles(folder, stem + ".*"))
             {
-                if (typeof(T).IsAssignableFrom(typeof(TextAsset)))
+                Object asset;
+                if (file.EndsWith(".asset", StringComparison.Ordinal))
                 {
-                    return (T)(Object)new TextAsset(File.ReadAllText(file)) { name = stem };
+                    Type assetType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                        .FirstOrDefault(t => t.Name == stem && typeof(ScriptableObject).IsAssignableFrom(t));
+                    asset = assetType == null ? null : (Object)JsonUtility.FromJson(File.ReadAllText(file), assetType);
                 }
-                if (!typeof(Component).IsAssignableFrom(typeof(T)) && typeof(T) != typeof(Object))
+                else if (type.IsAssignableFrom(typeof(TextAsset)))
                 {
-                    T asset = (T)Activator.CreateInstance(typeof(T), true);
+                    asset = new TextAsset(File.ReadAllText(file));
+                }
+                else
+                {
+                    asset = (Object)Activator.CreateInstance(type, true);
+                }
+                if (asset != null && type.IsInstanceOfType(asset))
+                {
                     asset.name = stem;
                     return asset;
                 }
@@ -161,7 +175,9 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object Load(string path) { return Load<TextAsset>(path); }
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
     }
 
     public static class Screen

@@ -66,6 +66,7 @@ namespace UnityEngine
         private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
 
         public static T FromJson<T>(string json) { return JsonSerializer.Deserialize<T>(json, options); }
+        public static object FromJson(string json, Type type) { return JsonSerializer.Deserialize(json, type, options); }
         public static string ToJson(object obj) { return JsonSerializer.Serialize(obj, obj.GetType(), options); }
     }
 
