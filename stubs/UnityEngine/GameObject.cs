@@ -125,10 +125,20 @@ namespace UnityEngine
             return default(T);
         }
 
+        /// <summary>An active object by name, or by a path of names from a root object ("Root/Child").</summary>
         public static GameObject Find(string name)
         {
-            return EngineLoop.LiveComponents().OfType<Transform>().Select(t => t.gameObject)
-                .FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+            string[] path = name.Trim('/').Split(new[] { '/' }, 2);
+            foreach (GameObject g in EngineLoop.LiveComponents().OfType<Transform>().Select(t => t.gameObject))
+            {
+                if (path.Length == 1 && g.activeInHierarchy && g.name == name) return g;
+                if (path.Length == 2 && g.name == path[0] && g.transform.parent == null)
+                {
+                    Transform found = g.transform.Find(path[1]);
+                    if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+                }
+            }
+            return null;
         }
 
         public void SendMessage(string methodName) { this.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
