@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using IXBERO.Scheduling;
 using IXBERO.Storage;
+using LanvoRix;
 using UnityEngine;
 
 /// <summary>
@@ -14,6 +19,145 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("TimingScaleRestore").AddComponent<TimingScaleRestore>();
         new GameObject("Timing").AddComponent<Timing>();
         new GameObject("Scheduler").AddComponent<Scheduler>();
+        CreateIsland();
+    }
+
+    /// <summary>
+    /// The island as the scene holds it: built inactive with the fields the inspector sets, then
+    /// woken. Prefabs stay under an inactive holder, as assets never wake.
+    /// </summary>
+    private static void CreateIsland()
+    {
+        GameObject prefabHolder = new GameObject("Prefabs");
+        prefabHolder.SetActive(false);
+        GameObject islandObject = new GameObject("Island");
+        islandObject.SetActive(false);
+
+        IsometricIsland island = islandObject.AddComponent<IsometricIsland>();
+        island.builder = islandObject.AddComponent<Builder>();
+        island.destroyer = islandObject.AddComponent<Destroyer>();
+        island.startingIsland = Resources.Load<TextAsset>("Island/StartingIsland");
+        islandObject.AddComponent<GameObjectManager>().prefabs = CreatePrefabs(prefabHolder);
+        islandObject.AddComponent<CIGBuilderManager>();
+
+        IsometricGrid grid = NewChild("Grid", islandObject).AddComponent<IsometricGrid>();
+        grid.sizeU = 20;
+        grid.sizeV = 20;
+        grid.elementSize = new Vector2(1f, 0.5f);
+        grid.elementTypes = Resources.Load<TextAsset>("Island/GroundMap");
+        grid.island = island;
+        grid.serializing = grid.gameObject.AddComponent<Serializing>();
+        grid.serializing.StorageKey = "Grid";
+        grid.overlay = NewChild("GridOverlay", grid.gameObject).AddComponent<GridOverlay>();
+        island.grid = island.builder.grid = island.destroyer.grid = grid;
+
+        Bounds bounds = new Bounds(grid.GetPositionForGridPoint(new GridPoint(0, 0)), Vector3.zero);
+        bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(grid.sizeU, 0)));
+        bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(0, grid.sizeV)));
+        bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(grid.sizeU, grid.sizeV)));
+        island.islandWorldBounds = bounds;
+        island.islandCamera = NewChild("IslandCamera", islandObject).AddComponent<Camera>();
+        island.islandCamera.transform.position = new Vector3(bounds.center.x, bounds.center.y, -10f);
+
+        GameObject sea = NewSprite("Sea", islandObject);
+        sea.transform.position = new Vector3(bounds.min.x, bounds.max.y, 1f);
+        sea.AddComponent<MaskedTiler>().mask = Resources.Load<TextAsset>("Island/SeaMask");
+
+        Parallax parallax = NewSprite("Background", islandObject).AddComponent<Parallax>();
+        parallax.island = island;
+        parallax.speed = new Vector2(0.5f, 0.5f);
+
+        LinearParticles clouds = NewChild("Clouds", islandObject).AddComponent<LinearParticles>();
+        clouds.island = island;
+        clouds.prefabs = new[] { NewSprite("Cloud", prefabHolder) };
+        clouds.bounds = bounds;
+        clouds.initialParticleCount = 3;
+        clouds.minDelay = 20f;
+        clouds.maxDelay = 40f;
+        clouds.minSpeed = 0.2f;
+        clouds.maxSpeed = 0.5f;
+
+        Randomizer boat = NewSprite("Boat", islandObject).AddComponent<Randomizer>();
+        boat.minPosition = bounds.min;
+        boat.maxPosition = bounds.max;
+        boat.randomizeZ = false;
+        boat.minScale = Vector3.one * 0.8f;
+        boat.maxScale = Vector3.one * 1.2f;
+
+        islandObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// Makes the prefabs of Island/Prefabs under the holder: each line gives a name, the
+    /// components and the fields the inspector sets.
+    /// </summary>
+    private static GameObject[] CreatePrefabs(GameObject holder)
+    {
+        List<string[]> lines = Resources.Load<TextAsset>("Island/Prefabs").text.Split('\n').Select(line => line.Trim())
+            .Where(line => line.Length > 0 && !line.StartsWith("#")).Select(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries)).ToList();
+        Type[] types = typeof(CIGGameStart).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).ToArray();
+        Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        foreach (string[] line in lines)
+        {
+            GameObject prefab = NewSprite(line[0], holder);
+            foreach (string typeName in line[1].Split(','))
+            {
+                prefab.AddComponent(types.First(type => type.Name == typeName));
+            }
+            prefabs[line[0]] = prefab;
+        }
+
+        foreach (string[] line in lines)
+        {
+            GameObject prefab = prefabs[line[0]];
+            foreach (string setting in line.Skip(2))
+            {
+                string[] pair = setting.Split('=');
+                Component component = prefab.GetComponents<Component>().First(c => c.GetType().GetField(pair[0]) != null);
+                System.Reflection.FieldInfo field = component.GetType().GetField(pair[0]);
+                object value;
+                if (field.FieldType == typeof(GameObject))
+                {
+                    value = prefabs[pair[1]];
+                }
+                else if (field.FieldType == typeof(GameObject[]))
+                {
+                    value = pair[1].Split(',').Select(name => name.Length == 0 ? null : prefabs[name]).ToArray();
+                }
+                else
+                {
+                    value = Convert.ChangeType(pair[1], field.FieldType, CultureInfo.InvariantCulture);
+                }
+                field.SetValue(component, value);
+            }
+
+            GridTile tile = prefab.GetComponent<GridTile>();
+            if (tile != null)
+            {
+                tile.spriteRenderer = prefab.GetComponent<SpriteRenderer>();
+            }
+            Road road = prefab.GetComponent<Road>();
+            for (int i = 0; road != null && i < road.sprites.Length; i++)
+            {
+                road.sprites[i] = new Sprite { name = line[0] + i };
+            }
+        }
+        return prefabs.Values.ToArray();
+    }
+
+    private static GameObject NewChild(string name, GameObject parent)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private static GameObject NewSprite(string name, GameObject parent)
+    {
+        GameObject sprite = NewChild(name, parent);
+        sprite.AddComponent<SpriteRenderer>().sprite = new Sprite { name = name };
+        return sprite;
     }
 
     private void OnApplicationPause(bool paused)

@@ -611,11 +611,11 @@ namespace LanvoRix
 			if (this.tiles.ContainsKey(oldIndex))
 			{
 				int meV = oldIndex.v;
-				int loV = meV - tile.Size.v;
+				int loV = meV - tile.CurrentSize.v;
 				for (int v = meV; v > loV; v--)
 				{
 					int meU = oldIndex.u;
-					int loU = meU - tile.Size.u;
+					int loU = meU - tile.CurrentSize.u;
 					for (int u = meU; u > loU; u--)
 					{
 						GridElement elem = this.elements[u, v];
@@ -637,12 +637,12 @@ namespace LanvoRix
 
 			{
 				int meV = tile.Index.v;
-				int loV = meV - tile.Size.v;
+				int loV = meV - tile.CurrentSize.v;
 
 				for (int v = meV; v > loV; v--)
 				{
 					int meU = tile.Index.u;
-					int loU = meU - tile.Size.u;
+					int loU = meU - tile.CurrentSize.u;
 
 					for (int u = meU; u > loU; u--)
 					{
@@ -716,7 +716,7 @@ namespace LanvoRix
 		public List<GridTile> GetNeighbourTiles(GridTile tile)
 		{
 			GridIndex origin = tile.Index;
-			GridSize size = tile.Size;
+			GridSize size = tile.CurrentSize;
 
 			var names = new List<GridTile > ();
 

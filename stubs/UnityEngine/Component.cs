@@ -19,6 +19,8 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return this.gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return this.gameObject.GetComponentInParent<T>(); }
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { this.gameObject.SendMessage(methodName, value, options); }
+        public void SendMessage(string methodName, SendMessageOptions options) { this.gameObject.SendMessage(methodName, null, options); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { this.gameObject.BroadcastMessage(methodName, null, options); }
         public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { this.gameObject.BroadcastMessage(methodName, value, options); }
     }
 

@@ -44,6 +44,8 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 point) { return this.position + Vector3.Scale(this.lossyScale, point); }
 
+        public Vector3 TransformDirection(Vector3 direction) { return this.rotation * direction; }
+
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 s = this.lossyScale;

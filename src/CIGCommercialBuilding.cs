@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using CIGEnums;
+using IXBERO.Scheduling;
+using LanvoRix;
+using UnityEngine;
+
+/// <summary>
+/// A building that makes a profit every profitTime seconds of game time once it stands. A finished
+/// cycle shows the cash icon on its tile; tapping the icon collects and starts the next cycle.
+/// </summary>
+public class CIGCommercialBuilding : CIGBuilding
+{
+	public float profitTime = 60f;
+	public GameObject cashIconPrefab;
+
+	private const string CashIconKey = "cash";
+
+	/// <summary>
+	/// 0 while no cycle runs.
+	/// </summary>
+	private double _profitFinishTime;
+	private bool _cashIconShown;
+
+	public double ProfitTimeLeft
+	{
+		get { return _profitFinishTime > 0 ? System.Math.Max(0, _profitFinishTime - Timing.time) : 0; }
+	}
+
+	protected override void Update()
+	{
+		base.Update();
+
+		if (state == BuildingState.Normal && _profitFinishTime == 0)
+		{
+			_profitFinishTime = Timing.time + profitTime;
+		}
+		if (!_cashIconShown && _profitFinishTime > 0 && Timing.time >= _profitFinishTime)
+		{
+			_cashIconShown = true;
+			GridTileIcon.Instance(this).SetIcon(CashIconKey, BuildingIcon.Cash, cashIconPrefab, GridTileIcon.NormalPriority, CollectProfit);
+		}
+	}
+
+	private void CollectProfit(GameObject icon)
+	{
+		_cashIconShown = false;
+		GridTileIcon.Instance(this).RemoveIcon(CashIconKey);
+		_profitFinishTime = Timing.time + profitTime;
+	}
+
+	protected override void OnSerialize(Dictionary<string, object> values)
+	{
+		base.OnSerialize(values);
+		values["profitFinishTime"] = _profitFinishTime;
+	}
+
+	protected override void OnDeserialize(Dictionary<string, object> values)
+	{
+		base.OnDeserialize(values);
+
+		object value;
+		if (values.TryGetValue("profitFinishTime", out value))
+		{
+			_profitFinishTime = (double)value;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace CIGEnums
+{
+    public enum BuildingIcon
+    {
+        Cash
+    }
+}

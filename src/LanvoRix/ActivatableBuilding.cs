@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using CIGEnums;
+using IXBERO.Scheduling;
+
+namespace LanvoRix
+{
+    /// <summary>
+    /// With activatable set, the building does nothing until it is activated. Activation counts as
+    /// a level: it completes an upgrade step at once.
+    /// </summary>
+    public class ActivatableBuilding : UpgradableBuilding
+    {
+        public bool activatable;
+
+        private bool _activated;
+
+        public bool Activated
+        {
+            get { return !activatable || _activated; }
+        }
+
+        public bool Activate()
+        {
+            if (Activated || state != BuildingState.Normal || IsUpgrading)
+            {
+                return false;
+            }
+
+            _activated = true;
+            CompleteUpgrade(Timing.time);
+            return true;
+        }
+
+        protected override void OnSerialize(Dictionary<string, object> values)
+        {
+            base.OnSerialize(values);
+            values["activated"] = _activated;
+        }
+
+        protected override void OnDeserialize(Dictionary<string, object> values)
+        {
+            base.OnDeserialize(values);
+
+            object value;
+            if (values.TryGetValue("activated", out value))
+            {
+                _activated = (bool)value;
+            }
+        }
+    }
+}

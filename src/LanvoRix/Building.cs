@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using CIGEnums;
+using IXBERO.Scheduling;
+using UnityEngine;
+
+namespace LanvoRix
+{
+    /// <summary>
+    /// A tile with a life on the game clock (Timing.time): it is under construction from the moment
+    /// it wakes, stands, and is demolished through the island's Destroyer.
+    /// </summary>
+    [RequireComponent(typeof(GridTile))]
+    public class Building : MonoBehaviour
+    {
+        public float constructionTime = 10f;
+        public float demolishTime = 10f;
+        public bool movable = true;
+
+        public event Action<double> ConstructionCompletedEvent;
+
+        private double _constructionFinishTime;
+        private double _demolishFinishTime;
+        private GridTile _tile;
+
+        public BuildingState state { get; protected set; }
+
+        public GridTile tile
+        {
+            get
+            {
+                if (_tile == null)
+                {
+                    _tile = GetComponent<GridTile>();
+                }
+                return _tile;
+            }
+        }
+
+        public string LocalName
+        {
+            get { return name; }
+        }
+
+        public double ConstructionTimeLeft
+        {
+            get { return Math.Max(0, _constructionFinishTime - Timing.time); }
+        }
+
+        /// <summary>
+        /// Only this building's own part: while it waits in the queue, the whole demolishTime.
+        /// </summary>
+        public double DemolishTimeLeft
+        {
+            get { return Math.Max(0, Math.Min(demolishTime, _demolishFinishTime - Timing.time)); }
+        }
+
+        public double DemolishFinishTime
+        {
+            get { return _demolishFinishTime; }
+        }
+
+        protected virtual void Awake()
+        {
+            state = BuildingState.Constructing;
+            _constructionFinishTime = Timing.time + constructionTime;
+        }
+
+        protected virtual void Update()
+        {
+            if (state == BuildingState.Constructing && Timing.time >= _constructionFinishTime)
+            {
+                state = BuildingState.Normal;
+                OnConstructionCompleted();
+                if (ConstructionCompletedEvent != null)
+                {
+                    ConstructionCompletedEvent(_constructionFinishTime);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set by the Destroyer: the building waits in its queue or is being demolished, and is gone
+        /// at finishTime. Entering the queue is the start of the demolish.
+        /// </summary>
+        public void StartDemolish(bool waiting, double finishTime)
+        {
+            bool starting = state != BuildingState.Demolishing && state != BuildingState.WaitingForDemolishing;
+            state = waiting ? BuildingState.WaitingForDemolishing : BuildingState.Demolishing;
+            _demolishFinishTime = finishTime;
+            if (starting)
+            {
+                OnDemolishStarted();
+            }
+        }
+
+        public void CancelDemolish()
+        {
+            state = BuildingState.Normal;
+            OnDemolishCancelled();
+        }
+
+        public Bounds RendererBounds()
+        {
+            Bounds bounds = new Bounds(transform.position, Vector3.zero);
+            bool first = true;
+            foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
+            {
+                if (first)
+                {
+                    bounds = renderer.bounds;
+                    first = false;
+                }
+                bounds.Encapsulate(renderer.bounds);
+            }
+            return bounds;
+        }
+
+        protected virtual void OnConstructionCompleted()
+        {
+        }
+
+        protected virtual void OnDemolishStarted()
+        {
+        }
+
+        protected virtual void OnDemolishCancelled()
+        {
+        }
+
+        protected virtual void OnSerialize(Dictionary<string, object> values)
+        {
+            values["state"] = state.ToString();
+            values["constructionFinishTime"] = _constructionFinishTime;
+            values["demolishFinishTime"] = _demolishFinishTime;
+        }
+
+        protected virtual void OnDeserialize(Dictionary<string, object> values)
+        {
+            object value;
+            if (values.TryGetValue("state", out value))
+            {
+                state = (BuildingState)Enum.Parse(typeof(BuildingState), (string)value);
+            }
+            if (values.TryGetValue("constructionFinishTime", out value))
+            {
+                _constructionFinishTime = (double)value;
+            }
+            if (values.TryGetValue("demolishFinishTime", out value))
+            {
+                _demolishFinishTime = (double)value;
+            }
+        }
+    }
+}

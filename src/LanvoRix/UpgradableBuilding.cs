@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using CIGEnums;
+using IXBERO.Scheduling;
+
+namespace LanvoRix
+{
+    /// <summary>
+    /// A building that goes up from level 0 to maximumLevel, one timed upgrade at a time.
+    /// </summary>
+    public class UpgradableBuilding : Building
+    {
+        public int maximumLevel = 1;
+        public float upgradeTime = 60f;
+
+        public event Action UpgradeStartedEvent;
+        public event Action<double> UpgradeCompletedEvent;
+
+        private int _currentLevel;
+        private bool _upgrading;
+        private double _upgradeFinishTime;
+
+        public int CurrentLevel
+        {
+            get { return _currentLevel; }
+        }
+
+        public float UpgradeTime
+        {
+            get { return upgradeTime; }
+        }
+
+        public bool IsUpgrading
+        {
+            get { return _upgrading; }
+        }
+
+        public double UpgradeTimeLeft
+        {
+            get { return _upgrading ? Math.Max(0, _upgradeFinishTime - Timing.time) : 0; }
+        }
+
+        /// <summary>
+        /// Only a standing building below its maximum level that is not upgrading yet upgrades.
+        /// </summary>
+        public bool StartUpgrade()
+        {
+            if (state != BuildingState.Normal || _upgrading || _currentLevel >= maximumLevel)
+            {
+                return false;
+            }
+
+            _upgrading = true;
+            _upgradeFinishTime = Timing.time + upgradeTime;
+            if (UpgradeStartedEvent != null)
+            {
+                UpgradeStartedEvent();
+            }
+            return true;
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+
+            if (_upgrading && Timing.time >= _upgradeFinishTime)
+            {
+                _upgrading = false;
+                CompleteUpgrade(_upgradeFinishTime);
+            }
+        }
+
+        protected void CompleteUpgrade(double upgradedTime)
+        {
+            _currentLevel++;
+            OnUpgradeCompleted(upgradedTime);
+            if (UpgradeCompletedEvent != null)
+            {
+                UpgradeCompletedEvent(upgradedTime);
+            }
+        }
+
+        protected virtual void OnUpgradeCompleted(double upgradedTime)
+        {
+        }
+
+        protected override void OnSerialize(Dictionary<string, object> values)
+        {
+            base.OnSerialize(values);
+            values["level"] = _currentLevel;
+            values["upgrading"] = _upgrading;
+            values["upgradeFinishTime"] = _upgradeFinishTime;
+        }
+
+        protected override void OnDeserialize(Dictionary<string, object> values)
+        {
+            base.OnDeserialize(values);
+
+            object value;
+            if (values.TryGetValue("level", out value))
+            {
+                _currentLevel = (int)value;
+            }
+            if (values.TryGetValue("upgrading", out value))
+            {
+                _upgrading = (bool)value;
+            }
+            if (values.TryGetValue("upgradeFinishTime", out value))
+            {
+                _upgradeFinishTime = (double)value;
+            }
+        }
+    }
+}
