@@ -505,6 +505,14 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Vector3 moved = clouds.GetChild(0).localPosition - cloud;
             Assert.InRange(moved.x, 0.2f / 30f - 0.0001f, 0.5f / 30f + 0.0001f);
+            List<Transform> initial = clouds.Cast<Transform>().ToList();
+            for (int frames = 0; clouds.Cast<Transform>().All(initial.Contains) && frames < 1300; frames++)
+            {
+                EngineLoop.RunFrame();
+            }
+            // A new cloud enters at the upstream edge (to a pixel), then moves on in the same frame.
+            Bounds spawned = clouds.Cast<Transform>().Last().GetComponent<SpriteRenderer>().bounds;
+            Assert.InRange(spawned.max.x - IsometricIsland.Current.islandWorldBounds.min.x, 0f, 0.01f + 0.5f / 30f);
 
             Bounds bounds = IsometricIsland.Current.islandWorldBounds;
             Transform boat = island.Find("Boat");
