@@ -1,5 +1,9 @@
+using System;
+using CIGEnums;
+using Engine.DependencyTree;
 using IXBERO.Scheduling;
 using IXBERO.Storage;
+using LanvoRix.Tracking;
 using UnityEngine;
 
 /// <summary>
@@ -14,6 +18,32 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("TimingScaleRestore").AddComponent<TimingScaleRestore>();
         new GameObject("Timing").AddComponent<Timing>();
         new GameObject("Scheduler").AddComponent<Scheduler>();
+        CreateGameState();
+    }
+
+    /// <summary>
+    /// The state objects wake before the goals tree, whose dependencies read them when it starts.
+    /// </summary>
+    private static void CreateGameState()
+    {
+        new GameObject("GameState").AddComponent<CIGGameState>();
+        new GameObject("GameStats").AddComponent<CIGGameStats>();
+
+        GameObject tree = new GameObject("DependencyTree");
+        tree.SetActive(false);
+        tree.AddComponent<DependencyTree>().treeXML = Resources.Load<TextAsset>("DependencyTree");
+        tree.SetActive(true);
+
+        GameObject audio = new GameObject("AudioManager");
+        AudioSource source = audio.AddComponent<AudioSource>();
+        source.clip = new AudioClip { name = "Music" };
+        source.loop = true;
+        CIGAudioManager audioManager = audio.AddComponent<CIGAudioManager>();
+        audioManager.audioClips = Array.ConvertAll(Enum.GetNames(typeof(AudioClipType)), clipName => new AudioClip { name = clipName });
+        audioManager.EnableMusic(PlayerPrefs.GetInt(CIGAudioManager.MusicSettingKey, 1) == 1);
+        audioManager.EnableSFX(PlayerPrefs.GetInt(CIGAudioManager.SoundEffectsSettingKey, 1) == 1);
+
+        Trackers.Instance.AddKind(GoogleTrackingView.Kind);
     }
 
     private void OnApplicationPause(bool paused)

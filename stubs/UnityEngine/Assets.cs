@@ -186,6 +186,7 @@ namespace UnityEngine
         public void Stop() { this.isPlaying = false; }
         public void Pause() { this.isPlaying = false; }
         public void PlayOneShot(AudioClip clip) { this.lastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { this.lastOneShot = clip; }
 
         public AudioClip lastOneShot { get; private set; }
     }

@@ -96,7 +96,11 @@ namespace UnityEngine
             Time.unscaledTime = 0f;
             Time.timeScale = 1f;
             Time.frameCount = 0;
+            Time.realtimeStart += Time.realtimeSinceStartup;
         }
+
+        /// <summary>Real time goes on for the given seconds without a frame, as a device left running.</summary>
+        public static void PassRealTime(float seconds) { Time.realtimeStart -= seconds; }
 
         private static List<MonoBehaviour> Active()
         {

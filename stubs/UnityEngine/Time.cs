@@ -7,6 +7,7 @@ namespace UnityEngine
     public static class Time
     {
         private static readonly Stopwatch clock = Stopwatch.StartNew();
+        internal static float realtimeStart;
 
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
@@ -14,7 +15,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
+        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds - realtimeStart; } }
     }
 
     public static class Mathf

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using DependencyTree;
+using static Engine.DependencyTree.DependencyTree;
 using UnityEngine;
-using SparkLinq;
 using IXBERO.Core;
 using LanvoRix;
 

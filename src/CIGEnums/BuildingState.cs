@@ -1,0 +1,10 @@
+namespace CIGEnums
+{
+    public enum BuildingState
+    {
+        Constructing,
+        Normal,
+        WaitingForDemolishing,
+        Demolishing,
+    }
+}

@@ -1,0 +1,6 @@
+namespace CIGEnums
+{
+    public enum NotificationType
+    {
+    }
+}

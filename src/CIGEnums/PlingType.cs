@@ -1,0 +1,8 @@
+namespace CIGEnums
+{
+    public enum PlingType
+    {
+        Cash_Green,
+        XP,
+    }
+}

@@ -1,0 +1,8 @@
+namespace CIGEnums
+{
+    public enum SpeechBaloonType
+    {
+        Cash,
+        XP,
+    }
+}

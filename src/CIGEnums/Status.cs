@@ -1,0 +1,7 @@
+namespace CIGEnums
+{
+    public enum Status
+    {
+        None,
+    }
+}

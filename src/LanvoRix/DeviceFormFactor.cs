@@ -1,0 +1,8 @@
+namespace LanvoRix
+{
+    public enum DeviceFormFactor
+    {
+        Phone,
+        Tablet
+    }
+}
