@@ -5,12 +5,13 @@ using LanvoRix;
 using UnityEngine;
 
 /// <summary>
-/// A building that makes a profit every profitTime seconds of game time once it stands. A finished
-/// cycle shows the cash icon on its tile; tapping the icon collects and starts the next cycle.
+/// A building that makes a profit of Cash every profitTime seconds of game time once it stands. A
+/// finished cycle shows the cash icon on its tile; tapping the icon collects and starts the next one.
 /// </summary>
 public class CIGCommercialBuilding : CIGBuilding
 {
 	public float profitTime = 60f;
+	public int profit = 10;
 	public GameObject cashIconPrefab;
 
 	private const string CashIconKey = "cash";
@@ -43,6 +44,7 @@ public class CIGCommercialBuilding : CIGBuilding
 
 	private void CollectProfit(GameObject icon)
 	{
+		CIGGameState.Instance.EarnCurrencies(new Currencies("Cash", profit));
 		_cashIconShown = false;
 		GridTileIcon.Instance(this).RemoveIcon(CashIconKey);
 		_profitFinishTime = Timing.time + profitTime;

@@ -2,6 +2,6 @@ namespace CIGEnums
 {
     public enum BuildingIcon
     {
-        Cash
+        Cash,
     }
 }

@@ -5,6 +5,6 @@ namespace CIGEnums
         Constructing,
         Normal,
         WaitingForDemolishing,
-        Demolishing
+        Demolishing,
     }
 }

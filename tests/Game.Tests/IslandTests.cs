@@ -463,6 +463,7 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Assert.Empty(shop.transform.Cast<Transform>());
             Assert.InRange(shop.ProfitTimeLeft, 595, 600);
+            Assert.Equal(25m, CIGGameState.Instance.GetValue<Currencies>(CIGGameState.BalanceKey, null).GetValue("Cash"));
         }
 
         [Fact]
