@@ -101,7 +101,7 @@ namespace Game.Tests
             Start();
             var log = new List<string>();
             var op = new Operation();
-            Scheduler.Instance.StartRoutine(Steps(log, "timed", Timing.time + 0.5));
+            Scheduler.Instance.StartRoutine(Steps(log, "timed", Timing.time + 60));
             Scheduler.Instance.StartRoutine(Steps(log, "op", op));
             Scheduler.Instance.StartRoutine(Steps(log, "outer", Steps(log, "inner", null, null)));
             Assert.Equal(new[] { "timed:0", "op:0", "outer:0", "inner:0" }, log);
@@ -113,7 +113,7 @@ namespace Game.Tests
             Assert.DoesNotContain("timed:1", log);
 
             op.Complete();
-            Thread.Sleep(600);
+            Timing.Instance.MakeTimeJump(TimeSpan.FromSeconds(61));
             EngineLoop.RunFrame();
             Assert.Contains("op:1", log);
             Assert.Contains("timed:1", log);
