@@ -14,6 +14,35 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("TimingScaleRestore").AddComponent<TimingScaleRestore>();
         new GameObject("Timing").AddComponent<Timing>();
         new GameObject("Scheduler").AddComponent<Scheduler>();
+        CreatePopups();
+    }
+
+    /// <summary>
+    /// The PopupManager with each popup as its child: view and state on the popup's object, and
+    /// the widgets the view's fields name.
+    /// </summary>
+    private void CreatePopups()
+    {
+        PopupManager manager = new GameObject("PopupManager").AddComponent<PopupManager>();
+    }
+
+    private static TView AddPopup<TState, TView>(PopupManager manager, string name)
+        where TState : PopupBaseState where TView : PopupBaseView
+    {
+        GameObject popup = new GameObject(name);
+        popup.SetActive(false);
+        popup.transform.SetParent(manager.transform, false);
+        popup.AddComponent<TState>();
+        TView view = popup.AddComponent<TView>();
+        view.popupPanel = popup.AddComponent<UIPanel>();
+        return view;
+    }
+
+    private static T AddWidget<T>(Component parent, string name) where T : Component
+    {
+        GameObject widget = new GameObject(name);
+        widget.transform.SetParent(parent.transform, false);
+        return widget.AddComponent<T>();
     }
 
     private void OnApplicationPause(bool paused)
