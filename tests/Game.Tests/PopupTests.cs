@@ -21,6 +21,62 @@ namespace Game.Tests
             state.View.gameObject.SendMessage(handler);
         }
 
+        private class FirstState : PopupBaseState
+        {
+        }
+
+        private class SecondState : PopupBaseState
+        {
+        }
+
+        private class KeepingView : PopupBaseView
+        {
+            public override void OnBlackOverlayClicked()
+            {
+            }
+        }
+
+        private static void AddPopup<TState, TView>() where TState : PopupBaseState where TView : PopupBaseView
+        {
+            GameObject popup = new GameObject(typeof(TState).Name);
+            popup.SetActive(false);
+            popup.transform.SetParent(PopupManager.Instance.transform, false);
+            popup.AddComponent<TState>();
+            popup.AddComponent<TView>();
+        }
+
+        [Fact]
+        public void PopupsOpenOneAtATimeInTurn()
+        {
+            Start();
+            AddPopup<FirstState, PopupBaseView>();
+            AddPopup<SecondState, KeepingView>();
+            PopupManager manager = PopupManager.Instance;
+
+            FirstState first = Open<FirstState>();
+            Assert.True(first.View.gameObject.activeSelf);
+            Assert.Null(Open<SecondState>());
+            Tap(first, "OnBlackOverlayClicked");
+            Assert.True(first.Closed);
+            Assert.False(first.View.gameObject.activeSelf);
+            SecondState second = manager.GetComponentInChildren<SecondState>(true);
+            Assert.True(manager.PopupIsOpen() && !second.Closed);
+            Tap(second, "OnBlackOverlayClicked");
+            Assert.False(second.Closed);
+
+            FirstState switched = manager.SwitchState<FirstState>();
+            Assert.True(second.Closed && !switched.Closed && manager.PopupIsOpen());
+            switched.ClosePopup();
+            Assert.False(manager.PopupIsOpen());
+
+            manager.PopupsMayOpen = false;
+            Assert.Null(Open<SecondState>());
+            Assert.False(manager.PopupIsOpen());
+            manager.PopupsMayOpen = true;
+            Assert.False(second.Closed);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void NotifierReachesTheAndroidSideAndOnlyLogsAFailure()
         {
