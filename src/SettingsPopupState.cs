@@ -1,0 +1,99 @@
+using System;
+using CIG;
+using UnityEngine;
+
+/// <summary>
+/// The settings: music, effects and notifications are kept in PlayerPrefs (1 on, 0 off; on when
+/// not set), the language in the localization.
+/// </summary>
+public class SettingsPopupState : PopupBaseState
+{
+    public const string NotificationsSettingKey = "NotificationsEnabled";
+
+    public override void Enter(State oldState)
+    {
+        base.Enter(oldState);
+        SettingsPopupView view = (SettingsPopupView)View;
+        view.VersionLabel.text = Application.version;
+        view.SetLanguage(Language.Current);
+        view.SetDownloadVisible(false);
+        UpdateToggles();
+    }
+
+    public void ToggleMusic()
+    {
+        CIGAudioManager.Instance.EnableMusic(Flip(CIGAudioManager.MusicSettingKey));
+        UpdateToggles();
+    }
+
+    public void ToggleSoundEffects()
+    {
+        CIGAudioManager.Instance.EnableSFX(Flip(CIGAudioManager.SoundEffectsSettingKey));
+        UpdateToggles();
+    }
+
+    public void ToggleNotifications()
+    {
+        if (Flip(NotificationsSettingKey))
+        {
+            Notifier.RequestPermissions();
+        }
+        else
+        {
+            Notifier.CancelAllNotifications();
+        }
+        UpdateToggles();
+    }
+
+    /// <summary>
+    /// There is no language list: each tap moves on to the next language of the texts.
+    /// </summary>
+    public void OpenLanguages()
+    {
+        string[] languages = Localization.knownLanguages;
+        Localization.language = languages[(Array.IndexOf(languages, Localization.language) + 1) % languages.Length];
+        ((SettingsPopupView)View).SetLanguage(Language.Current);
+    }
+
+    public void NewGame()
+    {
+    }
+
+    public void OpenOtherGames()
+    {
+    }
+
+    public void OpenDownloadPopup()
+    {
+    }
+
+    public void OpenTermsOfService()
+    {
+        Application.OpenURL("https://www.obnevex.net/terms-of-service/");
+    }
+
+    public void OpenPrivacyPolicy()
+    {
+        Application.OpenURL("https://www.obnevex.net/privacy-policy/");
+    }
+
+    private static bool IsOn(string key)
+    {
+        return PlayerPrefs.GetInt(key, 1) == 1;
+    }
+
+    private static bool Flip(string key)
+    {
+        bool on = !IsOn(key);
+        PlayerPrefs.SetInt(key, on ? 1 : 0);
+        return on;
+    }
+
+    private void UpdateToggles()
+    {
+        SettingsPopupView view = (SettingsPopupView)View;
+        view.MusicButton.GetComponent<UIToggleImages>().Toggle(IsOn(CIGAudioManager.MusicSettingKey));
+        view.EffectsButton.GetComponent<UIToggleImages>().Toggle(IsOn(CIGAudioManager.SoundEffectsSettingKey));
+        view.NotificationsButton.GetComponent<UIToggleImages>().Toggle(IsOn(NotificationsSettingKey));
+    }
+}
