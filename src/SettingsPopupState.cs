@@ -1,5 +1,7 @@
 using System;
 using CIG;
+using IXBERO.Storage;
+using LanvoRix;
 using UnityEngine;
 
 /// <summary>
@@ -16,7 +18,8 @@ public class SettingsPopupState : PopupBaseState
         SettingsPopupView view = (SettingsPopupView)View;
         view.VersionLabel.text = Application.version;
         view.SetLanguage(Language.Current);
-        view.SetDownloadVisible(false);
+        // The store page is the Android native binding's.
+        view.SetDownloadVisible(Application.platform == RuntimePlatform.Android);
         UpdateToggles();
     }
 
@@ -55,16 +58,26 @@ public class SettingsPopupState : PopupBaseState
         ((SettingsPopupView)View).SetLanguage(Language.Current);
     }
 
+    /// <summary>
+    /// Empties the game's storage (the island, the balance, the rewards; the player's name and
+    /// settings stay) and quits, so the next start is a new game.
+    /// </summary>
     public void NewGame()
     {
+        Storage storage = Storage.Get(StorageLifecycle.Game);
+        storage.Root.Clear();
+        storage.Save();
+        Application.Quit();
     }
 
     public void OpenOtherGames()
     {
+        Application.OpenURL("https://www.obnevex.net/games/");
     }
 
     public void OpenDownloadPopup()
     {
+        MultiplatformManager.Instance.NativeBindings.OpenAppInStore(Application.identifier);
     }
 
     public void OpenTermsOfService()

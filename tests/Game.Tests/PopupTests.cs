@@ -16,64 +16,47 @@ namespace Game.Tests
             return opened;
         }
 
+        private static T Get<T>() where T : State
+        {
+            return PopupManager.Instance.GetComponentsInChildren<T>(true).Single(s => s.GetType() == typeof(T));
+        }
+
         private static void Tap(PopupBaseState state, string handler)
         {
             state.View.gameObject.SendMessage(handler);
-        }
-
-        private class FirstState : PopupBaseState
-        {
-        }
-
-        private class SecondState : PopupBaseState
-        {
-        }
-
-        private class KeepingView : PopupBaseView
-        {
-            public override void OnBlackOverlayClicked()
-            {
-            }
-        }
-
-        private static void AddPopup<TState, TView>() where TState : PopupBaseState where TView : PopupBaseView
-        {
-            GameObject popup = new GameObject(typeof(TState).Name);
-            popup.SetActive(false);
-            popup.transform.SetParent(PopupManager.Instance.transform, false);
-            popup.AddComponent<TState>();
-            popup.AddComponent<TView>();
         }
 
         [Fact]
         public void PopupsOpenOneAtATimeInTurn()
         {
             Start();
-            AddPopup<FirstState, PopupBaseView>();
-            AddPopup<SecondState, KeepingView>();
             PopupManager manager = PopupManager.Instance;
 
-            FirstState first = Open<FirstState>();
-            Assert.True(first.View.gameObject.activeSelf);
-            Assert.Null(Open<SecondState>());
-            Tap(first, "OnBlackOverlayClicked");
-            Assert.True(first.Closed);
-            Assert.False(first.View.gameObject.activeSelf);
-            SecondState second = manager.GetComponentInChildren<SecondState>(true);
-            Assert.True(manager.PopupIsOpen() && !second.Closed);
-            Tap(second, "OnBlackOverlayClicked");
-            Assert.False(second.Closed);
+            ShopPopupState shop = Open<ShopPopupState>();
+            Assert.True(shop.View.gameObject.activeSelf);
+            Assert.Null(Open<SettingsPopupState>());
+            Assert.Null(Open<ReceiveRewardPopupState>());
+            Tap(shop, "OnBlackOverlayClicked");
+            Assert.True(shop.Closed);
+            Assert.False(shop.View.gameObject.activeSelf);
+            ReceiveRewardPopupState reward = Get<ReceiveRewardPopupState>();
+            Assert.False(reward.Closed);
+            Tap(reward, "OnBlackOverlayClicked");
+            Assert.False(reward.Closed);
 
-            FirstState switched = manager.SwitchState<FirstState>();
-            Assert.True(second.Closed && !switched.Closed && manager.PopupIsOpen());
+            ShopPopupState switched = manager.SwitchState<ShopPopupState>();
+            Assert.True(reward.Closed && !switched.Closed);
             switched.ClosePopup();
+            SettingsPopupState settings = Get<SettingsPopupState>();
+            Assert.False(settings.Closed);
+            settings.ClosePopup();
             Assert.False(manager.PopupIsOpen());
 
             manager.PopupsMayOpen = false;
-            Assert.Null(Open<SecondState>());
+            Assert.Null(Open<ShopPopupState>());
             Assert.False(manager.PopupIsOpen());
             manager.PopupsMayOpen = true;
-            Assert.False(second.Closed);
+            Assert.False(shop.Closed);
             Assert.Empty(Errors);
         }
 
