@@ -22,6 +22,7 @@ public class DailyRewardsManager : SingletonMonobehaviour<DailyRewardsManager>
     public const string StorageKey = "dailyRewards";
     private const string LastDayKey = "lastDay";
     private const string DayIndexKey = "dayIndex";
+    private const double SecondsPerDay = 86400;
 
     public Streak streak = new Streak { Rewards = new Currencies[0] };
 
@@ -30,9 +31,12 @@ public class DailyRewardsManager : SingletonMonobehaviour<DailyRewardsManager>
         get { return Storage.Get(StorageLifecycle.Game).GetDictionary(StorageKey); }
     }
 
+    /// <summary>
+    /// Days of the game clock since the game began.
+    /// </summary>
     private static long Today
     {
-        get { return Timing.ToUtc(Timing.time).ToLocalTime().Date.Ticks / TimeSpan.TicksPerDay; }
+        get { return (long)Math.Floor(Timing.time / SecondsPerDay); }
     }
 
     /// <summary>

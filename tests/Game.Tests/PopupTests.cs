@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using CIG;
+using CIGEnums;
+using IXBERO.Scheduling;
+using LanvoRix;
 using UnityEngine;
 using Xunit;
 
@@ -57,6 +63,153 @@ namespace Game.Tests
             Assert.False(manager.PopupIsOpen());
             manager.PopupsMayOpen = true;
             Assert.False(shop.Closed);
+            Assert.Empty(Errors);
+        }
+
+        private static List<string> UrlsOpenedBy(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()).ToList();
+        }
+
+        [Fact]
+        public void ShopTracksItsMenuShowsTheSaleAndOpensEachCategory()
+        {
+            Start();
+            GoogleAnalytics.ScreensLogged.Clear();
+            ShopPopupState shop = Open<ShopPopupState>();
+            Assert.False(((ShopPopupView)shop.View).SaleIcon.enabled);
+            shop.ClosePopup();
+            CIGSaleManager.Instance.CurrentSale.EndTime = Timing.time + 60;
+
+            string[] handlers = { "OnCurrenciesClicked", "OnResidentialClicked", "OnCommercialClicked", "OnCommunityClicked", "OnDecorationsClicked", "OnCraneClicked" };
+            ShopItemsPopupState items = Get<ShopItemsPopupState>();
+            for (int i = 0; i < handlers.Length; i++)
+            {
+                shop = Open<ShopPopupState>();
+                Assert.True(((ShopPopupView)shop.View).SaleIcon.enabled);
+                Tap(shop, handlers[i]);
+                Assert.True(shop.Closed && !items.Closed);
+                Assert.Equal((ShopType)i, items.ShopType);
+                items.ClosePopup();
+            }
+
+            Assert.Equal(2, items.GetComponentInChildren<ShopItems>(true).Items.Count(item => item != null));
+            Assert.Equal(new[] { "ShopMenu", "ShopMenu", "CurrencyMenu", "ShopMenu", "ResidentialMenu", "ShopMenu", "CommercialMenu",
+                "ShopMenu", "CommunityMenu", "ShopMenu", "DecorationsMenu", "ShopMenu", "CraneMenu" }, GoogleAnalytics.ScreensLogged);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void SettingsToggleWhatTheyNameKeepItAndOpenThePages()
+        {
+            Start();
+            SettingsPopupState settings = Open<SettingsPopupState>();
+            SettingsPopupView view = (SettingsPopupView)settings.View;
+            Assert.Equal("English", view.LanguageButton.GetComponentInChildren<UILabel>().text);
+            Assert.Equal("flag_english", view.LanguageIcon.spriteName);
+            Assert.True(view.MusicButton.GetComponent<UIToggleImages>().onImage.enabled);
+            AudioSource music = CIGAudioManager.Instance.GetComponent<AudioSource>();
+            Assert.True(music.isPlaying);
+            int calls = AndroidJavaClass.Calls.Count;
+
+            Tap(settings, "OnMusicClicked");
+            Tap(settings, "OnEffectsClicked");
+            Tap(settings, "OnNotificationsClicked");
+            Tap(settings, "OnLanguageClicked");
+            Assert.False(music.isPlaying);
+            Assert.True(view.MusicButton.GetComponent<UIToggleImages>().offImage.enabled);
+            Assert.False(view.NotificationsButton.GetComponent<UIToggleImages>().onImage.enabled);
+            Assert.Equal(Scheduler + ".cancelAllNotifications()", AndroidJavaClass.Calls.Last());
+            Assert.Equal("Nederlands", view.LanguageButton.GetComponentInChildren<UILabel>().text);
+            Assert.Equal("flag_dutch", view.LanguageIcon.spriteName);
+            Tap(settings, "OnNotificationsClicked");
+            Assert.Equal(Scheduler + ".registerForNotifications()", AndroidJavaClass.Calls.Last());
+            Assert.Equal(2, AndroidJavaClass.Calls.Count - calls);
+
+            Restart();
+            settings = Open<SettingsPopupState>();
+            view = (SettingsPopupView)settings.View;
+            Assert.False(CIGAudioManager.Instance.GetComponent<AudioSource>().isPlaying);
+            Assert.True(view.EffectsButton.GetComponent<UIToggleImages>().offImage.enabled);
+            Assert.Equal("Niveau", Localization.Get("level"));
+            Assert.Equal(new[] { "https://www.obnevex.net/terms-of-service/", "https://www.obnevex.net/privacy-policy/", "https://www.obnevex.net/games/" },
+                UrlsOpenedBy(() => { Tap(settings, "OnTermsClicked"); Tap(settings, "OnPrivacyClicked"); Tap(settings, "OnOtherGamesClicked"); }));
+            Tap(settings, "OnDownloadClicked");
+            Assert.Equal("market://details?id=" + Application.identifier, NativeDevice.OpenedStorePages.Last());
+            Tap(settings, "OnLanguageClicked");
+            Assert.Equal("English", view.LanguageButton.GetComponentInChildren<UILabel>().text);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void NewGameEmptiesTheGameButKeepsTheSettings()
+        {
+            Start();
+            CIGGameState.Instance.EarnCurrencies(new Currencies("Cash", 40));
+            SettingsPopupState settings = Open<SettingsPopupState>();
+            Tap(settings, "OnMusicClicked");
+            Tap(settings, "OnNewGameClicked");
+            Restart();
+            Assert.Equal(0m, ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue("Cash"));
+            Assert.False(CIGAudioManager.Instance.GetComponent<AudioSource>().isPlaying);
+        }
+
+        private static decimal Balance(string currency)
+        {
+            return ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue(currency);
+        }
+
+        [Fact]
+        public void DailyRewardShowsTheStreakAndCollectShowsWhatWasReceived()
+        {
+            Start();
+            EngineLoop.RunFrame();
+            DailyRewardPopupState daily = Get<DailyRewardPopupState>();
+            DailyRewardPopupView view = (DailyRewardPopupView)daily.View;
+            Assert.False(daily.Closed);
+            Assert.Equal(new[] { "100", "200", "300", "500", "5" }, view.DayLabels.Select(l => l.text));
+            Assert.Equal(new[] { "day_today", "day_coming" }, view.DayMarks.Take(2).Select(m => m.spriteName));
+
+            Tap(daily, "OnCollectClicked");
+            ReceiveRewardPopupState received = Get<ReceiveRewardPopupState>();
+            ReceiveRewardPopupView reward = (ReceiveRewardPopupView)received.View;
+            Assert.True(daily.Closed && !received.Closed);
+            Assert.Equal(100m, Balance("Cash"));
+            Assert.Equal(new[] { "You received", "100" }, new[] { reward.TitleLabel.text, reward.Reward1.text });
+            Assert.True(reward.Currency1Toggle.offImage.enabled && !reward.Reward2.enabled && !reward.Currency2Toggle.onImage.enabled);
+            daily.Collect();
+            Assert.Equal(100m, Balance("Cash"));
+            Tap(received, "ClosePopup");
+            Assert.False(PopupManager.Instance.PopupIsOpen());
+
+            for (int day = 1; day < 5; day++)
+            {
+                Timing.Instance.MakeTimeJump(TimeSpan.FromDays(1));
+                Restart();
+                EngineLoop.RunFrame();
+                Assert.Equal("day_collected", ((DailyRewardPopupView)Get<DailyRewardPopupState>().View).DayMarks[day - 1].spriteName);
+                Get<DailyRewardPopupState>().Collect();
+            }
+            reward = (ReceiveRewardPopupView)Get<ReceiveRewardPopupState>().View;
+            Assert.Equal(1100m, Balance("Cash"));
+            Assert.Equal("5", reward.Reward1.text);
+            Assert.True(reward.Currency1Toggle.onImage.enabled);
+
+            Timing.Instance.MakeTimeJump(TimeSpan.FromDays(2));
+            Restart();
+            EngineLoop.RunFrame();
+            Assert.Equal("day_today", ((DailyRewardPopupView)Get<DailyRewardPopupState>().View).DayMarks[0].spriteName);
             Assert.Empty(Errors);
         }
 
