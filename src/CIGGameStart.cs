@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using CIGEnums;
 using Engine.DependencyTree;
 using IXBERO.Scheduling;
@@ -24,6 +25,7 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("Scheduler").AddComponent<Scheduler>();
         CreateGameState();
         CreateIsland();
+        CreatePopups();
     }
 
     /// <summary>
@@ -187,6 +189,95 @@ public class CIGGameStart : MonoBehaviour
         GameObject sprite = NewChild(name, parent);
         sprite.AddComponent<SpriteRenderer>().sprite = new Sprite { name = name };
         return sprite;
+    }
+
+    /// <summary>
+    /// The PopupManager with each popup as its child: view and state on the popup's object, and
+    /// the widgets the view's fields name.
+    /// </summary>
+    private void CreatePopups()
+    {
+        PopupManager manager = new GameObject("PopupManager").AddComponent<PopupManager>();
+        new GameObject("SaleManager").AddComponent<CIGSaleManager>();
+
+        ShopPopupView shop = AddPopup<ShopPopupState, ShopPopupView>(manager, "ShopPopup");
+        shop.SaleIcon = AddWidget<UISprite>(shop, "SaleIcon");
+        PopupBaseView shopItems = AddPopup<ShopItemsPopupState, PopupBaseView>(manager, "ShopItemsPopup");
+        GameObject prefabs = new GameObject("PopupPrefabs");
+        prefabs.SetActive(false);
+        SetField(AddWidget<ShopItems>(shopItems, "Items"), "shopPrefab", AddWidget<ShopItem>(prefabs.transform, "ShopItem").gameObject);
+
+        SettingsPopupView settings = AddPopup<SettingsPopupState, SettingsPopupView>(manager, "SettingsPopup");
+        settings.MusicButton = AddToggleButton(settings, "MusicButton");
+        settings.EffectsButton = AddToggleButton(settings, "EffectsButton");
+        settings.NotificationsButton = AddToggleButton(settings, "NotificationsButton");
+        settings.LanguageButton = AddWidget<UIButton>(settings, "LanguageButton");
+        AddWidget<UILabel>(settings.LanguageButton, "Label");
+        settings.NewGameButton = AddWidget<UIButton>(settings, "NewGameButton");
+        settings.VersionLabel = AddWidget<UILabel>(settings, "VersionLabel");
+        settings.LanguageIcon = AddWidget<UISprite>(settings, "LanguageIcon");
+        SetField(settings, "downloadButtonParent", AddWidget<UIButton>(settings, "DownloadButton").gameObject);
+
+        ReceiveRewardPopupView reward = AddPopup<ReceiveRewardPopupState, ReceiveRewardPopupView>(manager, "ReceiveRewardPopup");
+        reward.TitleLabel = AddWidget<UILabel>(reward, "TitleLabel");
+        reward.IconSprite = AddWidget<UISprite>(reward, "IconSprite");
+        reward.Currency1Toggle = AddToggleImages(AddWidget<UIWidget>(reward, "Currency1"));
+        reward.Reward1 = AddWidget<UILabel>(reward, "Reward1");
+        reward.Currency2Toggle = AddToggleImages(AddWidget<UIWidget>(reward, "Currency2"));
+        reward.Reward2 = AddWidget<UILabel>(reward, "Reward2");
+
+        DailyRewardsManager dailyRewards = new GameObject("DailyRewards").AddComponent<DailyRewardsManager>();
+        dailyRewards.streak.Rewards = new[] { new Currencies("Cash", 100), new Currencies("Cash", 200), new Currencies("Cash", 300), new Currencies("Cash", 500), new Currencies("Gold", 5) };
+        DailyRewardPopupView daily = AddPopup<DailyRewardPopupState, DailyRewardPopupView>(manager, "DailyRewardPopup");
+        daily.DayLabels = new UILabel[dailyRewards.streak.Rewards.Length];
+        daily.DayMarks = new UISprite[daily.DayLabels.Length];
+        for (int day = 0; day < daily.DayLabels.Length; day++)
+        {
+            daily.DayLabels[day] = AddWidget<UILabel>(daily, "DayLabel" + day);
+            daily.DayMarks[day] = AddWidget<UISprite>(daily, "DayMark" + day);
+        }
+    }
+
+    private static TView AddPopup<TState, TView>(PopupManager manager, string name)
+        where TState : PopupBaseState where TView : PopupBaseView
+    {
+        GameObject popup = new GameObject(name);
+        popup.SetActive(false);
+        popup.transform.SetParent(manager.transform, false);
+        popup.AddComponent<TState>();
+        TView view = popup.AddComponent<TView>();
+        view.popupPanel = popup.AddComponent<UIPanel>();
+        return view;
+    }
+
+    private static UIButton AddToggleButton(Component parent, string name)
+    {
+        UIButton button = AddWidget<UIButton>(parent, name);
+        AddToggleImages(button);
+        return button;
+    }
+
+    private static UIToggleImages AddToggleImages(Component holder)
+    {
+        UIToggleImages toggle = holder.gameObject.AddComponent<UIToggleImages>();
+        toggle.offImage = AddWidget<UISprite>(holder, "Off");
+        toggle.onImage = AddWidget<UISprite>(holder, "On");
+        return toggle;
+    }
+
+    /// <summary>
+    /// Sets a serialized private field, as the scene file does.
+    /// </summary>
+    private static void SetField(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    private static T AddWidget<T>(Component parent, string name) where T : Component
+    {
+        GameObject widget = new GameObject(name);
+        widget.transform.SetParent(parent.transform, false);
+        return widget.AddComponent<T>();
     }
 
     private void OnApplicationPause(bool paused)

@@ -2,5 +2,7 @@ namespace CIGEnums
 {
     public enum ELanguage
     {
+        English,
+        Dutch
     }
 }
