@@ -80,9 +80,9 @@ namespace IXBERO.Cloud {
         throw new Exception("UpdateInfo(IDictionary<string, object> info): info is not valid json.");
       }
 
-      if(!string.IsNullOrEmpty(_playernameController.PlayerName) && !string.IsNullOrEmpty(_playernameController.PlayerName)) {
-        // Returns null when no player name is set, so callers must check the result before waiting
-        // on it.
+      if(!string.IsNullOrEmpty(_playernameController.PlayerName) && !string.IsNullOrEmpty(_playernameController.PlayerUuid)) {
+        // Returns null when no player name or uuid is set, so callers must check the result before
+        // waiting on it.
         return new CloudRequest<FriendErrors?>(CoUpdateInfo(info));
       } else {
         Debug.LogWarning("Unable to update friend data! PlayernameController is not loged in yet.");
@@ -535,7 +535,7 @@ namespace IXBERO.Cloud {
 
       if(friendsRequest.Result != null) {
         bool success = false;
-        object json = Json.Decode(friendsRequest.Result.Data.ToString(), out success);
+        object json = Json.Decode(friendsRequest.Result.Data.ToString(), ref success);
         if(success) {
           // A null list means the reply had no "friends" array. The local list then stays as it
           // was, and no error is reported.
@@ -564,7 +564,7 @@ namespace IXBERO.Cloud {
 
       if(invitesRequest.Result != null) {
         bool success = false;
-        object json = Json.Decode(invitesRequest.Result.Data.ToString(), out success);
+        object json = Json.Decode(invitesRequest.Result.Data.ToString(), ref success);
         if(success) {
           // Invites come back under the "requests" key, not "invites".
           List<Friend> newFriendsList = FriendsFromJson(json, "requests");

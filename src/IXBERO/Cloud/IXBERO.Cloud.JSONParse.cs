@@ -36,7 +36,7 @@ namespace IXBERO.Cloud
         /// <param name="key">The key to use to look up the parameter value</param>
         /// <param name="defaultValue">The value to use if no value can be found matching the given key</param>
         /// <returns>The value corresponding with key as a string, or the default value if key can not be found</returns>
-        public static string StringField(JSONObject json, string key, string defaultValue)
+        public static string StringField(JSONObject json, string key, string defaultValue = "")
         {
             JSONValue value = json.GetValue(key);
             // Only a String value is returned; a number or a JSON null under the key yields the
@@ -95,7 +95,7 @@ namespace IXBERO.Cloud
         /// <param name="key">The key to use to look up the parameter value</param>
         /// <param name="defaultValue">The value to use if no value can be found matching the given key</param>
         /// <returns>The value corresponding with key as a bool, or the default value if key can not be found</returns>
-        public static bool BoolField(JSONObject json, string key, bool defaultValue)
+        public static bool BoolField(JSONObject json, string key, bool defaultValue = false)
         {
             JSONValue value = json.GetValue(key);
             // Only a true JSON boolean counts; "true" as text or 1 gives the default.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using IXBERO.Storage;
-using IXBERO.Util;
 using UnityEngine;
 
 namespace IXBERO.Cloud 

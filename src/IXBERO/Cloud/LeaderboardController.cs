@@ -239,9 +239,8 @@ namespace IXBERO.Cloud {
 		}
 
 		public Leaderboard GetCountryLocal () {
-	        // Gated on a live access token, while the global view checks the player's login state
-	        // instead.
-	        if (HasAccessToken && !InCountryTop) {
+	        // Gated on the player's login, as the global view: both read only the cache.
+	        if (_playernames.IsPlayerLoggedIn && !InCountryTop) {
                 return CollectAndCreateBoard (_pageSize * 3, CountryBoardsCache, CountyLocalPages ());
 	        }
             return new Leaderboard ();
@@ -525,16 +524,16 @@ namespace IXBERO.Cloud {
         }
 
         /// <summary>
-        /// Merges the cached pages in the set, skipping those not cached, and cuts the result to
-        /// size entries. The board's first rank is the lowest FirstRank among the cached pages. If
-        /// none are cached, it stays int.MaxValue and the entry list is empty.
+        /// Merges the cached pages in the set, skipping those not cached or empty, and cuts the
+        /// result to size entries. The board's first rank is the lowest FirstRank among those pages.
+        /// If there are none, it stays int.MaxValue and the entry list is empty.
         /// </summary>
         private Leaderboard CollectAndCreateBoard (int size, Leaderboards fromCache, HashSet<int> pages) {
             var allEntries = new List<LeaderboardEntry> ();
             int top = int.MaxValue;
 
             foreach (var page in pages) {
-                if (fromCache.ContainsKey (page.ToString ())) {
+                if (fromCache.ContainsKey (page.ToString ()) && fromCache[page.ToString ()].Count > 0) {
                     top = Math.Min (top, fromCache[page.ToString ()].FirstRank);
 		            foreach (var entry in fromCache[page.ToString ()].Records) {
                         allEntries.Add (entry);

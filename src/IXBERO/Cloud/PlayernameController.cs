@@ -45,7 +45,7 @@ namespace IXBERO.Cloud
         /// </summary>
         private CloudRequest<ApiError> _creatingPlayerLock;
         /// <summary>
-        /// Concurrent RegisterInstall callers share this request until CoRegisterInstall clears it.
+        /// Concurrent RegisterInstall callers share this request while it runs.
         /// </summary>
         private CloudRequest<PlayernameErrors?> _registeringLock;
 
@@ -244,7 +244,7 @@ namespace IXBERO.Cloud
         /// </summary>
         public CloudRequest<PlayernameErrors?> RegisterInstall()
         {
-            if (_registeringLock == null)
+            if (_registeringLock == null || !_registeringLock.keepWaiting)
             {
                 _registeringLock = new CloudRequest<PlayernameErrors?>(CoRegisterInstall());
             }
@@ -577,8 +577,8 @@ namespace IXBERO.Cloud
             }
             else
             {
-                // Failures are only logged here, as a warning without internet and as an error
-                // otherwise.
+                // Failures are logged, as a warning without internet and as an error otherwise,
+                // and yielded as NoInternet or GeneralError.
                 if (!request.Error.NoInternet)
                 {
                     Debug.LogError("PlayernameController.CoRegisterInstall failed with: " + request.Error.Error);
@@ -589,6 +589,7 @@ namespace IXBERO.Cloud
                 }
                 // Releasing the lock lets the next RegisterInstall start a new request.
                 _registeringLock = null;
+                yield return new YieldError<PlayernameErrors?>(request.Error.NoInternet ? PlayernameErrors.NoInternet : PlayernameErrors.GeneralError);
             }
         }
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using IXBERO.Cloud.Boomlagoon.JSON;
 using IXBERO.Storage;
-using IXBERO.Text;
 using UnityEngine;
 
 

@@ -1,0 +1,12 @@
+namespace IXBERO.Cloud.Boomlagoon.JSON
+{
+    public enum JSONValueType
+    {
+        String,
+        Number,
+        Object,
+        Array,
+        Boolean,
+        Null
+    }
+}

@@ -1,0 +1,9 @@
+namespace IXBERO.Cloud
+{
+    public enum FriendErrors
+    {
+        GeneralError,
+        NoInternet,
+        LostRefreshToken
+    }
+}

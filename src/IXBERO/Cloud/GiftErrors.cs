@@ -1,0 +1,12 @@
+namespace IXBERO.Cloud
+{
+    public enum GiftErrors
+    {
+        GeneralError,
+        NoInternet,
+        PlayernamesNotLoggedIn,
+        ConcurrencyError,
+        MaxReached,
+        AlreadyClaimed
+    }
+}

@@ -1,0 +1,8 @@
+namespace IXBERO.Cloud
+{
+    public interface IAccessToken
+    {
+        string Token { get; }
+        bool HasExpired { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace IXBERO.Cloud
+{
+    public interface IFriend
+    {
+        string AccountUuid { get; }
+        string FriendName { get; }
+    }
+}

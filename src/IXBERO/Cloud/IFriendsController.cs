@@ -1,0 +1,7 @@
+namespace IXBERO.Cloud
+{
+    public interface IFriendsController
+    {
+        CloudRequest<FriendErrors?> RefreshLists();
+    }
+}

@@ -1,0 +1,6 @@
+namespace IXBERO.Cloud
+{
+    public interface IGameInfo
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace IXBERO.Cloud
+{
+    public interface IGift
+    {
+        string GiftId { get; }
+
+        IDictionary<string, object> ToStorage();
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXBERO.Cloud
+{
+    public interface ISSPStorageController
+    {
+        SSPStorage Get(string storageKey);
+    }
+}

@@ -1,0 +1,9 @@
+namespace IXBERO.Cloud
+{
+    public enum InboxErrors
+    {
+        GeneralError,
+        NoInternet,
+        PlayernamesNotLoggedIn
+    }
+}

@@ -1,0 +1,8 @@
+namespace IXBERO.Cloud
+{
+    public enum LeaderboardErrors
+    {
+        GeneralError,
+        NoInternet
+    }
+}

@@ -1,0 +1,10 @@
+namespace IXBERO.Cloud
+{
+    public enum MessageErrors
+    {
+        GeneralError,
+        NoInternet,
+        PlayernamesNotLoggedIn,
+        ConcurrencyError
+    }
+}
