@@ -237,6 +237,41 @@ public class CIGGameStart : MonoBehaviour
         reward.Currency2Toggle = AddToggleImages(AddWidget<UIWidget>(reward, "Currency2"));
         reward.Reward2 = AddWidget<UILabel>(reward, "Reward2");
 
+        CraneQueuePopupView cranes = AddPopup<CraneQueuePopupState, CraneQueuePopupView>(manager, "CraneQueuePopup");
+        cranes.ListLabel = AddWidget<UILabel>(cranes, "ListLabel");
+        BulldozerQueuePopupView bulldozers = AddPopup<BulldozerQueuePopupState, BulldozerQueuePopupView>(manager, "BulldozerQueuePopup");
+        bulldozers.ListLabel = AddWidget<UILabel>(bulldozers, "ListLabel");
+        SpeedupPopupView speedup = AddPopup<BuildingSpeedupPopupState, SpeedupPopupView>(manager, "BuildingSpeedupPopup");
+        speedup.CostLabel = AddWidget<UILabel>(speedup, "CostLabel");
+        AddPopup<RoadSelectionPopupState, RoadSelectionPopupView>(manager, "RoadSelectionPopup");
+
+        SSPCreatePopupView create = AddPopup<SSPCreatePopupState, SSPCreatePopupView>(manager, "SSPCreatePopup");
+        create.GetComponent<SSPCreatePopupState>().Playernames = Playernames;
+        create.PlayerNameInputbox = AddWidget<UIInput>(create, "PlayerNameInput");
+        create.PlayerNameInputbox.onChange.Add(new EventDelegate(create, "OnInputChanged"));
+        create.PasswordInputbox = AddWidget<UIInput>(create, "PasswordInput");
+        create.PasswordInputbox.onChange.Add(new EventDelegate(create, "OnInputChanged"));
+        create.CreateButton = AddWidget<UIButton>(create, "CreateButton");
+        create.TOSTick = AddWidget<UISprite>(create, "TOSTick").gameObject;
+        create.TOSTick.SetActive(false);
+        create.panelBackground = AddWidget<UISprite>(create, "Background");
+        AddWidget<UILabel>(create.panelBackground, "ErrorLabel");
+
+        SocialPopupView social = AddPopup<SocialPopupState, SocialPopupView>(manager, "SocialPopup");
+        social.GetComponent<SocialPopupState>().Playernames = Playernames;
+        social.GetComponent<SocialPopupState>().Friends = Friends;
+        social.RedeemInputbox = AddWidget<UIInput>(social, "RedeemInput");
+        social.FriendcodeLabel = AddWidget<UILabel>(social, "FriendcodeLabel");
+        social.RedeemButton = AddWidget<UIButton>(social, "RedeemButton");
+        social.facebookButton = AddWidget<UIButton>(social, "FacebookButton").gameObject;
+        social.twitterButton = AddWidget<UIButton>(social, "TwitterButton").gameObject;
+        social.panelBackground = AddWidget<UISprite>(social, "Background");
+
+        QuanoTroMenuPopupView menu = AddPopup<QuanoTroMenuPopupState, QuanoTroMenuPopupView>(manager, "QuanoTroMenuPopup");
+        menu.GetComponent<QuanoTroMenuPopupState>().Playernames = Playernames;
+        menu.GetComponent<QuanoTroMenuPopupState>().Gifts = Gifts;
+        SetField(menu, "friendcodeLabel", AddWidget<UILabel>(menu, "FriendcodeLabel"));
+
         DailyRewardsManager dailyRewards = new GameObject("DailyRewards").AddComponent<DailyRewardsManager>();
         dailyRewards.streak.Rewards = new[] { new Currencies("Cash", 100), new Currencies("Cash", 200), new Currencies("Cash", 300), new Currencies("Cash", 500), new Currencies("Gold", 5) };
         DailyRewardPopupView daily = AddPopup<DailyRewardPopupState, DailyRewardPopupView>(manager, "DailyRewardPopup");

@@ -100,6 +100,17 @@ namespace LanvoRix
             OnDemolishCancelled();
         }
 
+        /// <summary>
+        /// The speed-up: a running construction is done now and completes on the next Update.
+        /// </summary>
+        public virtual void FinishNow()
+        {
+            if (state == BuildingState.Constructing)
+            {
+                _constructionFinishTime = Timing.time;
+            }
+        }
+
         public Bounds RendererBounds()
         {
             Bounds bounds = new Bounds(transform.position, Vector3.zero);

@@ -59,6 +59,15 @@ namespace LanvoRix
             return true;
         }
 
+        public override void FinishNow()
+        {
+            base.FinishNow();
+            if (_upgrading)
+            {
+                _upgradeFinishTime = Timing.time;
+            }
+        }
+
         protected override void Update()
         {
             base.Update();

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using CIG;
 using CIGEnums;
+using IXBERO.Core;
 using IXBERO.Scheduling;
 using LanvoRix;
 using UnityEngine;
@@ -211,6 +212,106 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Assert.Equal("day_today", ((DailyRewardPopupView)Get<DailyRewardPopupState>().View).DayMarks[0].spriteName);
             Assert.Empty(Errors);
+        }
+
+        /// <summary>The island loads on the first frame; the daily reward that opens then is closed.</summary>
+        private static void BeginIsland()
+        {
+            Start();
+            EngineLoop.RunFrames(2);
+            Get<DailyRewardPopupState>().ClosePopup();
+        }
+
+        private static Building Build(string prefab, int u, int v)
+        {
+            GameObject original = SingletonMonobehaviour<GameObjectManager>.Instance.GetPrefabWithName(prefab);
+            Assert.True(IsometricIsland.Current.builder.BuildAt(original, new GridIndex(u, v), false, true));
+            return IsometricIsland.Current.grid[u, v].Tile.GetComponent<Building>();
+        }
+
+        private static string[] Names(UILabel list)
+        {
+            return list.text.Split('\n').Select(line => line.Split(' ')[0]).ToArray();
+        }
+
+        [Fact]
+        public void CraneQueueListsBuildsSoonestFirstAndOpensTheCraneShop()
+        {
+            BeginIsland();
+            Build("school", 14, 10);
+            Build("house", 16, 13);
+            Build("park", 16, 16);
+            CraneQueuePopupState cranes = Open<CraneQueuePopupState>();
+            Assert.Equal(new[] { "park", "house", "school" }, Names(((CraneQueuePopupView)cranes.View).ListLabel));
+            Assert.StartsWith("park 10s", ((CraneQueuePopupView)cranes.View).ListLabel.text);
+
+            Tap(cranes, "OnCraneShopClicked");
+            Assert.True(cranes.Closed);
+            Assert.Equal(ShopType.shop_cranes, Get<ShopItemsPopupState>().ShopType);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void BulldozerQueueListsDemolitionsSoonestFirst()
+        {
+            BeginIsland();
+            IsometricGrid grid = IsometricIsland.Current.grid;
+            foreach (int u in new[] { 13, 5, 9 })
+            {
+                Assert.True(IsometricIsland.Current.destroyer.Demolish(grid[u, 4].Tile));
+            }
+            BulldozerQueuePopupState bulldozers = Open<BulldozerQueuePopupState>();
+            Assert.Equal(new[] { "park", "house", "shop" }, Names(((BulldozerQueuePopupView)bulldozers.View).ListLabel));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void SpeedupCostsGoldAndFinishesConstructionOrUpgradeOnlyWhenPaid()
+        {
+            BeginIsland();
+            CIGBuilding house = (CIGBuilding)Build("house", 14, 12);
+            BuildingSpeedupPopupState speedup = null;
+            PopupManager.Instance.RequestFirstPopup<BuildingSpeedupPopupState>(s => (speedup = (BuildingSpeedupPopupState)s).SetBuilding(house));
+            UILabel cost = ((SpeedupPopupView)speedup.View).CostLabel;
+            Assert.Equal("1", cost.text);
+            Tap(speedup, "OnConfirmClicked");
+            Assert.Equal("Not enough gold", cost.text);
+            Assert.False(speedup.Closed);
+
+            CIGGameState.Instance.EarnCurrencies(new Currencies("Gold", 5));
+            Tap(speedup, "OnConfirmClicked");
+            Assert.True(speedup.Closed);
+            EngineLoop.RunFrame();
+            Assert.Equal(BuildingState.Normal, house.state);
+            Assert.Equal(4m, Balance("Gold"));
+
+            Assert.True(house.StartUpgrade());
+            PopupManager.Instance.RequestFirstPopup<BuildingSpeedupPopupState>(s => ((BuildingSpeedupPopupState)s).SetBuilding(house));
+            Assert.Equal("2", cost.text);
+            Tap(speedup, "OnCancelClicked");
+            Assert.True(speedup.Closed && house.IsUpgrading);
+            Tap(speedup, "OnConfirmClicked");
+            Assert.Equal(4m, Balance("Gold"));
+
+            PopupManager.Instance.RequestFirstPopup<BuildingSpeedupPopupState>(s => ((BuildingSpeedupPopupState)s).SetBuilding(house));
+            Tap(speedup, "OnConfirmClicked");
+            EngineLoop.RunFrame();
+            Assert.Equal(1, house.CurrentLevel);
+            Assert.Equal(2m, Balance("Gold"));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void EachRoadButtonChoosesItsRoadType()
+        {
+            Start();
+            foreach (var pick in new[] { ("OnWalkwayClicked", RoadType.Walkway), ("OnRiverClicked", RoadType.Canal), ("OnRoadClicked", RoadType.Road) })
+            {
+                RoadSelectionPopupState roads = Open<RoadSelectionPopupState>();
+                Tap(roads, pick.Item1);
+                Assert.Equal(pick.Item2, roads.SelectedRoadType);
+                Assert.True(roads.Closed);
+            }
         }
 
         [Fact]
