@@ -1,5 +1,7 @@
+using AdNetwork;
 using IXBERO.Scheduling;
 using IXBERO.Storage;
+using LanvoRix.Ads;
 using UnityEngine;
 
 /// <summary>
@@ -14,6 +16,28 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("TimingScaleRestore").AddComponent<TimingScaleRestore>();
         new GameObject("Timing").AddComponent<Timing>();
         new GameObject("Scheduler").AddComponent<Scheduler>();
+        CreateAds();
+    }
+
+    /// <summary>
+    /// The ad network's provider is given to each ad manager whose kind of ad has not crashed the
+    /// game before.
+    /// </summary>
+    private void CreateAds()
+    {
+        new GameObject("CrashWatcher").AddComponent<CrashWatcher>();
+        new GameObject("SessionRestarter").AddComponent<CIGSessionRestarter>();
+        AdNetworkProvider provider = new AdNetworkProvider(new AdClient());
+        CrashWatchingVideoManager videos = new GameObject("VideoManager").AddComponent<CrashWatchingVideoManager>();
+        if (CrashWatchingVideoManager.IsEnabled(typeof(AdNetworkProvider)))
+        {
+            videos.AddProvider(provider);
+        }
+        CrashWatchingOfferwallManager offerwall = new GameObject("OfferwallManager").AddComponent<CrashWatchingOfferwallManager>();
+        if (CrashWatchingOfferwallManager.IsEnabled(typeof(AdNetworkProvider)))
+        {
+            offerwall.AddProvider(provider);
+        }
     }
 
     private void OnApplicationPause(bool paused)

@@ -9,14 +9,13 @@ public class CrashWatchingOfferwallManager : DefaultOfferwallManager<CrashWatchi
   {
     base.OnOfferwallWillAppear(provider);
 
-    // Uses the "(Video)" suffix, the same one as CrashWatchingVideoManager, so IsEnabled gives the
-    // same answer for the same provider type in both.
+    // Uses its own "(Offerwall)" suffix, so an offerwall crash leaves the provider's videos on.
     CrashWatcher.Instance.ActivityWillStart(GetProviderName(provider.GetType()));
   }
 
   public static string GetProviderName(Type type)
   {
-    return type.Name + "(Video)";
+    return type.Name + "(Offerwall)";
   }
 
   public static bool IsEnabled(Type type)

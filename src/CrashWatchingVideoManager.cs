@@ -33,8 +33,6 @@ public class CrashWatchingVideoManager : DefaultVideoManager<CrashWatchingVideoM
 
   public static string GetProviderName(Type type)
   {
-    // Same "(Video)" suffix as the offerwall names, so the enable switch is shared per provider
-    // type.
     return type.Name + "(Video)";
   }
 

@@ -33,10 +33,10 @@ namespace CrossSelling{
 		public int DaysBetweenListPopup { get; set; }
 
 		/// <summary>
-		/// Counts whole weeks since 0001-01-01 UTC: ticks are 100 ns, so ticks*1e-7 is seconds and
-		/// 604800 is seconds per week. "Days" values below are compared in these week units.
+		/// Counts whole days since 0001-01-01 UTC: ticks are 100 ns, so ticks*1e-7 is seconds and
+		/// 86400 is seconds per day.
 		/// </summary>
-		int Today {get{return Mathf.FloorToInt((float)(DateTime.UtcNow.Ticks*1e-7/604800d));}}
+		int Today {get{return Mathf.FloorToInt((float)(DateTime.UtcNow.Ticks*1e-7/86400d));}}
 		/// <summary>
 		/// On first read, stores the current Today so later reads return the same value.
 		/// </summary>
@@ -134,12 +134,8 @@ namespace CrossSelling{
 			return Today-LastListPopupDay>=DaysBetweenListPopup;
 		}
 
-		/// <summary>
-		/// Measures from LastListPopupDay, not LastPromoPopupDay, so showing the list also delays
-		/// the promo.
-		/// </summary>
 		bool EnoughTimeSinceLastPromoPopup(){
-			return Today-LastListPopupDay>=DaysBetweenPromoPopup;
+			return Today-LastPromoPopupDay>=DaysBetweenPromoPopup;
 		}
 
 		bool promoShown = false;

@@ -18,6 +18,11 @@ namespace UnityEngine
         private static readonly List<Component> live = new List<Component>();
         private static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
 
+        internal static IEnumerable<GameObject> Roots()
+        {
+            return live.OfType<Transform>().Where(t => !t.destroyed && t.parent == null).Select(t => t.gameObject).ToList();
+        }
+
         internal static IEnumerable<Component> LiveComponents() { return live.Where(c => !c.destroyed).ToList(); }
 
         internal static void Register(Component c)
@@ -30,6 +35,7 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, Update, coroutines, invokes, LateUpdate, then deferred destroys.</summary>
         public static void RunFrame()
         {
+            SceneManagement.SceneManager.TakeScene();
             Time.frameCount++;
             Time.time += Time.deltaTime * Time.timeScale;
             Time.unscaledTime += Time.deltaTime;
@@ -66,6 +72,7 @@ namespace UnityEngine
                     DestroyNow(d.Key);
                 }
             }
+            SceneManagement.SceneManager.LoadPending();
         }
 
         public static void RunFrames(int count)
@@ -92,6 +99,7 @@ namespace UnityEngine
             }
             live.Clear();
             destroys.Clear();
+            SceneManagement.SceneManager.Forget();
             Time.time = 0f;
             Time.unscaledTime = 0f;
             Time.timeScale = 1f;
@@ -154,6 +162,9 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, MethodInfo> cache = new Dictionary<string, MethodInfo>();
 
+        /// <summary>How many engine calls into behaviours are running; 0 while the host's own code runs.</summary>
+        internal static int depth;
+
         internal static MethodInfo Find(Type type, string name, int args)
         {
             string key = type.FullName + ":" + name + ":" + args;
@@ -178,6 +189,7 @@ namespace UnityEngine
                 args = null;
             }
             if (m == null) return false;
+            depth++;
             try
             {
                 object result = m.Invoke(target, args);
@@ -186,6 +198,10 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException);
+            }
+            finally
+            {
+                depth--;
             }
             return true;
         }

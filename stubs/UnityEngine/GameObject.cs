@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
+        internal bool keptOnLoad;
+        internal bool hostMade;
         private string goName;
 
         public string tag = "Untagged";
@@ -18,6 +20,7 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, true)
         {
+            this.hostMade = Messages.depth == 0;
             EngineLoop.Register(this.transform);
         }
 

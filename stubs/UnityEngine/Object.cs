@@ -52,7 +52,11 @@ namespace UnityEngine
 
         internal virtual void MarkDestroyPending() { this.destroyPending = true; }
 
-        public static void DontDestroyOnLoad(Object target) { }
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target is Component c ? c.gameObject : target as GameObject;
+            if (go != null && go.transform.parent == null) go.keptOnLoad = true;
+        }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent); }
