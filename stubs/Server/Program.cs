@@ -44,6 +44,7 @@ Usernames.Map(app);
 Friends.Map(app);
 Messages.Map(app);
 Leaderboards.Map(app);
+Promo.Map(app);
 app.MapFallback(() => Api.Error(404, 404, "no such call"));
 
 app.Start();

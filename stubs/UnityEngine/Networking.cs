@@ -22,7 +22,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         public string text { get; internal set; }
-        public byte[] data { get { return this.text == null ? null : Encoding.UTF8.GetBytes(this.text); } }
+        public byte[] data { get; internal set; }
     }
 
     public class DownloadHandlerBuffer : DownloadHandler
@@ -145,8 +145,12 @@ namespace UnityEngine.Networking
                     if (header.Key != "Content-Type") request.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
                 HttpResponseMessage response = await client.SendAsync(request);
-                string text = await response.Content.ReadAsStringAsync();
-                if (this.downloadHandler != null) this.downloadHandler.text = text;
+                byte[] body = await response.Content.ReadAsByteArrayAsync();
+                if (this.downloadHandler != null)
+                {
+                    this.downloadHandler.data = body;
+                    this.downloadHandler.text = Encoding.UTF8.GetString(body);
+                }
                 this.responseCode = (long)response.StatusCode;
                 if (!response.IsSuccessStatusCode) this.error = "HTTP/1.1 " + this.responseCode + " " + response.ReasonPhrase;
             }
@@ -159,5 +163,34 @@ namespace UnityEngine.Networking
         }
 
         public void Dispose() { }
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandlerTexture : DownloadHandler
+    {
+        /// <summary>A PNG answer gives a texture of its size (read from its header); anything else gives none.</summary>
+        public Texture2D texture
+        {
+            get
+            {
+                byte[] png = this.data;
+                if (png == null || png.Length < 24 || png[0] != 0x89 || png[1] != (byte)'P' || png[2] != (byte)'N' || png[3] != (byte)'G') return null;
+                return new Texture2D(BigEndian(png, 16), BigEndian(png, 20));
+            }
+        }
+
+        private static int BigEndian(byte[] b, int at) { return (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3]; }
+
+        public static Texture2D GetContent(UnityWebRequest www) { return ((DownloadHandlerTexture)www.downloadHandler).texture; }
+    }
+
+    public static class UnityWebRequestTexture
+    {
+        public static UnityWebRequest GetTexture(string uri)
+        {
+            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(), null);
+        }
     }
 }

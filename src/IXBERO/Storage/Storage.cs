@@ -85,6 +85,32 @@ namespace IXBERO.Storage
             File.Move(temp, FilePath, true);
         }
 
+        /// <summary>
+        /// The tree as its file holds it, for a copy kept elsewhere (the cloud save).
+        /// </summary>
+        public byte[] ToBytes()
+        {
+            return System.Text.Encoding.UTF8.GetBytes(Encode(_root).ToJsonString());
+        }
+
+        /// <summary>
+        /// A tree from the bytes ToBytes gave; throws when they hold none.
+        /// </summary>
+        public static Dictionary<string, object> FromBytes(byte[] data)
+        {
+            return (Dictionary<string, object>)Decode(JsonNode.Parse(System.Text.Encoding.UTF8.GetString(data)));
+        }
+
+        /// <summary>
+        /// Puts another tree in place of this one and writes it, without OnSync: the values the
+        /// live components hold are dropped, so the scene has to be loaded again.
+        /// </summary>
+        public void Replace(Dictionary<string, object> root)
+        {
+            _root = root;
+            File.WriteAllBytes(FilePath, ToBytes());
+        }
+
         private static Dictionary<string, object> Load(string path)
         {
             if (!File.Exists(path))
