@@ -1,7 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using AdNetwork;
+using CIGEnums;
+using Engine.DependencyTree;
 using IXBERO.Scheduling;
 using IXBERO.Storage;
+using LanvoRix;
 using LanvoRix.Ads;
+using LanvoRix.Tracking;
 using UnityEngine;
 
 /// <summary>
@@ -16,7 +25,220 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("TimingScaleRestore").AddComponent<TimingScaleRestore>();
         new GameObject("Timing").AddComponent<Timing>();
         new GameObject("Scheduler").AddComponent<Scheduler>();
+        CreateGameState();
+        CreateIsland();
+        CreatePopups();
         CreateAds();
+    }
+
+    /// <summary>
+    /// The state objects wake before the goals tree, whose dependencies read them when it starts.
+    /// </summary>
+    private static void CreateGameState()
+    {
+        new GameObject("GameState").AddComponent<CIGGameState>();
+        new GameObject("GameStats").AddComponent<CIGGameStats>();
+
+        GameObject tree = new GameObject("DependencyTree");
+        tree.SetActive(false);
+        tree.AddComponent<DependencyTree>().treeXML = Resources.Load<TextAsset>("DependencyTree");
+        tree.SetActive(true);
+
+        GameObject audio = new GameObject("AudioManager");
+        AudioSource source = audio.AddComponent<AudioSource>();
+        source.clip = new AudioClip { name = "Music" };
+        source.loop = true;
+        CIGAudioManager audioManager = audio.AddComponent<CIGAudioManager>();
+        audioManager.audioClips = Array.ConvertAll(Enum.GetNames(typeof(AudioClipType)), clipName => new AudioClip { name = clipName });
+        audioManager.EnableMusic(PlayerPrefs.GetInt(CIGAudioManager.MusicSettingKey, 1) == 1);
+        audioManager.EnableSFX(PlayerPrefs.GetInt(CIGAudioManager.SoundEffectsSettingKey, 1) == 1);
+
+        Trackers.Instance.AddKind(GoogleTrackingView.Kind);
+    }
+
+    /// <summary>
+    /// The island as the scene holds it: built inactive with the fields the inspector sets, then
+    /// woken. Prefabs stay under an inactive holder, as assets never wake.
+    /// </summary>
+    private static void CreateIsland()
+    {
+        GameObject prefabHolder = new GameObject("Prefabs");
+        prefabHolder.SetActive(false);
+        GameObject islandObject = new GameObject("Island");
+        islandObject.SetActive(false);
+
+        IsometricIsland island = islandObject.AddComponent<IsometricIsland>();
+        island.builder = islandObject.AddComponent<Builder>();
+        island.destroyer = islandObject.AddComponent<Destroyer>();
+        island.startingIsland = Resources.Load<TextAsset>("Island/StartingIsland");
+        islandObject.AddComponent<GameObjectManager>().prefabs = CreatePrefabs(prefabHolder);
+        islandObject.AddComponent<CIGBuilderManager>();
+
+        IsometricGrid grid = NewChild("Grid", islandObject).AddComponent<IsometricGrid>();
+        grid.sizeU = 20;
+        grid.sizeV = 20;
+        grid.elementSize = new Vector2(1f, 0.5f);
+        grid.elementTypes = Resources.Load<TextAsset>("Island/GroundMap");
+        grid.island = island;
+        grid.serializing = grid.gameObject.AddComponent<Serializing>();
+        grid.serializing.StorageKey = "Grid";
+        grid.overlay = NewChild("GridOverlay", grid.gameObject).AddComponent<GridOverlay>();
+        island.grid = island.builder.grid = island.destroyer.grid = grid;
+
+        Bounds bounds = new Bounds(grid.GetPositionForGridPoint(new GridPoint(0, 0)), Vector3.zero);
+        bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(grid.sizeU, 0)));
+        bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(0, grid.sizeV)));
+        bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(grid.sizeU, grid.sizeV)));
+        island.islandWorldBounds = bounds;
+        island.islandCamera = NewChild("IslandCamera", islandObject).AddComponent<Camera>();
+        island.islandCamera.transform.position = new Vector3(bounds.center.x, bounds.center.y, -10f);
+
+        GameObject sea = NewSprite("Sea", islandObject);
+        sea.transform.position = new Vector3(bounds.min.x, bounds.max.y, 1f);
+        sea.AddComponent<MaskedTiler>().mask = Resources.Load<TextAsset>("Island/SeaMask");
+
+        Parallax parallax = NewSprite("Background", islandObject).AddComponent<Parallax>();
+        parallax.island = island;
+        parallax.speed = new Vector2(0.5f, 0.5f);
+
+        LinearParticles clouds = NewChild("Clouds", islandObject).AddComponent<LinearParticles>();
+        clouds.island = island;
+        clouds.prefabs = new[] { NewSprite("Cloud", prefabHolder) };
+        clouds.bounds = bounds;
+        clouds.initialParticleCount = 3;
+        clouds.minDelay = 20f;
+        clouds.maxDelay = 40f;
+        clouds.minSpeed = 0.2f;
+        clouds.maxSpeed = 0.5f;
+
+        Randomizer boat = NewSprite("Boat", islandObject).AddComponent<Randomizer>();
+        boat.minPosition = bounds.min;
+        boat.maxPosition = bounds.max;
+        boat.randomizeZ = false;
+        boat.minScale = Vector3.one * 0.8f;
+        boat.maxScale = Vector3.one * 1.2f;
+
+        islandObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// Makes the prefabs of Island/Prefabs under the holder: each line gives a name, the
+    /// components and the fields the inspector sets.
+    /// </summary>
+    private static GameObject[] CreatePrefabs(GameObject holder)
+    {
+        List<string[]> lines = Resources.Load<TextAsset>("Island/Prefabs").text.Split('\n').Select(line => line.Trim())
+            .Where(line => line.Length > 0 && !line.StartsWith("#")).Select(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries)).ToList();
+        Type[] types = typeof(CIGGameStart).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).ToArray();
+        Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        foreach (string[] line in lines)
+        {
+            GameObject prefab = NewSprite(line[0], holder);
+            foreach (string typeName in line[1].Split(','))
+            {
+                prefab.AddComponent(types.First(type => type.Name == typeName));
+            }
+            prefabs[line[0]] = prefab;
+        }
+
+        foreach (string[] line in lines)
+        {
+            GameObject prefab = prefabs[line[0]];
+            foreach (string setting in line.Skip(2))
+            {
+                string[] pair = setting.Split('=');
+                Component component = prefab.GetComponents<Component>().First(c => c.GetType().GetField(pair[0]) != null);
+                System.Reflection.FieldInfo field = component.GetType().GetField(pair[0]);
+                object value;
+                if (field.FieldType == typeof(GameObject))
+                {
+                    value = prefabs[pair[1]];
+                }
+                else if (field.FieldType == typeof(GameObject[]))
+                {
+                    value = pair[1].Split(',').Select(name => name.Length == 0 ? null : prefabs[name]).ToArray();
+                }
+                else
+                {
+                    value = Convert.ChangeType(pair[1], field.FieldType, CultureInfo.InvariantCulture);
+                }
+                field.SetValue(component, value);
+            }
+
+            GridTile tile = prefab.GetComponent<GridTile>();
+            if (tile != null)
+            {
+                tile.spriteRenderer = prefab.GetComponent<SpriteRenderer>();
+            }
+            Road road = prefab.GetComponent<Road>();
+            for (int i = 0; road != null && i < road.sprites.Length; i++)
+            {
+                road.sprites[i] = new Sprite { name = line[0] + i };
+            }
+        }
+        return prefabs.Values.ToArray();
+    }
+
+    private static GameObject NewChild(string name, GameObject parent)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private static GameObject NewSprite(string name, GameObject parent)
+    {
+        GameObject sprite = NewChild(name, parent);
+        sprite.AddComponent<SpriteRenderer>().sprite = new Sprite { name = name };
+        return sprite;
+    }
+
+    /// <summary>
+    /// The PopupManager with each popup as its child: view and state on the popup's object, and
+    /// the widgets the view's fields name.
+    /// </summary>
+    private void CreatePopups()
+    {
+        PopupManager manager = new GameObject("PopupManager").AddComponent<PopupManager>();
+        new GameObject("SaleManager").AddComponent<CIGSaleManager>();
+
+        ShopPopupView shop = AddPopup<ShopPopupState, ShopPopupView>(manager, "ShopPopup");
+        shop.SaleIcon = AddWidget<UISprite>(shop, "SaleIcon");
+        PopupBaseView shopItems = AddPopup<ShopItemsPopupState, PopupBaseView>(manager, "ShopItemsPopup");
+        GameObject prefabs = new GameObject("PopupPrefabs");
+        prefabs.SetActive(false);
+        SetField(AddWidget<ShopItems>(shopItems, "Items"), "shopPrefab", AddWidget<ShopItem>(prefabs.transform, "ShopItem").gameObject);
+
+        SettingsPopupView settings = AddPopup<SettingsPopupState, SettingsPopupView>(manager, "SettingsPopup");
+        settings.MusicButton = AddToggleButton(settings, "MusicButton");
+        settings.EffectsButton = AddToggleButton(settings, "EffectsButton");
+        settings.NotificationsButton = AddToggleButton(settings, "NotificationsButton");
+        settings.LanguageButton = AddWidget<UIButton>(settings, "LanguageButton");
+        AddWidget<UILabel>(settings.LanguageButton, "Label");
+        settings.NewGameButton = AddWidget<UIButton>(settings, "NewGameButton");
+        settings.VersionLabel = AddWidget<UILabel>(settings, "VersionLabel");
+        settings.LanguageIcon = AddWidget<UISprite>(settings, "LanguageIcon");
+        SetField(settings, "downloadButtonParent", AddWidget<UIButton>(settings, "DownloadButton").gameObject);
+
+        ReceiveRewardPopupView reward = AddPopup<ReceiveRewardPopupState, ReceiveRewardPopupView>(manager, "ReceiveRewardPopup");
+        reward.TitleLabel = AddWidget<UILabel>(reward, "TitleLabel");
+        reward.IconSprite = AddWidget<UISprite>(reward, "IconSprite");
+        reward.Currency1Toggle = AddToggleImages(AddWidget<UIWidget>(reward, "Currency1"));
+        reward.Reward1 = AddWidget<UILabel>(reward, "Reward1");
+        reward.Currency2Toggle = AddToggleImages(AddWidget<UIWidget>(reward, "Currency2"));
+        reward.Reward2 = AddWidget<UILabel>(reward, "Reward2");
+
+        DailyRewardsManager dailyRewards = new GameObject("DailyRewards").AddComponent<DailyRewardsManager>();
+        dailyRewards.streak.Rewards = new[] { new Currencies("Cash", 100), new Currencies("Cash", 200), new Currencies("Cash", 300), new Currencies("Cash", 500), new Currencies("Gold", 5) };
+        DailyRewardPopupView daily = AddPopup<DailyRewardPopupState, DailyRewardPopupView>(manager, "DailyRewardPopup");
+        daily.DayLabels = new UILabel[dailyRewards.streak.Rewards.Length];
+        daily.DayMarks = new UISprite[daily.DayLabels.Length];
+        for (int day = 0; day < daily.DayLabels.Length; day++)
+        {
+            daily.DayLabels[day] = AddWidget<UILabel>(daily, "DayLabel" + day);
+            daily.DayMarks[day] = AddWidget<UISprite>(daily, "DayMark" + day);
+        }
     }
 
     /// <summary>
@@ -38,6 +260,48 @@ public class CIGGameStart : MonoBehaviour
         {
             offerwall.AddProvider(provider);
         }
+    }
+
+    private static TView AddPopup<TState, TView>(PopupManager manager, string name)
+        where TState : PopupBaseState where TView : PopupBaseView
+    {
+        GameObject popup = new GameObject(name);
+        popup.SetActive(false);
+        popup.transform.SetParent(manager.transform, false);
+        popup.AddComponent<TState>();
+        TView view = popup.AddComponent<TView>();
+        view.popupPanel = popup.AddComponent<UIPanel>();
+        return view;
+    }
+
+    private static UIButton AddToggleButton(Component parent, string name)
+    {
+        UIButton button = AddWidget<UIButton>(parent, name);
+        AddToggleImages(button);
+        return button;
+    }
+
+    private static UIToggleImages AddToggleImages(Component holder)
+    {
+        UIToggleImages toggle = holder.gameObject.AddComponent<UIToggleImages>();
+        toggle.offImage = AddWidget<UISprite>(holder, "Off");
+        toggle.onImage = AddWidget<UISprite>(holder, "On");
+        return toggle;
+    }
+
+    /// <summary>
+    /// Sets a serialized private field, as the scene file does.
+    /// </summary>
+    private static void SetField(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    private static T AddWidget<T>(Component parent, string name) where T : Component
+    {
+        GameObject widget = new GameObject(name);
+        widget.transform.SetParent(parent.transform, false);
+        return widget.AddComponent<T>();
     }
 
     private void OnApplicationPause(bool paused)
