@@ -6,12 +6,14 @@ using System.Reflection;
 using AdNetwork;
 using CIGEnums;
 using Engine.DependencyTree;
+using IXBERO.Promo;
 using IXBERO.Scheduling;
 using IXBERO.Storage;
 using LanvoRix;
 using LanvoRix.Ads;
 using LanvoRix.Tracking;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Builds the game's scene in code, as the scene file would, in the order the Awakes need, and
@@ -29,6 +31,8 @@ public class CIGGameStart : MonoBehaviour
         CreateIsland();
         CreatePopups();
         CreateAds();
+        CreateCloudSave();
+        CreatePromo();
     }
 
     /// <summary>
@@ -260,6 +264,73 @@ public class CIGGameStart : MonoBehaviour
         {
             offerwall.AddProvider(provider);
         }
+    }
+
+    /// <summary>
+    /// The cloud saving flow over Google Play Games, with its conflict popup.
+    /// </summary>
+    private void CreateCloudSave()
+    {
+        CloudSaveConflictPopupView conflict = AddPopup<CloudSaveConflictPopupState, CloudSaveConflictPopupView>(PopupManager.Instance, "CloudSaveConflictPopup");
+        SetField(conflict, "localLevelLabel", AddWidget<UILabel>(conflict, "LocalLevelLabel"));
+        SetField(conflict, "cloudLevelLabel", AddWidget<UILabel>(conflict, "CloudLevelLabel"));
+        new GameObject("CloudSave").AddComponent<CIGCloudSaveManager>().CloudStorage = new GooglePlayGamesCloudStorage();
+    }
+
+    /// <summary>
+    /// The other games: the loading screens (the list as a grid, and one game), the promo popup with
+    /// the scheduler that says when it is due, and the other-games popup.
+    /// </summary>
+    private void CreatePromo()
+    {
+        const string QuanoTroGameId = "island-city";
+        QuanoTroGames moreGames = new GameObject("QuanoTroGames").AddComponent<QuanoTroGames>();
+        GameObject prefabs = new GameObject("PromoPrefabs");
+        prefabs.SetActive(false);
+
+        GameObject screen = new GameObject("LoadingScreen");
+        screen.SetActive(false);
+        LoadingScreenController loading = screen.AddComponent<LoadingScreenController>();
+        GameObject root = NewChild("Root", screen);
+        ScrollRect scrollView = AddWidget<ScrollRect>(root.transform, "ScrollView");
+        MoreGamesIcon icon = AddWidget<MoreGamesIcon>(prefabs.transform, "MoreGamesIcon");
+        SetField(icon, "icon", icon.gameObject.AddComponent<RawImage>());
+        SetField(icon, "badge", AddWidget<Image>(icon, "Badge"));
+        SetField(icon, "NotInstalledBadge", new Sprite { name = "NotInstalledBadge" });
+        SetField(icon, "InstalledBadge", new Sprite { name = "InstalledBadge" });
+        SetField(loading, "root", root);
+        SetField(loading, "grid", AddWidget<GridLayoutGroup>(scrollView, "Grid"));
+        SetField(loading, "scrollView", scrollView);
+        SetField(loading, "otherGamePrefab", icon.gameObject);
+        SetField(loading, "moreGames", moreGames);
+
+        SingleItemLoadingScreenController single = screen.AddComponent<SingleItemLoadingScreenController>();
+        GameObject singleRoot = NewChild("SingleItemRoot", screen);
+        SetField(single, "root", singleRoot);
+        SetField(single, "rootTransform", singleRoot.AddComponent<RectTransform>());
+        SetField(single, "MoreGamesText", AddWidget<Text>(singleRoot.transform, "MoreGamesText"));
+        SetField(single, "anotherGame", Instantiate(icon, singleRoot.transform));
+        SetField(single, "thisGroup", singleRoot.AddComponent<VerticalLayoutGroup>());
+        SetField(single, "moreGames", moreGames);
+        screen.SetActive(true);
+        loading.Initialise(QuanoTroGameId);
+        single.Initialise(QuanoTroGameId, Localization.Get("loading_screen.more_games"));
+        single.Show();
+
+        new GameObject("FPSLimiter").AddComponent<FPSLimiter>();
+        new GameObject("QuanoTroGamesPopupScheduler").AddComponent<QuanoTroGamesPopupScheduler>();
+        new GameObject("PromoPopupTrigger").AddComponent<CIGPromoPopupTrigger>().MoreGames = moreGames;
+        PromoPopupView promo = AddPopup<PromoPopupState, PromoPopupView>(PopupManager.Instance, "PromoPopup");
+        SetField(promo, "promoImage", AddWidget<UITexture>(promo, "PromoImage"));
+
+        OtherGamesPopupView otherGames = AddPopup<OtherGamesPopupState, OtherGamesPopupView>(PopupManager.Instance, "OtherGamesPopup");
+        otherGames.Scrollview = AddWidget<UIScrollView>(otherGames, "ScrollView");
+        otherGames.Scrollview.gameObject.AddComponent<UIPanel>();
+        OtherGamesPopupState otherGamesState = otherGames.GetComponent<OtherGamesPopupState>();
+        otherGamesState.MoreGames = moreGames;
+        otherGamesState.ItemPrefab = AddWidget<OtherGameItem>(prefabs.transform, "OtherGameItem");
+        SetField(otherGamesState.ItemPrefab, "icon", AddWidget<UITexture>(otherGamesState.ItemPrefab, "Icon"));
+        SetField(otherGamesState.ItemPrefab, "titleLabel", AddWidget<UILabel>(otherGamesState.ItemPrefab, "TitleLabel"));
     }
 
     private static TView AddPopup<TState, TView>(PopupManager manager, string name)

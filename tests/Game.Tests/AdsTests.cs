@@ -1,8 +1,9 @@
 using System;
 using System.IO;
-using System.Text;
+using System.Linq;
 using AdNetwork;
 using CIG;
+using LanvoRix;
 using LanvoRix.Ads;
 using UnityEngine;
 using Xunit;
@@ -11,11 +12,6 @@ namespace Game.Tests
 {
     public class AdsTests : GameTest
     {
-        public AdsTests()
-        {
-            Environment.SetEnvironmentVariable("PLAY_GAMES_PATH", Path.Combine(DataPath, "play-games"));
-        }
-
         [Fact]
         public void AnAdThatStopsTheGameSwitchesOffOnlyItsOwnKind()
         {
@@ -86,19 +82,78 @@ namespace Game.Tests
             Assert.Equal("[Purchase: TransactionID=T-1, Product=gold_pack]", purchase.ToString());
         }
 
-        [Fact]
-        public void ASavedGameIsLoadedBack()
+        private static T Get<T>() where T : State
         {
-            var cloud = new GooglePlayGamesCloudStorage();
-            bool? signedIn = null;
-            cloud.Authenticate(ok => signedIn = ok);
-            cloud.SaveToCloud(Encoding.UTF8.GetBytes("island"));
+            return PopupManager.Instance.GetComponentsInChildren<T>(true).Single(s => s.GetType() == typeof(T));
+        }
 
-            byte[] loaded = null;
-            new GooglePlayGamesCloudStorage().LoadFromCloud(data => loaded = data);
+        /// <summary>Plays level 7 with 500 cash and pauses (the game goes to the cloud), then starts on a second device.</summary>
+        private CloudSaveConflictPopupState PlayThenStartOnAnotherDevice()
+        {
+            Start();
+            EngineLoop.RunFrame();
+            CIGGameState.Instance.SetValue("Level", 7);
+            CIGGameState.Instance.EarnCurrencies(new Currencies("Cash", 500));
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
 
-            Assert.True(signedIn);
-            Assert.Equal("island", Encoding.UTF8.GetString(loaded));
+            EngineLoop.Reset();
+            ForgetStorage();
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(DataPath, "second-device"));
+            Start();
+            EngineLoop.RunFrame();
+            Get<DailyRewardPopupState>().ClosePopup();
+            return Get<CloudSaveConflictPopupState>();
+        }
+
+        [Fact]
+        public void AnotherDeviceChoosesTheCloudGame()
+        {
+            CloudSaveConflictPopupState conflict = PlayThenStartOnAnotherDevice();
+            Assert.False(conflict.Closed);
+            Assert.Equal(new[] { "Level 1", "Level 7" }, new[] { "LocalLevelLabel", "CloudLevelLabel" }.Select(l => conflict.transform.Find(l).GetComponent<UILabel>().text));
+
+            conflict.View.gameObject.SendMessage("OnCloudClicked");
+            EngineLoop.RunFrame();
+
+            Assert.True(conflict.Closed);
+            Assert.Equal(500m, CIGGameState.Instance.GetValue<Currencies>("Balance", null).GetValue("Cash"));
+            Assert.Equal(7, CIGGameState.Instance.GetValue<int>("Level", 0));
+            EngineLoop.RunFrame();
+            Assert.True(Get<CloudSaveConflictPopupState>().Closed);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void KeepingTheLocalGameUploadsIt()
+        {
+            CloudSaveConflictPopupState conflict = PlayThenStartOnAnotherDevice();
+
+            conflict.View.gameObject.SendMessage("OnLocalClicked");
+            Assert.True(conflict.Closed);
+            Assert.Equal(0m, CIGGameState.Instance.GetValue<Currencies>("Balance", null).GetValue("Cash"));
+
+            Restart();
+            EngineLoop.RunFrame();
+            Get<DailyRewardPopupState>().ClosePopup();
+            Assert.True(Get<CloudSaveConflictPopupState>().Closed);
+        }
+
+        [Fact]
+        public void APauseWhileTheConflictIsOpenLeavesTheCloudAlone()
+        {
+            PlayThenStartOnAnotherDevice();
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
+
+            EngineLoop.Reset();
+            ForgetStorage();
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(DataPath, "third-device"));
+            Start();
+            EngineLoop.RunFrame();
+            Get<DailyRewardPopupState>().ClosePopup();
+
+            Assert.Equal("Level 7", Get<CloudSaveConflictPopupState>().transform.Find("CloudLevelLabel").GetComponent<UILabel>().text);
         }
     }
 }

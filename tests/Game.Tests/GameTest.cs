@@ -22,6 +22,7 @@ namespace Game.Tests
         {
             DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+            Environment.SetEnvironmentVariable("PLAY_GAMES_PATH", Path.Combine(DataPath, "play-games"));
             EngineLoop.Reset();
             ForgetStorage();
             Application.logMessageReceived += OnLog;
