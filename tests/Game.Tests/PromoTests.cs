@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using IXBERO.Promo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,53 +8,13 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The server stand-in on a free loopback port, for the promotion service.</summary>
-    public class PromoServer : IDisposable
+    public class PromoTests : GameTest, IClassFixture<CloudServerFixture>
     {
-        public readonly string Url;
-        private readonly Process process;
-
-        public PromoServer()
+        public PromoTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string root = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs", "Server")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            string dll = Directory.GetFiles(Path.Combine(root, "stubs", "Server", "bin"), "Server.dll", SearchOption.AllDirectories).First();
-            var start = new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url) { RedirectStandardOutput = true, RedirectStandardError = true };
-            start.Environment["CLOUD_SERVER_STATE"] = Path.Combine(Path.GetTempPath(), "game-tests", "promo-server-" + Guid.NewGuid().ToString("N") + ".json");
-            process = Process.Start(start);
-            while (!process.StandardOutput.ReadLine().Contains("listening"))
-            {
-            }
-        }
-
-        public void Dispose()
-        {
-            process.Kill();
-            process.WaitForExit();
-        }
-    }
-
-    public class PromoTests : GameTest, IClassFixture<PromoServer>
-    {
-        public PromoTests(PromoServer server)
-        {
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
             NativeDevice.InstalledApps.Clear();
             NativeDevice.OpenedStorePages.Clear();
             NativeDevice.InstalledApps.Add("com.quanotro.harbourtown");
-        }
-
-        public override void Dispose()
-        {
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-            base.Dispose();
         }
 
         private static void RunUntil(Func<bool> done)
