@@ -45,7 +45,7 @@ public class QuanoTroMenuPopupState : PopupBaseState
 
     public void OpenMoreGamesPopup()
     {
-        Application.OpenURL("https://www.obnevex.net/games/");
+        _fsm.SwitchState<OtherGamesPopupState>();
     }
 
     public void OpenNewsletterPopup()

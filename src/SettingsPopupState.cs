@@ -72,7 +72,7 @@ public class SettingsPopupState : PopupBaseState
 
     public void OpenOtherGames()
     {
-        Application.OpenURL("https://www.obnevex.net/games/");
+        _fsm.SwitchState<OtherGamesPopupState>();
     }
 
     public void OpenDownloadPopup()

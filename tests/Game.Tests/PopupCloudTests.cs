@@ -31,7 +31,7 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>A new device: on its first frame the daily reward opens, which is closed.</summary>
+        /// <summary>A new device, past its first frame.</summary>
         private CIGGameStart Device(string device)
         {
             EngineLoop.Quit();
@@ -39,8 +39,17 @@ namespace Game.Tests
             ForgetStorage();
             CIGGameStart game = Start();
             EngineLoop.RunFrame();
-            PopupManager.Instance.GetComponentInChildren<DailyRewardPopupState>(true).ClosePopup();
+            CloseAll();
             return game;
+        }
+
+        /// <summary>Closes the popups that opened by themselves (daily reward, promotion) and those waiting.</summary>
+        private static void CloseAll()
+        {
+            while (PopupManager.Instance.PopupIsOpen())
+            {
+                PopupManager.Instance.GetComponentsInChildren<PopupBaseState>(true).First(s => !s.Closed).ClosePopup();
+            }
         }
 
         private static string NewName()
@@ -54,6 +63,7 @@ namespace Game.Tests
             var request = game.Playernames.CreatePlayerName(name, Password);
             Until(() => !request.keepWaiting);
             Assert.Null(request.Error);
+            CloseAll();
             return name;
         }
 
@@ -172,11 +182,13 @@ namespace Game.Tests
             Until(() => !reward.Closed);
             Assert.Equal("5", ((ReceiveRewardPopupView)reward.View).Reward1.text);
             Assert.Equal(5m, ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue("Cash"));
-            reward.ClosePopup();
+            CloseAll();
 
             menu = Open<QuanoTroMenuPopupState>();
-            Assert.Equal(new[] { "https://www.obnevex.net/games/", "https://www.obnevex.net/newsletter/", "https://www.obnevex.net/faq/" },
-                Urls(() => { Tap(menu, "OnMoreGamesClicked"); Tap(menu, "OnNewsletterClicked"); Tap(menu, "OnFAQClicked"); }));
+            Assert.Equal(new[] { "https://www.obnevex.net/newsletter/", "https://www.obnevex.net/faq/" },
+                Urls(() => { Tap(menu, "OnNewsletterClicked"); Tap(menu, "OnFAQClicked"); }));
+            Tap(menu, "OnMoreGamesClicked");
+            Assert.True(menu.Closed && !PopupManager.Instance.GetComponentInChildren<OtherGamesPopupState>(true).Closed);
             Assert.Empty(Errors);
         }
     }

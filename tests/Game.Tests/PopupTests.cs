@@ -144,12 +144,14 @@ namespace Game.Tests
             Assert.False(CIGAudioManager.Instance.GetComponent<AudioSource>().isPlaying);
             Assert.True(view.EffectsButton.GetComponent<UIToggleImages>().offImage.enabled);
             Assert.Equal("Niveau", Localization.Get("level"));
-            Assert.Equal(new[] { "https://www.obnevex.net/terms-of-service/", "https://www.obnevex.net/privacy-policy/", "https://www.obnevex.net/games/" },
-                UrlsOpenedBy(() => { Tap(settings, "OnTermsClicked"); Tap(settings, "OnPrivacyClicked"); Tap(settings, "OnOtherGamesClicked"); }));
+            Assert.Equal(new[] { "https://www.obnevex.net/terms-of-service/", "https://www.obnevex.net/privacy-policy/" },
+                UrlsOpenedBy(() => { Tap(settings, "OnTermsClicked"); Tap(settings, "OnPrivacyClicked"); }));
             Tap(settings, "OnDownloadClicked");
             Assert.Equal("market://details?id=" + Application.identifier, NativeDevice.OpenedStorePages.Last());
             Tap(settings, "OnLanguageClicked");
             Assert.Equal("English", view.LanguageButton.GetComponentInChildren<UILabel>().text);
+            Tap(settings, "OnOtherGamesClicked");
+            Assert.True(settings.Closed && !Get<OtherGamesPopupState>().Closed);
             Assert.Empty(Errors);
         }
 
@@ -214,12 +216,15 @@ namespace Game.Tests
             Assert.Empty(Errors);
         }
 
-        /// <summary>The island loads on the first frame; the daily reward that opens then is closed.</summary>
+        /// <summary>The island loads on the first frame; the popups that open by themselves then are closed.</summary>
         private static void BeginIsland()
         {
             Start();
             EngineLoop.RunFrames(2);
-            Get<DailyRewardPopupState>().ClosePopup();
+            while (PopupManager.Instance.PopupIsOpen())
+            {
+                PopupManager.Instance.GetComponentsInChildren<PopupBaseState>(true).First(s => !s.Closed).ClosePopup();
+            }
         }
 
         private static Building Build(string prefab, int u, int v)
