@@ -34,6 +34,7 @@ public class CIGCommercialBuilding : CIGBuilding
 		if (state == BuildingState.Normal && _profitFinishTime == 0)
 		{
 			_profitFinishTime = Timing.time + profitTime;
+			SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
 		}
 		if (!_cashIconShown && _profitFinishTime > 0 && Timing.time >= _profitFinishTime)
 		{
@@ -48,6 +49,7 @@ public class CIGCommercialBuilding : CIGBuilding
 		_cashIconShown = false;
 		GridTileIcon.Instance(this).RemoveIcon(CashIconKey);
 		_profitFinishTime = Timing.time + profitTime;
+		SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
 	}
 
 	protected override void OnSerialize(Dictionary<string, object> values)

@@ -44,6 +44,7 @@ public class CIGGameStart : MonoBehaviour
         CreateAds();
         CreateCloudSave();
         CreatePromo();
+        CreateOverlays();
     }
 
     /// <summary>
@@ -181,6 +182,11 @@ public class CIGGameStart : MonoBehaviour
                 field.SetValue(component, value);
             }
 
+            BuildingOverlayController overlay = prefab.GetComponent<BuildingOverlayController>();
+            if (overlay != null)
+            {
+                overlay.building = prefab.GetComponent<Building>();
+            }
             GridTile tile = prefab.GetComponent<GridTile>();
             if (tile != null)
             {
@@ -377,6 +383,66 @@ public class CIGGameStart : MonoBehaviour
         otherGamesState.ItemPrefab = AddWidget<OtherGameItem>(prefabs.transform, "OtherGameItem");
         SetField(otherGamesState.ItemPrefab, "icon", AddWidget<UITexture>(otherGamesState.ItemPrefab, "Icon"));
         SetField(otherGamesState.ItemPrefab, "titleLabel", AddWidget<UILabel>(otherGamesState.ItemPrefab, "TitleLabel"));
+    }
+
+    /// <summary>
+    /// The UI root that scales with the screen, and the UI in the island's world: the building
+    /// overlays and menu, the plings and the vehicles' speech balloons.
+    /// </summary>
+    private static void CreateOverlays()
+    {
+        GameObject root = new GameObject("UI Root");
+        root.AddComponent<UIRoot>();
+        NewChild("Camera", root).AddComponent<UICamera>().gameObject.AddComponent<Camera>();
+        root.AddComponent<UserInterfaceScaler>();
+
+        GameObject prefabs = new GameObject("OverlayPrefabs");
+        prefabs.SetActive(false);
+        GameObject ui3D = new GameObject("UI3D");
+        OverlayUIManager overlays = new GameObject("OverlayUIManager").AddComponent<OverlayUIManager>();
+        overlays.UI3DObject = ui3D;
+        overlays.uiElementPrefab = NewOverlay<OverlayUI>("Overlay", prefabs).gameObject;
+
+        OverlayUnemi menu = NewOverlay<OverlayUnemi>("Unemi", ui3D);
+        menu.buttons = Enumerable.Range(0, 4).Select(i => NewChild("Button" + i, menu.menuContainer)).ToArray();
+        menu.arrows = NewChild("Arrows", menu.menuContainer).AddComponent<UnemiArrows>();
+        menu.arrows.arrows = Enumerable.Range(0, 4).Select(i => NewSprite("Arrow" + i, menu.arrows.gameObject)).ToArray();
+        menu.arrows.cellSize = IsometricIsland.Current.grid.elementSize;
+        menu.SetVisible(false);
+        new GameObject("UnusEtSemiClickManager").AddComponent<UnusEtSemiClickManager>().unemi = menu;
+
+        Pling pling = NewChild("Pling", prefabs).AddComponent<Pling>();
+        pling.Sprite = AddWidget<UISprite>(pling, "Sprite");
+        pling.Value = AddWidget<UILabel>(pling, "Value");
+        foreach (UIWidget widget in new UIWidget[] { pling.Sprite, pling.Value })
+        {
+            TweenAlpha fade = widget.gameObject.AddComponent<TweenAlpha>();
+            fade.to = 0f;
+            fade.enabled = false;
+        }
+        IconManager icons = NewChild("IconManager", ui3D).AddComponent<IconManager>();
+        icons.plingPrefab = pling.gameObject;
+        icons.plingSprites = Enum.GetNames(typeof(PlingType));
+
+        new GameObject("FeedbackManager").AddComponent<CIGFeedbackManager>().balloonPrefab = NewSprite("Balloon", prefabs);
+    }
+
+    /// <summary>
+    /// An overlay with its title, the menu container at the building's foot and the progress bar
+    /// in it.
+    /// </summary>
+    private static T NewOverlay<T>(string name, GameObject parent) where T : OverlayUI
+    {
+        T overlay = NewChild(name, parent).AddComponent<T>();
+        overlay.menuContainer = NewChild("MenuContainer", overlay.gameObject);
+        overlay.background = AddWidget<UISprite>(overlay.menuContainer.transform, "Background").gameObject;
+        overlay.titleLabel = AddWidget<UILabel>(overlay, "Title");
+        overlay.subtitleLabel = AddWidget<UILabel>(overlay.titleLabel, "Subtitle");
+        overlay.progressBar = AddWidget<UIProgressBar>(overlay.menuContainer.transform, "ProgressBar");
+        overlay.progressBar.foregroundWidget = AddWidget<UISprite>(overlay.progressBar, "Foreground");
+        overlay.progressLabel = AddWidget<UILabel>(overlay.progressBar, "Label");
+        overlay.defaultProgressBarColor = Color.green;
+        return overlay;
     }
 
     private static TView AddPopup<TState, TView>(PopupManager manager, string name)

@@ -66,6 +66,26 @@ namespace LanvoRix
             _constructionFinishTime = Timing.time + constructionTime;
         }
 
+        /// <summary>
+        /// Placed on the grid by now: its overlay shows the step that runs.
+        /// </summary>
+        protected virtual void Start()
+        {
+            SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
+        }
+
+        /// <summary>
+        /// A tap on the building goes to the building menu. It is not the "OnClick" message: the
+        /// menu options the building's object carries take that one.
+        /// </summary>
+        private void OnTap()
+        {
+            if (UnusEtSemiClickManager.IsAvailable)
+            {
+                UnusEtSemiClickManager.Instance.OnBuildingClicked(gameObject);
+            }
+        }
+
         protected virtual void Update()
         {
             if (state == BuildingState.Constructing && Timing.time >= _constructionFinishTime)
@@ -76,6 +96,7 @@ namespace LanvoRix
                 {
                     ConstructionCompletedEvent(_constructionFinishTime);
                 }
+                SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -91,6 +112,7 @@ namespace LanvoRix
             if (starting)
             {
                 OnDemolishStarted();
+                SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -98,6 +120,7 @@ namespace LanvoRix
         {
             state = BuildingState.Normal;
             OnDemolishCancelled();
+            SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
         }
 
         /// <summary>

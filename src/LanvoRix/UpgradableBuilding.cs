@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CIGEnums;
 using IXBERO.Scheduling;
+using UnityEngine;
 
 namespace LanvoRix
 {
@@ -56,6 +57,7 @@ namespace LanvoRix
             {
                 UpgradeStartedEvent();
             }
+            SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
             return true;
         }
 
@@ -87,6 +89,7 @@ namespace LanvoRix
             {
                 UpgradeCompletedEvent(upgradedTime);
             }
+            SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
         }
 
         protected virtual void OnUpgradeCompleted(double upgradedTime)

@@ -54,9 +54,10 @@ namespace LanvoRix
 			}
 
 			// Seeds an impossible height so the first UpdateScale always passes the change check
-			// and applies a scale.
+			// and applies a scale; the later checks apply a changed height.
 			previousPixelHeight = -1;
 			UpdateScale();
+			InvokeRepeating( "UpdateScale", ResizeCheckInterval, ResizeCheckInterval );
 		}
 
 		/////////////////////////////////////////////////////////////////////////
