@@ -306,6 +306,11 @@ public class CIGGameStart : MonoBehaviour
         new GameObject("CrashWatcher").AddComponent<CrashWatcher>();
         new GameObject("SessionRestarter").AddComponent<CIGSessionRestarter>();
         AdNetworkProvider provider = new AdNetworkProvider(new AdClient());
+        CrashWatchingInterstitialManager interstitials = new GameObject("InterstitialManager").AddComponent<CrashWatchingInterstitialManager>();
+        if (CrashWatchingInterstitialManager.IsEnabled(typeof(AdNetworkProvider)))
+        {
+            interstitials.AddProvider(provider);
+        }
         CrashWatchingVideoManager videos = new GameObject("VideoManager").AddComponent<CrashWatchingVideoManager>();
         if (CrashWatchingVideoManager.IsEnabled(typeof(AdNetworkProvider)))
         {

@@ -30,6 +30,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnInterstitialWaitsForPopupsAndPlingsAndIsWatchedUnderItsOwnName()
+        {
+            Start();
+            EngineLoop.RunFrame();
+            Assert.False(CrashWatchingInterstitialManager.Instance.ShowInterstitial());
+            Get<DailyRewardPopupState>().ClosePopup();
+            PopupManager.Instance.PopupsMayOpen = false;
+            Assert.False(CrashWatchingInterstitialManager.Instance.ShowInterstitial());
+            PopupManager.Instance.PopupsMayOpen = true;
+            IconManager.Instance.Show(CIGEnums.PlingType.XP, "5", Vector3.zero);
+            Assert.False(CrashWatchingInterstitialManager.Instance.ShowInterstitial());
+            System.Threading.Thread.Sleep(2100);
+
+            Assert.True(CrashWatchingInterstitialManager.Instance.ShowInterstitial());
+            Assert.False(CrashWatchingInterstitialManager.Instance.ShowInterstitial());
+
+            Restart();
+            Assert.False(CrashWatchingInterstitialManager.IsEnabled(typeof(AdNetworkProvider)));
+            Assert.True(CrashWatchingVideoManager.IsEnabled(typeof(AdNetworkProvider)));
+            Assert.True(CrashWatchingOfferwallManager.IsEnabled(typeof(AdNetworkProvider)));
+        }
+
+        [Fact]
         public void AVideoHoldsTheSessionRestartUntilItCompletes()
         {
             Start();
