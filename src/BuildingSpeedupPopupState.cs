@@ -1,7 +1,7 @@
 using CIGEnums;
 
 /// <summary>
-/// Speeds up a building's construction or upgrade.
+/// Speeds up a building's construction, demolish or upgrade.
 /// </summary>
 public class BuildingSpeedupPopupState : SpeedupPopupState
 {
@@ -15,7 +15,14 @@ public class BuildingSpeedupPopupState : SpeedupPopupState
 
     protected override double TimeLeft
     {
-        get { return _building.state == BuildingState.Constructing ? _building.ConstructionTimeLeft : _building.UpgradeTimeLeft; }
+        get
+        {
+            if (_building.state == BuildingState.Demolishing)
+            {
+                return _building.DemolishTimeLeft;
+            }
+            return _building.state == BuildingState.Constructing ? _building.ConstructionTimeLeft : _building.UpgradeTimeLeft;
+        }
     }
 
     protected override void FinishNow()

@@ -124,13 +124,18 @@ namespace LanvoRix
         }
 
         /// <summary>
-        /// The speed-up: a running construction is done now and completes on the next Update.
+        /// The speed-up: a running construction or demolish is done now and completes on the next
+        /// Update.
         /// </summary>
         public virtual void FinishNow()
         {
             if (state == BuildingState.Constructing)
             {
                 _constructionFinishTime = Timing.time;
+            }
+            else if (state == BuildingState.Demolishing)
+            {
+                _demolishFinishTime = Timing.time;
             }
         }
 

@@ -271,7 +271,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SpeedupCostsGoldAndFinishesConstructionOrUpgradeOnlyWhenPaid()
+        public void SpeedupCostsGoldAndFinishesConstructionUpgradeOrDemolishOnlyWhenPaid()
         {
             BeginIsland();
             CIGBuilding house = (CIGBuilding)Build("house", 14, 12);
@@ -303,6 +303,13 @@ namespace Game.Tests
             EngineLoop.RunFrame();
             Assert.Equal(1, house.CurrentLevel);
             Assert.Equal(2m, Balance("Gold"));
+
+            Assert.True(IsometricIsland.Current.destroyer.Demolish(house.tile));
+            PopupManager.Instance.RequestFirstPopup<BuildingSpeedupPopupState>(s => ((BuildingSpeedupPopupState)s).SetBuilding(house));
+            Tap(speedup, "OnConfirmClicked");
+            EngineLoop.RunFrames(2);
+            Assert.True(house == null);
+            Assert.Equal(1m, Balance("Gold"));
             Assert.Empty(Errors);
         }
 
