@@ -38,11 +38,9 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
 
@@ -61,13 +59,6 @@ namespace UnityEngine
         IPhonePlayer = 8,
         Android = 11,
         LinuxEditor = 16
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
     }
 
     public enum SystemLanguage
@@ -110,7 +101,6 @@ namespace UnityEngine
         public static bool HasKey(string key) { return Load().ContainsKey(key); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
 
         public static string GetString(string key, string defaultValue = "")
         {
@@ -134,7 +124,6 @@ namespace UnityEngine
             File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
         }
 
-        public static void DeleteAll() { File.Delete(FilePath); }
         public static void Save() { }
     }
 
@@ -186,8 +175,6 @@ namespace UnityEngine
         public static int height { get; set; } = 720;
         public static float dpi { get; set; } = 320f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static Rect safeArea { get; set; } = new Rect(0f, 0f, 1280f, 720f);
-        public static int sleepTimeout { get; set; }
     }
 
     public enum ScreenOrientation
@@ -197,11 +184,6 @@ namespace UnityEngine
         LandscapeLeft = 3,
         LandscapeRight = 4,
         AutoRotation = 5
-    }
-
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
     }
 
     public enum DeviceType

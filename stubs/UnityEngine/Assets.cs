@@ -8,35 +8,13 @@ namespace UnityEngine
     public sealed class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
         public RequireComponent(Type type) { }
         public RequireComponent(Type type, Type type2) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute
-    {
-        public string fileName { get; set; }
-        public string menuName { get; set; }
     }
 
     public class ScriptableObject : Object
@@ -98,18 +76,10 @@ namespace UnityEngine
         }
     }
 
-    public class Material : Object
-    {
-        public Color color = Color.white;
-    }
-
     public class Renderer : Component
     {
         public bool enabled = true;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public Material material = new Material();
-        public Material sharedMaterial;
 
         public bool isVisible { get { return this.enabled && this.gameObject.activeInHierarchy; } }
 
@@ -121,7 +91,6 @@ namespace UnityEngine
         public Sprite sprite;
         public Color color = Color.white;
         public bool flipX;
-        public bool flipY;
 
         public override Bounds bounds
         {
@@ -136,26 +105,10 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
         public float aspect = 16f / 9f;
         public int pixelWidth = Screen.width;
         public int pixelHeight = Screen.height;
 
-        public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
-
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            float unitsPerPixel = 2f * this.orthographicSize / this.pixelHeight;
-            Vector3 c = this.transform.position;
-            return new Vector3(c.x + (p.x - this.pixelWidth / 2f) * unitsPerPixel, c.y + (p.y - this.pixelHeight / 2f) * unitsPerPixel, p.z);
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            float pixelsPerUnit = this.pixelHeight / (2f * this.orthographicSize);
-            Vector3 c = this.transform.position;
-            return new Vector3((p.x - c.x) * pixelsPerUnit + this.pixelWidth / 2f, (p.y - c.y) * pixelsPerUnit + this.pixelHeight / 2f, p.z);
-        }
     }
 
     public class Collider2D : Behaviour
@@ -165,8 +118,6 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
-        public Vector2 offset = Vector2.zero;
     }
 
     public class AudioClip : Object
@@ -178,7 +129,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f;
         public bool mute;
 
         public bool isPlaying { get; private set; }

@@ -83,8 +83,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<EngineLoop.PendingInvoke> invokes = new List<EngineLoop.PendingInvoke>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine(routine, this);
@@ -128,6 +126,5 @@ namespace UnityEngine
         public bool IsInvoking(string methodName) { return this.invokes.Any(i => i.Method == methodName); }
         public bool IsInvoking() { return this.invokes.Count > 0; }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -81,7 +81,6 @@ namespace UnityEngine
         }
 
         public static void Pause(bool paused) { Each(Active(), "OnApplicationPause", paused); }
-        public static void Focus(bool focused) { Each(Active(), "OnApplicationFocus", focused); }
 
         /// <summary>Sends OnApplicationQuit, then destroys every object, as the end of the player does.</summary>
         public static void Quit()

@@ -96,12 +96,6 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) { this.headers[name] = value; }
 
-        public string GetRequestHeader(string name)
-        {
-            string value;
-            return this.headers.TryGetValue(name, out value) ? value : null;
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             this.operation = new UnityWebRequestAsyncOperation();

@@ -12,7 +12,6 @@ namespace UnityEngine
         public Vector3 localPosition = Vector3.zero;
         public Vector3 localScale = Vector3.one;
         public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localEulerAngles;
 
         public Transform parent
         {
@@ -79,13 +78,5 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform) if (t == other) return true;
-            return false;
-        }
-
-        public void Translate(Vector3 translation) { this.position = this.position + translation; }
-        public int GetSiblingIndex() { return this.parentTransform == null ? 0 : this.parentTransform.children.IndexOf(this); }
     }
 }
