@@ -76,17 +76,27 @@ public static class Program
         }
     }
 
+    /// <summary>The open popups and the building menu, with their labels and images.</summary>
     private static void PrintScreen()
     {
         PopupManager manager = PopupManager.InstanceIfAvailable;
         Transform[] open = manager == null ? new Transform[0] : manager.transform.Cast<Transform>().Where(popup => popup.gameObject.activeSelf).ToArray();
-        Console.WriteLine(open.Length == 0 ? "No popup is open." : "");
-        foreach (Transform popup in open)
+        UnusEtSemiClickManager menus = UnusEtSemiClickManager.InstanceIfAvailable;
+        if (menus != null && menus.UnemiUIElement.gameObject.activeSelf)
         {
-            Console.WriteLine("Popup " + Path(popup));
-            foreach (UILabel label in popup.GetComponentsInChildren<UILabel>().Where(l => l.text.Length > 0))
+            open = open.Append(menus.UnemiUIElement.transform).ToArray();
+        }
+        Console.WriteLine(open.Length == 0 ? "No popup or menu is open." : "");
+        foreach (Transform shown in open)
+        {
+            Console.WriteLine(shown.GetComponent<OverlayUnemi>() != null ? "Menu " + Path(shown) : "Popup " + Path(shown));
+            foreach (UIWidget widget in shown.GetComponentsInChildren<UIWidget>().Where(w => w.enabled))
             {
-                Console.WriteLine("  " + Path(label.transform) + ": " + label.text);
+                string text = widget is UILabel label ? label.text : widget is UITexture image && image.mainTexture != null ? "image " + image.mainTexture.width + "x" + image.mainTexture.height : "";
+                if (text.Length > 0)
+                {
+                    Console.WriteLine("  " + Path(widget.transform) + ": " + text);
+                }
             }
         }
     }
