@@ -340,7 +340,7 @@ public class CIGGameStart : MonoBehaviour
     /// </summary>
     private void CreatePromo()
     {
-        const string QuanoTroGameId = "island-city";
+        const string QuanoTroGameId = "this-game";
         QuanoTroGames moreGames = new GameObject("QuanoTroGames").AddComponent<QuanoTroGames>();
         GameObject prefabs = new GameObject("PromoPrefabs");
         prefabs.SetActive(false);

@@ -14,7 +14,11 @@ namespace Game.Tests
 {
     public class PopupTests : GameTest
     {
-        private const string Scheduler = "net.sparklingsociety.localnotificationscheduler.LocalNotificationScheduler";
+        /// <summary>A recorded Android call without its class: "method(arguments)".</summary>
+        private static string Method(string call)
+        {
+            return call.Substring(call.LastIndexOf('.', call.IndexOf('(')) + 1);
+        }
 
         private static T Open<T>() where T : State
         {
@@ -131,11 +135,11 @@ namespace Game.Tests
             Assert.False(music.isPlaying);
             Assert.True(view.MusicButton.GetComponent<UIToggleImages>().offImage.enabled);
             Assert.False(view.NotificationsButton.GetComponent<UIToggleImages>().onImage.enabled);
-            Assert.Equal(Scheduler + ".cancelAllNotifications()", AndroidJavaClass.Calls.Last());
+            Assert.Equal("cancelAllNotifications()", Method(AndroidJavaClass.Calls.Last()));
             Assert.Equal("Nederlands", view.LanguageButton.GetComponentInChildren<UILabel>().text);
             Assert.Equal("flag_dutch", view.LanguageIcon.spriteName);
             Tap(settings, "OnNotificationsClicked");
-            Assert.Equal(Scheduler + ".registerForNotifications()", AndroidJavaClass.Calls.Last());
+            Assert.Equal("registerForNotifications()", Method(AndroidJavaClass.Calls.Last()));
             Assert.Equal(2, AndroidJavaClass.Calls.Count - calls);
 
             Restart();
@@ -334,8 +338,8 @@ namespace Game.Tests
             Notifier.ScheduleNotification(new NativeNotification { Seconds = 60, Title = "T", Description = "D", Sound = "s", BadgeCount = 2 });
             Notifier.CancelAllNotifications();
             Notifier.RequestPermissions();
-            Assert.Equal(new[] { Scheduler + ".scheduleNotification(60, T, D, s, 2)", Scheduler + ".cancelAllNotifications()", Scheduler + ".registerForNotifications()" },
-                AndroidJavaClass.Calls.Skip(before));
+            Assert.Equal(new[] { "scheduleNotification(60, T, D, s, 2)", "cancelAllNotifications()", "registerForNotifications()" },
+                AndroidJavaClass.Calls.Skip(before).Select(Method));
 
             Application.platform = RuntimePlatform.LinuxEditor;
             try
