@@ -105,11 +105,6 @@ namespace Game.Tests
             Assert.Equal("[Purchase: TransactionID=T-1, Product=gold_pack]", purchase.ToString());
         }
 
-        private static T Get<T>() where T : State
-        {
-            return PopupManager.Instance.GetComponentsInChildren<T>(true).Single(s => s.GetType() == typeof(T));
-        }
-
         /// <summary>Plays level 7 with 500 cash and pauses (the game goes to the cloud), then starts on a second device.</summary>
         private CloudSaveConflictPopupState PlayThenStartOnAnotherDevice()
         {

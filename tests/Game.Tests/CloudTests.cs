@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -30,27 +28,13 @@ namespace Game.Tests
 
         private static T Wait<T>(T request) where T : CustomYieldInstruction
         {
-            var watch = Stopwatch.StartNew();
-            while (request.keepWaiting)
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the request did not end");
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
+            RunUntil(() => !request.keepWaiting);
             return request;
-        }
-
-        private CIGGameStart Device(string device)
-        {
-            EngineLoop.Quit();
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(DataPath, device));
-            ForgetStorage();
-            return Start();
         }
 
         private CIGGameStart NewPlayer(string device, out string name)
         {
-            var game = Device(device);
+            var game = StartDevice(device);
             name = "p" + Guid.NewGuid().ToString("N").Substring(0, 12);
             Assert.Null(Wait(game.Playernames.CreatePlayerName(name, Password)).Error);
             return game;
@@ -64,7 +48,7 @@ namespace Game.Tests
         [Fact]
         public void PlayerNameIsCreatedLinkedFromASecondInstallAndLoggedOut()
         {
-            var a = Device("a");
+            var a = StartDevice("a");
             Assert.Null(Wait(a.Playernames.RegisterInstall()).Error);
             Assert.True(a.Playernames.IsInstallRegistered);
             string name;
@@ -72,7 +56,7 @@ namespace Game.Tests
             Assert.True(a.Playernames.IsLinkedToPlayerName && a.Playernames.IsPlayerLoggedIn);
             string player = a.Playernames.PlayerUuid, install = a.Playernames.InstallUuid;
 
-            var b = Device("b");
+            var b = StartDevice("b");
             Assert.Null(Wait(b.Playernames.LinkToPlayerName(name, Password)).Error);
             Assert.Equal(player, b.Playernames.PlayerUuid);
             Assert.Equal(name, b.Playernames.PlayerName);
@@ -92,7 +76,7 @@ namespace Game.Tests
         [Fact]
         public void NamesAndPasswordsAreCheckedBeforeAnyRequest()
         {
-            var names = Device("a").Playernames;
+            var names = StartDevice("a").Playernames;
             Assert.Equal(new[] { false, true, true, false, false }, new[] { "ab", "abc", new string('n', 25), new string('n', 26), "ab[c" }.Select(names.IsValidPlayername));
             Assert.Equal(new[] { false, true }, new[] { "1234", "12345" }.Select(names.IsValidPassword));
         }
@@ -102,7 +86,7 @@ namespace Game.Tests
         {
             string name;
             NewPlayer("a", out name);
-            var b = Device("b").Playernames;
+            var b = StartDevice("b").Playernames;
             Assert.Equal(PlayernameErrors.PlayernameTaken, Wait(b.CreatePlayerName(name.ToUpperInvariant(), Password)).Error);
             Assert.Equal(PlayernameErrors.WrongPassword, Wait(b.LinkToPlayerName(name, "wrong1")).Error);
             Assert.Equal(PlayernameErrors.UnknownPlayername, Wait(b.LinkToPlayerName(name + "x", Password)).Error);
@@ -112,7 +96,7 @@ namespace Game.Tests
         [Fact]
         public void AFailedRegistrationIsReportedAndCanBeRetried()
         {
-            var names = Device("a").Playernames;
+            var names = StartDevice("a").Playernames;
             try
             {
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1");
@@ -141,7 +125,7 @@ namespace Game.Tests
             Assert.Null(Wait(b.Friends.Invite(aName)).Error);
             Assert.Equal(new[] { aName }, b.Friends.Invited);
 
-            var a = Device("a");
+            var a = StartDevice("a");
             IList<IFriend> invites = null;
             a.Friends.NewInviteEvent += list => invites = list;
             Assert.Null(Wait(a.Friends.RefreshLists()).Error);
@@ -151,7 +135,7 @@ namespace Game.Tests
             var info = Dict("city", new Dictionary<string, object> { { "gameName", "City" }, { "gameData", Dict("level", 7) } });
             Assert.Null(Wait(a.Friends.UpdateInfo(info)).Error);
 
-            b = Device("b");
+            b = StartDevice("b");
             IList<IFriend> friends = null;
             b.Friends.NewFriendEvent += list => friends = list;
             Assert.Null(Wait(b.Friends.RefreshLists()).Error);
@@ -169,7 +153,7 @@ namespace Game.Tests
             var b = NewPlayer("b", out bName);
             Wait(b.Friends.Invite(aName));
 
-            var a = Device("a");
+            var a = StartDevice("a");
             Wait(a.Friends.RefreshLists());
             var fromB = a.Friends.Invites.Single();
             Assert.Null(Wait(a.Friends.Block(fromB)).Error);
@@ -182,14 +166,14 @@ namespace Game.Tests
             Assert.Null(Wait(a.Friends.RemoveInvite(fromB)).Error);
             Assert.Empty(a.Friends.Invited);
 
-            b = Device("b");
+            b = StartDevice("b");
             Wait(b.Friends.RefreshLists());
             Assert.Empty(b.Friends.Invites);
             Wait(b.Friends.Invite(aName));
             Assert.Null(Wait(b.Friends.RemoveAllInvites()).Error);
             Assert.Empty(b.Friends.Invited);
 
-            a = Device("a");
+            a = StartDevice("a");
             Wait(a.Friends.RefreshLists());
             Assert.Empty(a.Friends.Invites);
         }
@@ -213,10 +197,10 @@ namespace Game.Tests
             NewPlayer("a", out aName);
             var b = NewPlayer("b", out bName);
             string to = b.Playernames.PlayerUuid;
-            var a = Device("a");
+            var a = StartDevice("a");
             Assert.Null(Wait(a.Messages.SendMessage(new Message(to, "Note", Dict("text", "hi")))).Error);
 
-            b = Device("b");
+            b = StartDevice("b");
             var inbox = Wait(b.Messages.Inbox());
             Assert.Null(inbox.Error);
             var note = Assert.Single(inbox.Result);
@@ -264,12 +248,12 @@ namespace Game.Tests
             NewPlayer("a", out aName);
             var b = NewPlayer("b", out bName);
             var friend = new Friend(b.Playernames.PlayerUuid, bName, new Dictionary<string, GameInfo>());
-            var a = Device("a");
+            var a = StartDevice("a");
             var gift = new Gift(Guid.NewGuid().ToString(), aName, "cash", 5);
             Assert.Null(Wait(a.Gifts.SendGift(gift, friend)).Error);
             Assert.Equal(GiftErrors.MaxReached, Wait(a.Gifts.SendGift(new Gift("other", aName, "cash", 5), friend)).Error);
 
-            b = Device("b");
+            b = StartDevice("b");
             var inbox = Wait(b.Inbox.RefreshLists());
             Assert.Null(inbox.Error);
             var received = Assert.Single(inbox.Result.gifts);
@@ -283,7 +267,7 @@ namespace Game.Tests
         [Fact]
         public void GiftsSentFromThisDeviceCountAgainstTheLimitFor24Hours()
         {
-            var gifts = Device("a").Gifts;
+            var gifts = StartDevice("a").Gifts;
             var sent = new Dictionary<string, object>();
             Storage.Get(StorageLifecycle.Forever).GetDictionary("giftController")["PlayerIndependentSendGifts"] = sent;
             Func<double, string> hoursAgo = h => DateTime.UtcNow.AddHours(-h).ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture);
@@ -330,7 +314,7 @@ namespace Game.Tests
         [Fact]
         public void RecordsAreSignedWithHmacSha256OfTheirFields()
         {
-            var boards = Device("a").Leaderboards;
+            var boards = StartDevice("a").Leaderboards;
             var r = new ScoreRecord { PrimaryScore = 5, SecondaryScore = 4, TertiaryScore = 3, QuaternaryScore = 2, CountryCode = "nl", GameUuid = "g", Sagid = "s" };
             foreach (var secret in new[] { "short", new string('k', 100) })
             {

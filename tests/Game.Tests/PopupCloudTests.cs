@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using IXBERO.Cloud;
 using LanvoRix;
 using UnityEngine;
@@ -20,24 +17,10 @@ namespace Game.Tests
         {
         }
 
-        private static void Until(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "the screen did not get its answer");
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-        }
-
         /// <summary>A new device, past its first frame.</summary>
         private CIGGameStart Device(string device)
         {
-            EngineLoop.Quit();
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(DataPath, device));
-            ForgetStorage();
-            CIGGameStart game = Start();
+            CIGGameStart game = StartDevice(device);
             EngineLoop.RunFrame();
             CloseAll();
             return game;
@@ -61,38 +44,10 @@ namespace Game.Tests
         {
             string name = NewName();
             var request = game.Playernames.CreatePlayerName(name, Password);
-            Until(() => !request.keepWaiting);
+            RunUntil(() => !request.keepWaiting);
             Assert.Null(request.Error);
             CloseAll();
             return name;
-        }
-
-        private static T Open<T>() where T : PopupBaseState
-        {
-            T opened = null;
-            PopupManager.Instance.RequestFirstPopup<T>(s => opened = (T)s);
-            return opened;
-        }
-
-        private static void Tap(PopupBaseState state, string handler)
-        {
-            state.View.gameObject.SendMessage(handler);
-        }
-
-        private static List<string> Urls(Action action)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()).ToList();
         }
 
         [Fact]
@@ -113,7 +68,7 @@ namespace Game.Tests
 
             Tap(create, "OnCreateClicked");
             Assert.False(view.CreateButton.isEnabled);
-            Until(() => create.Closed);
+            RunUntil(() => create.Closed);
             Assert.Equal(name, game.Playernames.PlayerName);
 
             Device("b");
@@ -123,7 +78,7 @@ namespace Game.Tests
             view.PasswordInputbox.value = Password;
             Tap(create, "OnTickClicked");
             Tap(create, "OnCreateClicked");
-            Until(() => view.CreateButton.isEnabled);
+            RunUntil(() => view.CreateButton.isEnabled);
             Assert.False(create.Closed);
             Assert.Equal("This name is taken", view.panelBackground.GetComponentInChildren<UILabel>().text);
             Assert.Empty(Errors);
@@ -142,11 +97,11 @@ namespace Game.Tests
             Tap(social, "OnRedeemClicked");
             view.RedeemInputbox.value = friendName;
             Tap(social, "OnRedeemClicked");
-            Until(() => game.Friends.Invited.Any());
+            RunUntil(() => game.Friends.Invited.Any());
             Assert.Equal(new[] { friendName }, game.Friends.Invited);
             Assert.Equal("", view.RedeemInputbox.value);
             Assert.Equal(new[] { "https://www.facebook.com/obnevex", "https://twitter.com/obnevex" },
-                Urls(() => { Tap(social, "OnFacebookClicked"); Tap(social, "OnTwitterClicked"); }));
+                UrlsOpenedBy(() => { Tap(social, "OnFacebookClicked"); Tap(social, "OnTwitterClicked"); }));
             Assert.Empty(Errors);
         }
 
@@ -174,19 +129,19 @@ namespace Game.Tests
             CIGGameStart sender = Device("b");
             NewPlayer(sender);
             var gift = sender.Gifts.SendGift(new Gift(Guid.NewGuid().ToString(), "b", "Cash", 5), new Friend(uuid, name, new Dictionary<string, GameInfo>()));
-            Until(() => !gift.keepWaiting);
+            RunUntil(() => !gift.keepWaiting);
             Device("a");
             menu = Open<QuanoTroMenuPopupState>();
             Tap(menu, "OnGiftsClicked");
             ReceiveRewardPopupState reward = PopupManager.Instance.GetComponentInChildren<ReceiveRewardPopupState>(true);
-            Until(() => !reward.Closed);
+            RunUntil(() => !reward.Closed);
             Assert.Equal("5", ((ReceiveRewardPopupView)reward.View).Reward1.text);
             Assert.Equal(5m, ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue("Cash"));
             CloseAll();
 
             menu = Open<QuanoTroMenuPopupState>();
             Assert.Equal(new[] { "https://www.obnevex.net/newsletter/", "https://www.obnevex.net/faq/" },
-                Urls(() => { Tap(menu, "OnNewsletterClicked"); Tap(menu, "OnFAQClicked"); }));
+                UrlsOpenedBy(() => { Tap(menu, "OnNewsletterClicked"); Tap(menu, "OnFAQClicked"); }));
             Tap(menu, "OnMoreGamesClicked");
             Assert.True(menu.Closed && !PopupManager.Instance.GetComponentInChildren<OtherGamesPopupState>(true).Closed);
             Assert.Empty(Errors);

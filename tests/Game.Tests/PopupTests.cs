@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using CIG;
 using CIGEnums;
@@ -18,23 +17,6 @@ namespace Game.Tests
         private static string Method(string call)
         {
             return call.Substring(call.LastIndexOf('.', call.IndexOf('(')) + 1);
-        }
-
-        private static T Open<T>() where T : State
-        {
-            T opened = null;
-            PopupManager.Instance.RequestFirstPopup<T>(s => opened = (T)s);
-            return opened;
-        }
-
-        private static T Get<T>() where T : State
-        {
-            return PopupManager.Instance.GetComponentsInChildren<T>(true).Single(s => s.GetType() == typeof(T));
-        }
-
-        private static void Tap(PopupBaseState state, string handler)
-        {
-            state.View.gameObject.SendMessage(handler);
         }
 
         [Fact]
@@ -69,22 +51,6 @@ namespace Game.Tests
             manager.PopupsMayOpen = true;
             Assert.False(shop.Closed);
             Assert.Empty(Errors);
-        }
-
-        private static List<string> UrlsOpenedBy(Action action)
-        {
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()).ToList();
         }
 
         [Fact]
@@ -170,11 +136,6 @@ namespace Game.Tests
             Restart();
             Assert.Equal(0m, ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue("Cash"));
             Assert.False(CIGAudioManager.Instance.GetComponent<AudioSource>().isPlaying);
-        }
-
-        private static decimal Balance(string currency)
-        {
-            return ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue(currency);
         }
 
         [Fact]

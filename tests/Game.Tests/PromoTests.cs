@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using IXBERO.Promo;
 using UnityEngine;
@@ -17,28 +16,12 @@ namespace Game.Tests
             NativeDevice.InstalledApps.Add("com.quanotro.harbourtown");
         }
 
-        private static void RunUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < 10)
-            {
-                EngineLoop.RunFrame();
-                System.Threading.Thread.Sleep(2);
-            }
-            Assert.True(done());
-        }
-
-        private static T Get<T>() where T : State
-        {
-            return PopupManager.Instance.GetComponentsInChildren<T>(true).Single(s => s.GetType() == typeof(T));
-        }
-
         [Fact]
         public void TheLoadingScreensShowTheOtherGamesWithTheInstalledOnesGreyed()
         {
             Start();
             Transform grid = GameObject.Find("LoadingScreen/Root/ScrollView/Grid").transform;
-            RunUntil(() => grid.childCount == 3 && GameObject.Find("LoadingScreen/SingleItemRoot") != null);
+            RunUntil(() => grid.childCount == 3 && GameObject.Find("LoadingScreen/SingleItemRoot") != null, 10);
 
             MoreGamesIcon[] icons = grid.GetComponentsInChildren<MoreGamesIcon>();
             Assert.Equal(new[] { "Harbour Town", "Farm Valley", "Sky Racer" }, icons.Select(i => i.name));
@@ -61,7 +44,7 @@ namespace Game.Tests
             PromoPopupState promo = Get<PromoPopupState>();
             EngineLoop.RunFrame();
             Get<DailyRewardPopupState>().ClosePopup();
-            RunUntil(() => !promo.Closed);
+            RunUntil(() => !promo.Closed, 10);
 
             Assert.Equal(640, promo.GetComponentInChildren<UITexture>().mainTexture.width);
             promo.View.gameObject.SendMessage("OnPromoClicked");
@@ -73,7 +56,7 @@ namespace Game.Tests
             long shown = long.Parse(PlayerPrefs.GetString("QuanoTroGames.LastPromoPopup2"));
             Assert.InRange(DateTime.UtcNow.Ticks - shown, 0, TimeSpan.TicksPerMinute);
             PlayerPrefs.SetString("QuanoTroGames.LastPromoPopup2", (shown - TimeSpan.FromDays(2).Ticks).ToString());
-            RunUntil(() => !promo.Closed);
+            RunUntil(() => !promo.Closed, 10);
         }
 
         [Fact]
@@ -85,7 +68,7 @@ namespace Game.Tests
             OtherGamesPopupState otherGames = null;
             PopupManager.Instance.RequestFirstPopup<OtherGamesPopupState>(s => otherGames = (OtherGamesPopupState)s);
             OtherGameItem[] items = null;
-            RunUntil(() => (items = otherGames.GetComponentsInChildren<OtherGameItem>()).Length == 3);
+            RunUntil(() => (items = otherGames.GetComponentsInChildren<OtherGameItem>()).Length == 3, 10);
 
             Assert.Equal(new[] { "Harbour Town", "Farm Valley", "Sky Racer" }, items.Select(i => i.GetComponentInChildren<UILabel>().text));
             Assert.Equal(60, Application.targetFrameRate);

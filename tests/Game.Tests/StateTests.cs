@@ -17,11 +17,6 @@ namespace Game.Tests
             GoogleAnalytics.ScreensLogged.Clear();
         }
 
-        private static decimal Balance(string currency)
-        {
-            return ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue(currency);
-        }
-
         [Fact]
         public void EarnedCashAndXpAddToTheBalanceFireTheChangeAndSurviveARestart()
         {
