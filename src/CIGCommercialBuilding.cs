@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CIGEnums;
+using IXBERO.Core;
 using IXBERO.Scheduling;
 using LanvoRix;
 using UnityEngine;
@@ -62,10 +63,6 @@ public class CIGCommercialBuilding : CIGBuilding
 	{
 		base.OnDeserialize(values);
 
-		object value;
-		if (values.TryGetValue("profitFinishTime", out value))
-		{
-			_profitFinishTime = (double)value;
-		}
+		_profitFinishTime = (double)values.Get("profitFinishTime", _profitFinishTime);
 	}
 }

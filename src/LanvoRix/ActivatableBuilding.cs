@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CIGEnums;
+using IXBERO.Core;
 using IXBERO.Scheduling;
 
 namespace LanvoRix
@@ -41,11 +42,7 @@ namespace LanvoRix
         {
             base.OnDeserialize(values);
 
-            object value;
-            if (values.TryGetValue("activated", out value))
-            {
-                _activated = (bool)value;
-            }
+            _activated = (bool)values.Get("activated", _activated);
         }
     }
 }

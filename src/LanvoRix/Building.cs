@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CIGEnums;
+using IXBERO.Core;
 using IXBERO.Scheduling;
 using UnityEngine;
 
@@ -176,19 +177,9 @@ namespace LanvoRix
 
         protected virtual void OnDeserialize(Dictionary<string, object> values)
         {
-            object value;
-            if (values.TryGetValue("state", out value))
-            {
-                state = (BuildingState)Enum.Parse(typeof(BuildingState), (string)value);
-            }
-            if (values.TryGetValue("constructionFinishTime", out value))
-            {
-                _constructionFinishTime = (double)value;
-            }
-            if (values.TryGetValue("demolishFinishTime", out value))
-            {
-                _demolishFinishTime = (double)value;
-            }
+            state = (BuildingState)Enum.Parse(typeof(BuildingState), (string)values.Get("state", state.ToString()));
+            _constructionFinishTime = (double)values.Get("constructionFinishTime", _constructionFinishTime);
+            _demolishFinishTime = (double)values.Get("demolishFinishTime", _demolishFinishTime);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CIGEnums;
+using IXBERO.Core;
 using IXBERO.Scheduling;
 using UnityEngine;
 
@@ -108,19 +109,9 @@ namespace LanvoRix
         {
             base.OnDeserialize(values);
 
-            object value;
-            if (values.TryGetValue("level", out value))
-            {
-                _currentLevel = (int)value;
-            }
-            if (values.TryGetValue("upgrading", out value))
-            {
-                _upgrading = (bool)value;
-            }
-            if (values.TryGetValue("upgradeFinishTime", out value))
-            {
-                _upgradeFinishTime = (double)value;
-            }
+            _currentLevel = (int)values.Get("level", _currentLevel);
+            _upgrading = (bool)values.Get("upgrading", _upgrading);
+            _upgradeFinishTime = (double)values.Get("upgradeFinishTime", _upgradeFinishTime);
         }
     }
 }
