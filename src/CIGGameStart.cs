@@ -151,7 +151,7 @@ public class CIGGameStart : MonoBehaviour
         foreach (string[] line in lines)
         {
             GameObject prefab = NewSprite(line[0], holder);
-            foreach (string typeName in line[1].Split(','))
+            foreach (string typeName in line.Skip(1).Take(1).SelectMany(components => components.Split(',')))
             {
                 prefab.AddComponent(types.First(type => type.Name == typeName));
             }
@@ -186,6 +186,10 @@ public class CIGGameStart : MonoBehaviour
             if (overlay != null)
             {
                 overlay.building = prefab.GetComponent<Building>();
+            }
+            foreach (UnemiButton option in prefab.GetComponents<UnemiButton>())
+            {
+                option.iconPrefab = prefabs[option.GetType().Name + "Icon"];
             }
             GridTile tile = prefab.GetComponent<GridTile>();
             if (tile != null)

@@ -16,38 +16,18 @@ namespace Game.Tests
     /// </summary>
     public class OverlayTests : GameTest
     {
-        /// <summary>A menu option that upgrades its building.</summary>
-        private class UpgradeButton : UnemiButton
-        {
-            public override bool OptionPossible()
-            {
-                UpgradableBuilding building = GetComponent<UpgradableBuilding>();
-                return building.state == BuildingState.Normal && !building.IsUpgrading;
-            }
-
-            public int clicks;
-
-            public override void OnClick(GameObject button)
-            {
-                clicks++;
-                GetComponent<UpgradableBuilding>().StartUpgrade();
-            }
-        }
-
-        private class NeverButton : UpgradeButton
-        {
-            public override bool OptionPossible()
-            {
-                return false;
-            }
-        }
-
         private static OverlayUnemi Menu { get { return UnusEtSemiClickManager.Instance.UnemiUIElement; } }
 
         private static void Begin()
         {
             Start();
             EngineLoop.RunFrames(2);
+        }
+
+        /// <summary>The options the menu shows, by their icons.</summary>
+        private static string[] Options()
+        {
+            return Menu.buttons.Take(Menu.ButtonsUsed).Select(b => b.transform.Cast<Transform>().Last().name.Replace("UnemiButtonIcon(Clone)", "")).ToArray();
         }
 
         private static T At<T>(int u, int v) { return IsometricIsland.Current.grid[u, v].Tile.GetComponent<T>(); }
@@ -145,16 +125,12 @@ namespace Game.Tests
         {
             Begin();
             CIGBuilding house = At<CIGBuilding>(5, 4);
-            house.gameObject.AddComponent<NeverButton>();
-            UpgradeButton upgrade = house.gameObject.AddComponent<UpgradeButton>();
-            upgrade.iconPrefab = new GameObject("UpgradeIcon");
             Tap(house);
             Assert.True(Menu.gameObject.activeSelf);
             Assert.Equal("house", Menu.titleLabel.text);
             Assert.Equal("Level 0", Menu.subtitleLabel.text);
-            Assert.Equal(1, Menu.ButtonsUsed);
-            Assert.Equal(new[] { true, false, false, false }, Menu.buttons.Select(b => b.activeSelf));
-            Assert.Equal("UpgradeIcon(Clone)", Menu.buttons[0].transform.GetChild(0).name);
+            Assert.Equal(new[] { "Upgrade", "Demolish" }, Options());
+            Assert.Equal(new[] { true, true, false, false }, Menu.buttons.Select(b => b.activeSelf));
             Assert.True(Menu.arrows.gameObject.activeSelf);
             Assert.Equal(new Vector3(-0.5f, 0.25f, 0f), Menu.arrows.arrows[0].transform.localPosition);
             Assert.Equal(new Vector3(-0.5f, 0.75f, 0f), Menu.arrows.arrows[2].transform.localPosition);
@@ -167,14 +143,56 @@ namespace Game.Tests
             Assert.Equal("2m 00s", OverlayOf(house).progressLabel.text);
             Pass(121);
             Assert.Equal("Level 1", Menu.subtitleLabel.text);
-            Assert.Equal(1, Menu.ButtonsUsed);
+            Assert.Equal(new[] { "Upgrade", "Demolish" }, Options());
             Assert.False(Menu.progressBar.gameObject.activeSelf);
 
             Tap(house);
             Assert.False(Menu.gameObject.activeSelf);
             Tap(house);
+            for (int level = 2; level <= 4; level++)
+            {
+                Tap(Menu.buttons[0].transform);
+                Pass(121);
+            }
+            Assert.Equal("Level 4", Menu.subtitleLabel.text);
+            Assert.Equal(new[] { "Demolish" }, Options());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TheMenuOffersWhatTheBuildingCanDoNowAndFollowsItsSteps()
+        {
+            Begin();
+            CIGBuilding school = At<CIGBuilding>(8, 8);
+            Tap(school);
+            Assert.Equal(new[] { "Upgrade", "Activate", "Demolish" }, Options());
+            Tap(Menu.buttons[1].transform);
+            Assert.True(school.Activated);
+            Assert.Equal(1, school.CurrentLevel);
+            Assert.Equal(new[] { "Upgrade", "Demolish" }, Options());
+            Tap(At<CIGScenery>(15, 15));
+            Assert.Equal(new[] { "Demolish" }, Options());
+            Tap(At<CIGDecoration>(13, 4));
+            Assert.Equal(new[] { "Demolish" }, Options());
+
+            CIGBuilding house = At<CIGBuilding>(5, 4);
+            Tap(house);
+            Tap(Menu.buttons[1].transform);
+            Assert.Equal(BuildingState.Demolishing, house.state);
+            Assert.Equal(new[] { "CancelDemolish" }, Options());
             Tap(Menu.buttons[0].transform);
-            Assert.Equal(2, upgrade.clicks);
+            Assert.Equal(BuildingState.Normal, house.state);
+            Assert.Equal(new[] { "Upgrade", "Demolish" }, Options());
+
+            Assert.True(IsometricIsland.Current.destroyer.Demolish(school.tile));
+            Tap(Menu.buttons[1].transform);
+            Assert.Equal(BuildingState.WaitingForDemolishing, house.state);
+            Assert.Equal(new[] { "CancelDemolish" }, Options());
+            Tap(Menu.buttons[0].transform);
+            Assert.Equal(BuildingState.Normal, house.state);
+            Pass(61);
+            Assert.True(school == null);
+            Assert.Equal(BuildingState.Normal, house.state);
             Assert.Empty(Errors);
         }
 

@@ -1,0 +1,20 @@
+using CIGEnums;
+using LanvoRix;
+using UnityEngine;
+
+/// <summary>
+/// The building menu's activate option, for a standing activatable building not yet activated.
+/// </summary>
+public class ActivateUnemiButton : UnemiButton
+{
+	public override bool OptionPossible()
+	{
+		ActivatableBuilding building = GetComponent<ActivatableBuilding>();
+		return !building.Activated && building.state == BuildingState.Normal && !building.IsUpgrading;
+	}
+
+	public override void OnClick(GameObject button)
+	{
+		GetComponent<ActivatableBuilding>().Activate();
+	}
+}

@@ -1,0 +1,20 @@
+using CIGEnums;
+using LanvoRix;
+using UnityEngine;
+
+/// <summary>
+/// The building menu's upgrade option: the standing building goes up one level on the game clock.
+/// </summary>
+public class UpgradeUnemiButton : UnemiButton
+{
+	public override bool OptionPossible()
+	{
+		UpgradableBuilding building = GetComponent<UpgradableBuilding>();
+		return building.state == BuildingState.Normal && !building.IsUpgrading && building.CurrentLevel < building.maximumLevel;
+	}
+
+	public override void OnClick(GameObject button)
+	{
+		GetComponent<UpgradableBuilding>().StartUpgrade();
+	}
+}
