@@ -19,7 +19,7 @@ public static class Program
         {
             new GameObject("Game").AddComponent<CIGGameStart>();
             RunFrames(FramesPerSecond);
-            Console.WriteLine("Ready: tap <object path> <message>, type <object path> <text>, screen, frames N, quit");
+            Console.WriteLine("Ready: tap <object path> <message>, type <object path> <text>, open <popup>, screen, frames N, quit");
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {
@@ -54,6 +54,9 @@ public static class Program
                 target.GetComponent<UIInput>().value = words.Length == 3 ? words[2] : "";
                 RunFrames(1);
                 break;
+            case "open" when words.Length == 2:
+                Open(words[1]);
+                break;
             case "frames" when words.Length == 2 && int.TryParse(words[1], out int count):
                 RunFrames(count);
                 break;
@@ -66,6 +69,20 @@ public static class Program
         }
     }
 
+    /// <summary>The popup child of the PopupManager with that name is requested, as a HUD button would.</summary>
+    private static void Open(string name)
+    {
+        Transform popup = PopupManager.Instance.transform.Find(name);
+        State state = popup == null ? null : popup.GetComponent<State>();
+        if (state == null)
+        {
+            Console.WriteLine("No popup " + name);
+            return;
+        }
+        typeof(PopupManager).GetMethod("RequestFirstPopup").MakeGenericMethod(state.GetType()).Invoke(PopupManager.Instance, new object[] { null });
+        RunFrames(FramesPerSecond);
+    }
+
     /// <summary>Frames at their real pace, so that the clock, the server's answers and the game keep step.</summary>
     private static void RunFrames(int count)
     {
@@ -76,7 +93,7 @@ public static class Program
         }
     }
 
-    /// <summary>The open popups and the building menu, with their labels and images.</summary>
+    /// <summary>The open popups, the building menu and the buildings' overlays, with their labels and images.</summary>
     private static void PrintScreen()
     {
         PopupManager manager = PopupManager.InstanceIfAvailable;
@@ -86,10 +103,14 @@ public static class Program
         {
             open = open.Append(menus.UnemiUIElement.transform).ToArray();
         }
+        if (OverlayUIManager.IsAvailable)
+        {
+            open = open.Concat(OverlayUIManager.Instance.UI3DObject.GetComponentsInChildren<OverlayUI>().Where(o => !(o is OverlayUnemi)).Select(o => o.transform)).ToArray();
+        }
         Console.WriteLine(open.Length == 0 ? "No popup or menu is open." : "");
         foreach (Transform shown in open)
         {
-            Console.WriteLine(shown.GetComponent<OverlayUnemi>() != null ? "Menu " + Path(shown) : "Popup " + Path(shown));
+            Console.WriteLine((shown.GetComponent<OverlayUnemi>() != null ? "Menu " : shown.GetComponent<OverlayUI>() != null ? "Overlay " : "Popup ") + Path(shown));
             foreach (UIWidget widget in shown.GetComponentsInChildren<UIWidget>().Where(w => w.enabled))
             {
                 string text = widget is UILabel label ? label.text : widget is UITexture image && image.mainTexture != null ? "image " + image.mainTexture.width + "x" + image.mainTexture.height : "";
@@ -97,6 +118,11 @@ public static class Program
                 {
                     Console.WriteLine("  " + Path(widget.transform) + ": " + text);
                 }
+            }
+            OverlayUnemi menu = shown.GetComponent<OverlayUnemi>();
+            foreach (GameObject button in menu == null ? new GameObject[0] : menu.buttons.Where(b => b.activeSelf))
+            {
+                Console.WriteLine("  " + Path(button.transform) + ": " + string.Join(", ", button.transform.Cast<Transform>().Select(icon => icon.name)));
             }
         }
     }
