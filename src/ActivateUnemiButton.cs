@@ -1,4 +1,3 @@
-using CIGEnums;
 using LanvoRix;
 using UnityEngine;
 
@@ -9,8 +8,7 @@ public class ActivateUnemiButton : UnemiButton
 {
 	public override bool OptionPossible()
 	{
-		ActivatableBuilding building = GetComponent<ActivatableBuilding>();
-		return !building.Activated && building.state == BuildingState.Normal && !building.IsUpgrading;
+		return GetComponent<ActivatableBuilding>().CanActivate;
 	}
 
 	public override void OnClick(GameObject button)

@@ -1,4 +1,3 @@
-using CIGEnums;
 using LanvoRix;
 using UnityEngine;
 
@@ -10,8 +9,7 @@ public class DemolishUnemiButton : UnemiButton
 {
 	public override bool OptionPossible()
 	{
-		UpgradableBuilding upgradable = GetComponent<UpgradableBuilding>();
-		return GetComponent<Building>().state == BuildingState.Normal && (upgradable == null || !upgradable.IsUpgrading);
+		return GetComponent<Building>().CanDemolish;
 	}
 
 	public override void OnClick(GameObject button)

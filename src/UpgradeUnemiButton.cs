@@ -1,4 +1,3 @@
-using CIGEnums;
 using LanvoRix;
 using UnityEngine;
 
@@ -9,8 +8,7 @@ public class UpgradeUnemiButton : UnemiButton
 {
 	public override bool OptionPossible()
 	{
-		UpgradableBuilding building = GetComponent<UpgradableBuilding>();
-		return building.state == BuildingState.Normal && !building.IsUpgrading && building.CurrentLevel < building.maximumLevel;
+		return GetComponent<UpgradableBuilding>().CanUpgrade;
 	}
 
 	public override void OnClick(GameObject button)

@@ -20,9 +20,14 @@ namespace LanvoRix
             get { return !activatable || _activated; }
         }
 
+        public bool CanActivate
+        {
+            get { return !Activated && state == BuildingState.Normal && !IsUpgrading; }
+        }
+
         public bool Activate()
         {
-            if (Activated || state != BuildingState.Normal || IsUpgrading)
+            if (!CanActivate)
             {
                 return false;
             }

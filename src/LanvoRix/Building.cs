@@ -61,6 +61,14 @@ namespace LanvoRix
             get { return _demolishFinishTime; }
         }
 
+        /// <summary>
+        /// Whether the Destroyer takes the building into its queue: it stands.
+        /// </summary>
+        public virtual bool CanDemolish
+        {
+            get { return state == BuildingState.Normal; }
+        }
+
         protected virtual void Awake()
         {
             state = BuildingState.Constructing;

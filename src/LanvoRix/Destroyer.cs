@@ -29,8 +29,7 @@ namespace LanvoRix
                 return true;
             }
 
-            UpgradableBuilding upgradable = building as UpgradableBuilding;
-            if (building.state != BuildingState.Normal || (upgradable != null && upgradable.IsUpgrading))
+            if (!building.CanDemolish)
             {
                 return false;
             }

@@ -45,9 +45,22 @@ namespace LanvoRix
         /// <summary>
         /// Only a standing building below its maximum level that is not upgrading yet upgrades.
         /// </summary>
+        public bool CanUpgrade
+        {
+            get { return state == BuildingState.Normal && !_upgrading && _currentLevel < maximumLevel; }
+        }
+
+        /// <summary>
+        /// An upgrading building is not demolished.
+        /// </summary>
+        public override bool CanDemolish
+        {
+            get { return base.CanDemolish && !_upgrading; }
+        }
+
         public bool StartUpgrade()
         {
-            if (state != BuildingState.Normal || _upgrading || _currentLevel >= maximumLevel)
+            if (!CanUpgrade)
             {
                 return false;
             }
