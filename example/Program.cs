@@ -25,6 +25,7 @@ public static class Program
             {
                 Play(line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries));
             }
+            EngineLoop.Pause(true);
             EngineLoop.Quit();
         }
         finally

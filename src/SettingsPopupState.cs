@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using CIG;
 using IXBERO.Storage;
 using LanvoRix;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The settings: music, effects and notifications are kept in PlayerPrefs (1 on, 0 off; on when
@@ -60,14 +62,12 @@ public class SettingsPopupState : PopupBaseState
 
     /// <summary>
     /// Empties the game's storage (the island, the balance, the rewards; the player's name and
-    /// settings stay) and quits, so the next start is a new game.
+    /// settings stay) and loads the scene anew from it: a new game.
     /// </summary>
     public void NewGame()
     {
-        Storage storage = Storage.Get(StorageLifecycle.Game);
-        storage.Root.Clear();
-        storage.Save();
-        Application.Quit();
+        Storage.Get(StorageLifecycle.Game).Replace(new Dictionary<string, object>());
+        SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
     }
 
     public void OpenOtherGames()

@@ -36,7 +36,7 @@ namespace UnityEngine
         }
 
         public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "";
+        public static string identifier { get; set; } = "com.quanotro.thisgame";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isPlaying { get { return true; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;

@@ -6,6 +6,7 @@ using CIGEnums;
 using IXBERO.Core;
 using IXBERO.Scheduling;
 using LanvoRix;
+using PCIS;
 using UnityEngine;
 using Xunit;
 
@@ -117,7 +118,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "https://www.obnevex.net/terms-of-service/", "https://www.obnevex.net/privacy-policy/" },
                 UrlsOpenedBy(() => { Tap(settings, "OnTermsClicked"); Tap(settings, "OnPrivacyClicked"); }));
             Tap(settings, "OnDownloadClicked");
-            Assert.Equal("market://details?id=" + Application.identifier, NativeDevice.OpenedStorePages.Last());
+            Assert.Equal("market://details?id=com.quanotro.thisgame", NativeDevice.OpenedStorePages.Last());
             Tap(settings, "OnLanguageClicked");
             Assert.Equal("English", view.LanguageButton.GetComponentInChildren<UILabel>().text);
             Tap(settings, "OnOtherGamesClicked");
@@ -126,16 +127,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewGameEmptiesTheGameButKeepsTheSettings()
+        public void NewGameStartsTheStartingIslandAtOnceAndKeepsTheSettings()
         {
             Start();
-            CIGGameState.Instance.EarnCurrencies(new Currencies("Cash", 40));
+            EngineLoop.RunFrames(2);
+            Tap(Get<DailyRewardPopupState>(), "OnCollectClicked");
+            Get<ReceiveRewardPopupState>().ClosePopup();
+            GameObject park = SingletonMonobehaviour<GameObjectManager>.Instance.GetPrefabWithName("park");
+            Assert.True(IsometricIsland.Current.builder.BuildAt(park, new GridIndex(16, 16), false, true));
             SettingsPopupState settings = Open<SettingsPopupState>();
             Tap(settings, "OnMusicClicked");
             Tap(settings, "OnNewGameClicked");
-            Restart();
-            Assert.Equal(0m, ((Currencies)CIGGameState.Instance.GetValue(CIGGameState.BalanceKey)).GetValue("Cash"));
-            Assert.False(CIGAudioManager.Instance.GetComponent<AudioSource>().isPlaying);
+            EngineLoop.RunFrames(2);
+            for (int start = 0; start < 2; start++)
+            {
+                Assert.Null(IsometricIsland.Current.grid[16, 16].Tile);
+                Assert.Equal("house", IsometricIsland.Current.grid[5, 4].Tile.name);
+                Assert.Equal(0m, Balance("Cash"));
+                Assert.False(Get<DailyRewardPopupState>().Closed);
+                Assert.False(CIGAudioManager.Instance.GetComponent<AudioSource>().isPlaying);
+                Restart();
+                EngineLoop.RunFrames(2);
+            }
         }
 
         [Fact]
