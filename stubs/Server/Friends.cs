@@ -21,10 +21,6 @@ public static class Friends
 
         app.MapGet("/friends/{uuid}", (HttpRequest request, string uuid) => Api.Ok(List("friends", Me(request, uuid).Friends)));
         app.MapGet("/friends/{uuid}/requests", (HttpRequest request, string uuid) => Api.Ok(List("requests", Me(request, uuid).Requests)));
-        app.MapGet("/friends/{uuid}/blocked", (HttpRequest request, string uuid) =>
-            Api.Ok(new JsonObject { ["blocked"] = new JsonArray(Me(request, uuid).Blocked.Select(b => (JsonNode)Api.State.Accounts[b].Username).ToArray()) }));
-        app.MapGet("/friends/{uuid}/invited", (HttpRequest request, string uuid) =>
-            Api.Ok(new JsonObject { ["invited"] = new JsonArray(Invited(Me(request, uuid)).Select(a => (JsonNode)a.Username).ToArray()) }));
 
         app.MapPost("/friends/{uuid}/invite", async (HttpRequest request, string uuid) =>
         {

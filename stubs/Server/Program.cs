@@ -6,15 +6,10 @@ using CloudServer;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
-var urls = builder.Configuration["urls"] ?? Environment.GetEnvironmentVariable("CLOUD_SERVER_URLS") ?? "http://127.0.0.1:5080";
-builder.WebHost.UseUrls(urls);
+builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
 
 var statePath = Environment.GetEnvironmentVariable("CLOUD_SERVER_STATE") ?? Path.Combine(Path.GetTempPath(), "cloud-server", "state.json");
 Api.State = State.Load(statePath);
-if (int.TryParse(Environment.GetEnvironmentVariable("CLOUD_SERVER_TOKEN_SECONDS"), out var tokenSeconds))
-{
-    Api.TokenSeconds = tokenSeconds;
-}
 
 var app = builder.Build();
 var gate = new SemaphoreSlim(1);
@@ -67,7 +62,7 @@ namespace CloudServer
     public static class Api
     {
         public static State State;
-        public static int TokenSeconds = 3600;
+        public const int TokenSeconds = 3600;
 
         private static readonly Dictionary<string, string> PathServices = new()
         {
@@ -172,16 +167,11 @@ namespace CloudServer
         }
 
         /// <summary>
-        /// The access token comes from the access_token query parameter or an Authorization: Bearer header.
+        /// The access token comes from the access_token query parameter.
         /// </summary>
         public static Token Auth(HttpRequest request, string resource, bool player = true)
         {
             string value = request.Query["access_token"];
-            var header = request.Headers.Authorization.ToString();
-            if (string.IsNullOrEmpty(value) && header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
-            {
-                value = header.Substring(7).Trim();
-            }
             if (string.IsNullOrEmpty(value) || !State.Tokens.TryGetValue(value, out var token) || token.Expires <= DateTime.UtcNow)
             {
                 throw new ApiException(401, 403, "missing, unknown or expired access token");

@@ -106,9 +106,7 @@ namespace UnityEngine
     {
         public float orthographicSize = 5f;
         public float aspect = 16f / 9f;
-        public int pixelWidth = Screen.width;
         public int pixelHeight = Screen.height;
-
     }
 
     public class Collider2D : Behaviour
@@ -129,7 +127,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public bool mute;
 
         public bool isPlaying { get; private set; }
 

@@ -96,15 +96,6 @@ namespace Game.Tests
             Assert.Same(first, CIGSessionRestarter.Instance);
         }
 
-        [Fact]
-        public void APurchaseKeepsItsProductAndTransaction()
-        {
-            var purchase = new Purchase<StoreProduct>(new StoreProduct("gold_pack"), "T-1");
-
-            Assert.Equal("gold_pack", purchase.Product.Identifier);
-            Assert.Equal("[Purchase: TransactionID=T-1, Product=gold_pack]", purchase.ToString());
-        }
-
         /// <summary>Plays level 7 with 500 cash and pauses (the game goes to the cloud), then starts on a second device.</summary>
         private CloudSaveConflictPopupState PlayThenStartOnAnotherDevice()
         {

@@ -74,7 +74,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NamesAndPasswordsAreCheckedBeforeAnyRequest()
+        public void IsValidPlayernameAndIsValidPasswordCheckLengthAndCharacters()
         {
             var names = StartDevice("a").Playernames;
             Assert.Equal(new[] { false, true, true, false, false }, new[] { "ab", "abc", new string('n', 25), new string('n', 26), "ab[c" }.Select(names.IsValidPlayername));

@@ -70,9 +70,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SpeedUpThatEndsIsFoldedIntoTheClockOnRestart()
+        public void ASpeedUpEndingInThePastIsRefusedAndOneThatEndsIsFoldedIntoTheClockOnRestart()
         {
             Start();
+            TimingScaleRestore.Instance.SetScaleUntil(3, DateTime.UtcNow.AddSeconds(-1));
+            Assert.Equal(1, Timing.Instance.GameScale);
             TimingScaleRestore.Instance.SetScaleUntil(1000, DateTime.UtcNow.AddMilliseconds(200));
             Thread.Sleep(400);
             double scaled = Timing.time;
@@ -85,14 +87,6 @@ namespace Game.Tests
             Assert.InRange(after, 150, scaled + 5);
             Thread.Sleep(50);
             Assert.InRange(Timing.time - after, 0, 1);
-        }
-
-        [Fact]
-        public void SetScaleUntilInThePastDoesNothing()
-        {
-            Start();
-            TimingScaleRestore.Instance.SetScaleUntil(3, DateTime.UtcNow.AddSeconds(-1));
-            Assert.Equal(1, Timing.Instance.GameScale);
         }
 
         [Fact]

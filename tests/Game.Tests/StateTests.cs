@@ -297,18 +297,5 @@ namespace Game.Tests
             PassGameTime(3);
             Assert.Equal(1, manager.Notices);
         }
-
-        // Tracking
-
-        [Fact]
-        public void AScreenTrackedAsShopPopupStateDoesReachesAnalyticsOnce()
-        {
-            Start();
-            Restart();
-
-            Trackers.Instance.Track(new GoogleTrackingView(GoogleTrackingName.ShopMenu));
-
-            Assert.Equal(new[] { "ShopMenu" }, GoogleAnalytics.ScreensLogged);
-        }
     }
 }

@@ -28,11 +28,6 @@ public abstract class UITweener : MonoBehaviour
     private float factor;
     private float direction = 1f;
 
-    public float tweenFactor
-    {
-        get { return this.factor; }
-    }
-
     public void PlayForward()
     {
         this.Play(true);
