@@ -94,7 +94,7 @@ public static class Program
         }
     }
 
-    /// <summary>The open popups, the building menu and the buildings' overlays, with their labels and images.</summary>
+    /// <summary>The open popups, the building menu and the buildings' overlays with their labels and images, the plings and the vehicles' balloons.</summary>
     private static void PrintScreen()
     {
         PopupManager manager = PopupManager.InstanceIfAvailable;
@@ -125,6 +125,14 @@ public static class Program
             {
                 Console.WriteLine("  " + Path(button.transform) + ": " + string.Join(", ", button.transform.Cast<Transform>().Select(icon => icon.name)));
             }
+        }
+        foreach (Pling pling in IconManager.IsAvailable ? IconManager.Instance.GetComponentsInChildren<Pling>() : new Pling[0])
+        {
+            Console.WriteLine("Pling " + pling.Sprite.spriteName + " " + pling.Value.text);
+        }
+        foreach (LanvoRix.Clickable balloon in UnityEngine.Object.FindObjectsOfType<PCIS.Vehicle>().SelectMany(vehicle => vehicle.GetComponentsInChildren<LanvoRix.Clickable>()))
+        {
+            Console.WriteLine("Balloon " + Path(balloon.transform) + " (tap it with OnClick)");
         }
     }
 

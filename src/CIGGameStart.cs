@@ -14,6 +14,7 @@ using IXBERO.Storage;
 using LanvoRix;
 using LanvoRix.Ads;
 using LanvoRix.Tracking;
+using PCIS;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -87,7 +88,8 @@ public class CIGGameStart : MonoBehaviour
         island.builder = islandObject.AddComponent<Builder>();
         island.destroyer = islandObject.AddComponent<Destroyer>();
         island.startingIsland = Resources.Load<TextAsset>("Island/StartingIsland");
-        islandObject.AddComponent<GameObjectManager>().prefabs = CreatePrefabs(prefabHolder);
+        GameObject[] prefabs = CreatePrefabs(prefabHolder);
+        islandObject.AddComponent<GameObjectManager>().prefabs = prefabs;
         islandObject.AddComponent<CIGBuilderManager>();
 
         IsometricGrid grid = NewChild("Grid", islandObject).AddComponent<IsometricGrid>();
@@ -100,6 +102,8 @@ public class CIGGameStart : MonoBehaviour
         grid.serializing.StorageKey = "Grid";
         grid.overlay = NewChild("GridOverlay", grid.gameObject).AddComponent<GridOverlay>();
         island.grid = island.builder.grid = island.destroyer.grid = grid;
+        AddVehicle(prefabs, "car", grid, new GridPoint(3.5f, 5.5f));
+        AddVehicle(prefabs, "walker", grid, new GridPoint(6.5f, 4.5f));
 
         Bounds bounds = new Bounds(grid.GetPositionForGridPoint(new GridPoint(0, 0)), Vector3.zero);
         bounds.Encapsulate(grid.GetPositionForGridPoint(new GridPoint(grid.sizeU, 0)));
@@ -135,6 +139,16 @@ public class CIGGameStart : MonoBehaviour
         boat.maxScale = Vector3.one * 1.2f;
 
         islandObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// A vehicle of the scene, on a cell of its road type.
+    /// </summary>
+    private static void AddVehicle(GameObject[] prefabs, string name, IsometricGrid grid, GridPoint location)
+    {
+        GameObject vehicle = Instantiate(prefabs.First(prefab => prefab.name == name), grid.transform);
+        vehicle.name = name;
+        vehicle.GetComponent<Vehicle>().CurrentLocation = location;
     }
 
     /// <summary>
@@ -174,6 +188,10 @@ public class CIGGameStart : MonoBehaviour
                 else if (field.FieldType == typeof(GameObject[]))
                 {
                     value = pair[1].Split(',').Select(name => name.Length == 0 ? null : prefabs[name]).ToArray();
+                }
+                else if (field.FieldType.IsEnum)
+                {
+                    value = Enum.Parse(field.FieldType, pair[1]);
                 }
                 else
                 {
@@ -433,7 +451,9 @@ public class CIGGameStart : MonoBehaviour
         icons.plingPrefab = pling.gameObject;
         icons.plingSprites = Enum.GetNames(typeof(PlingType));
 
-        new GameObject("FeedbackManager").AddComponent<CIGFeedbackManager>().balloonPrefab = NewSprite("Balloon", prefabs);
+        CIGFeedbackManager feedback = new GameObject("FeedbackManager").AddComponent<CIGFeedbackManager>();
+        feedback.balloonPrefab = NewSprite("Balloon", prefabs);
+        feedback.balloonInterval = 20f;
     }
 
     /// <summary>

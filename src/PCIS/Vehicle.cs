@@ -22,6 +22,14 @@ namespace PCIS
         protected Direction _direction = (Direction)(-1);
         protected bool _stuck;
 
+        /// <summary>
+        /// False while it found no road on to drive.
+        /// </summary>
+        public bool IsDriving
+        {
+            get { return !_stuck; }
+        }
+
         public GridPoint CurrentLocation
         {
             get { return _location; }

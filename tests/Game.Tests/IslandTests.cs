@@ -394,25 +394,26 @@ namespace Game.Tests
 
         // Job 7
         [Fact]
-        public void AVehicleDrivesAlongTheRoadsOfItsType()
+        public void TheStartsCarAndWalkerDriveAlongTheRoadsOfTheirTypeAcrossTheBridges()
         {
             Begin();
-            GameObject go = new GameObject("Car");
-            go.transform.SetParent(Grid.transform, false);
-            Vehicle car = go.AddComponent<Vehicle>();
-            car.speed = 60f;
-            car.CurrentLocation = new GridPoint(3.5f, 5.5f);
+            Vehicle car = Grid.transform.Find("car").GetComponent<Vehicle>();
+            Vehicle walker = Grid.transform.Find("walker").GetComponent<Vehicle>();
 
             var visited = new List<float>();
-            for (int i = 0; i < 25; i++)
+            var walked = new List<float>();
+            for (int i = 0; i < 400; i++)
             {
                 EngineLoop.RunFrame();
                 Assert.Equal(5.5f, car.CurrentLocation.v, 3);
+                Assert.Equal(6.5f, walker.CurrentLocation.u, 3);
                 visited.Add(car.CurrentLocation.u);
+                walked.Add(walker.CurrentLocation.v);
             }
             Assert.Equal(13.5f, visited.Max(), 3);
             Assert.True(visited.Last() < 13f);
-            Assert.Equal(Grid.GetPositionForGridPoint(car.CurrentLocation), (Vector2)go.transform.localPosition);
+            Assert.Equal(6.5f, walked.Max(), 3);
+            Assert.Equal(Grid.GetPositionForGridPoint(car.CurrentLocation), (Vector2)car.transform.localPosition);
         }
 
         [Fact]

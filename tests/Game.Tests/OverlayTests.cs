@@ -257,28 +257,51 @@ namespace Game.Tests
             Assert.True(Menu.gameObject.activeSelf);
         }
 
+        /// <summary>The balloons the start's vehicle of that name carries.</summary>
+        private static Clickable[] Balloons(string vehicle)
+        {
+            return IsometricIsland.Current.grid.transform.Find(vehicle).GetComponentsInChildren<Clickable>();
+        }
+
         // Job 3
         [Fact]
-        public void TappingABalloonEarnsItsRewardShowsAPlingAndClosesIt()
+        public void ABalloonComesToAVehicleAndItsTapEarnsItsRewardShowsAPlingAndClosesIt()
         {
             Begin();
-            Vehicle car = new GameObject("car").AddComponent<Vehicle>();
-            car.transform.position = new Vector3(2f, -3f, 0f);
-            CIGFeedbackManager feedback = GameObject.Find("FeedbackManager").GetComponent<CIGFeedbackManager>();
-            CIGFeedbackManager.VehicleWithMission cash = feedback.AddBalloon(car, new CIGCashBalloon());
-            CIGFeedbackManager.VehicleWithMission xp = feedback.AddBalloon(car, new CIGXPBalloon());
+            EngineLoop.RunFrames(590);
+            Assert.Empty(Balloons("car").Concat(Balloons("walker")));
+            EngineLoop.RunFrames(20);
+            Clickable balloon = Balloons("car").Concat(Balloons("walker")).Single();
+            float x = balloon.transform.parent.position.x;
 
-            Tap(cash.Icon.transform);
-            Tap(xp.Icon.transform);
+            Tap(balloon);
             EngineLoop.RunFrame();
+            Pling pling = IconManager.Instance.GetComponentInChildren<Pling>();
+            bool cash = pling.Sprite.spriteName == "Cash_Green";
+            Assert.True(cash || pling.Sprite.spriteName == "XP");
             Currencies balance = CIGGameState.Instance.GetValue<Currencies>(CIGGameState.BalanceKey, null);
-            Assert.InRange(balance.GetValue("Cash"), 15m, 74m);
-            Assert.InRange(balance.GetValue("XP"), 15m, 32m);
-            Pling[] plings = IconManager.Instance.GetComponentsInChildren<Pling>();
-            Assert.Equal(new[] { "Cash_Green", "XP" }, plings.Select(p => p.Sprite.spriteName));
-            Assert.Equal(new[] { balance.GetValue("Cash").ToString(), balance.GetValue("XP").ToString() }, plings.Select(p => p.Value.text));
-            Assert.Equal(2f, plings[0].transform.position.x);
-            Assert.True(cash.Icon == null && xp.Icon == null);
+            decimal earned = balance.GetValue(cash ? "Cash" : "XP");
+            Assert.InRange(earned, 15m, cash ? 74m : 32m);
+            Assert.Equal(0m, balance.GetValue(cash ? "XP" : "Cash"));
+            Assert.Equal(earned.ToString(), pling.Value.text);
+            Assert.Equal(x, pling.transform.position.x);
+            Assert.True(balloon == null);
+        }
+
+        [Fact]
+        public void EachIntervalOnlyADrivingVehicleWithoutABalloonGetsOne()
+        {
+            Begin();
+            Vehicle car = IsometricIsland.Current.grid.transform.Find("car").GetComponent<Vehicle>();
+            car.CurrentLocation = new GridPoint(15.5f, 12.5f);
+            EngineLoop.RunFrames(1250);
+            Assert.Empty(Balloons("car"));
+            Assert.Single(Balloons("walker"));
+
+            car.CurrentLocation = new GridPoint(3.5f, 5.5f);
+            EngineLoop.RunFrames(600);
+            Assert.Single(Balloons("car"));
+            Assert.Single(Balloons("walker"));
         }
 
         // Job 4
