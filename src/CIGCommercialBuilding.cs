@@ -28,6 +28,18 @@ public class CIGCommercialBuilding : CIGBuilding
 		get { return _profitFinishTime > 0 ? System.Math.Max(0, _profitFinishTime - Timing.time) : 0; }
 	}
 
+	/// <summary>
+	/// The first cycle runs from the construction's finish time, also when the game was closed then.
+	/// </summary>
+	protected override void Awake()
+	{
+		base.Awake();
+		ConstructionCompletedEvent += delegate(double finishTime)
+		{
+			_profitFinishTime = finishTime + profitTime;
+		};
+	}
+
 	protected override void Update()
 	{
 		base.Update();

@@ -7,7 +7,7 @@ namespace LanvoRix
 {
     /// <summary>
     /// With activatable set, the building does nothing until it is activated. Activation counts as
-    /// a level: it completes an upgrade step at once.
+    /// a level: it completes an upgrade step at once, and only then does the building upgrade.
     /// </summary>
     public class ActivatableBuilding : UpgradableBuilding
     {
@@ -23,6 +23,11 @@ namespace LanvoRix
         public bool CanActivate
         {
             get { return !Activated && state == BuildingState.Normal && !IsUpgrading; }
+        }
+
+        public override bool CanUpgrade
+        {
+            get { return base.CanUpgrade && Activated; }
         }
 
         public bool Activate()

@@ -7,8 +7,8 @@ namespace LanvoRix
 {
     /// <summary>
     /// Demolishes buildings one after the other: the first in the queue is Demolishing, the rest
-    /// are WaitingForDemolishing. Each building's finish time is fixed when it is queued, so the
-    /// queue runs on while the game is closed and comes back in order from the saved times.
+    /// are WaitingForDemolishing. Each building's finish time follows on from the one before it, so
+    /// the queue runs on while the game is closed and comes back in order from the saved times.
     /// </summary>
     public class Destroyer : MonoBehaviour
     {
@@ -51,14 +51,20 @@ namespace LanvoRix
             _queue.RemoveAt(position);
             building.CancelDemolish();
 
-            // The buildings behind it move up.
-            double time = position == 0 ? Timing.time : _queue[position - 1].DemolishFinishTime;
+            MoveUp(position, position == 0 ? Timing.time : _queue[position - 1].DemolishFinishTime);
+            return true;
+        }
+
+        /// <summary>
+        /// The buildings from position on run one after the other from time.
+        /// </summary>
+        private void MoveUp(int position, double time)
+        {
             for (int i = position; i < _queue.Count; i++)
             {
                 _queue[i].StartDemolish(i > 0, time + _queue[i].demolishTime);
                 time = _queue[i].DemolishFinishTime;
             }
-            return true;
         }
 
         public double GetTimeTillDestroyed(Building building)
@@ -82,6 +88,7 @@ namespace LanvoRix
 
                 _queue.RemoveAt(0);
                 Remove(building.tile);
+                MoveUp(0, building.DemolishFinishTime);
             }
         }
 

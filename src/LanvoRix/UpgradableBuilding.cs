@@ -45,7 +45,7 @@ namespace LanvoRix
         /// <summary>
         /// Only a standing building below its maximum level that is not upgrading yet upgrades.
         /// </summary>
-        public bool CanUpgrade
+        public virtual bool CanUpgrade
         {
             get { return state == BuildingState.Normal && !_upgrading && _currentLevel < maximumLevel; }
         }

@@ -303,6 +303,13 @@ namespace Game.Tests
             Assert.Null(Grid[9, 4].Tile);
             Assert.True(shop == null);
             Assert.False(Stored("Grid").ContainsKey("9,4"));
+
+            Assert.True(Destroyer.Demolish(house.tile));
+            Assert.True(Destroyer.Demolish(school.tile));
+            house.FinishNow();
+            EngineLoop.RunFrame();
+            Assert.True(house == null);
+            Assert.Equal(60, Destroyer.GetTimeTillDestroyed(school), 0);
         }
 
         [Fact]
@@ -318,9 +325,10 @@ namespace Game.Tests
             UpgradableBuilding park = At<UpgradableBuilding>(13, 4);
             Assert.False(park.StartUpgrade());
             UpgradableBuilding school = At<UpgradableBuilding>(8, 8);
+            Assert.False(school.StartUpgrade());
+            Assert.True(((ActivatableBuilding)school).Activate());
             Assert.True(school.StartUpgrade());
             Assert.False(school.StartUpgrade());
-            Assert.False(((ActivatableBuilding)school).Activate());
             Assert.False(Destroyer.Demolish(school.tile));
 
             Assert.True(Build("tree", 12, 16));
@@ -443,9 +451,11 @@ namespace Game.Tests
         public void TileIconsShowTheHighestPriorityAndRunTheirTapAction()
         {
             Begin();
+            Build("shop", 12, 12);
             CIGCommercialBuilding shop = At<CIGCommercialBuilding>(9, 4);
             Assert.InRange(shop.ProfitTimeLeft, 595, 600);
             Pass(601);
+            Assert.Equal(119, At<CIGCommercialBuilding>(12, 12).ProfitTimeLeft, 0);
             Transform icon = shop.transform.Cast<Transform>().Single();
             Assert.Equal("cashIcon(Clone)", icon.name);
 

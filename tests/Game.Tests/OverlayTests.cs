@@ -107,7 +107,7 @@ namespace Game.Tests
                 Assert.Equal("2m 00s", overlay.progressLabel.text);
                 Pass(121);
                 Assert.True(overlay.gameObject.activeSelf);
-                Assert.Equal("10m 00s", overlay.progressLabel.text);
+                Assert.Equal("9m 59s", overlay.progressLabel.text);
                 Pass(150);
                 Assert.Equal(0.25f, overlay.progressBar.value, 2);
                 Pass(450);
@@ -165,10 +165,11 @@ namespace Game.Tests
             Begin();
             CIGBuilding school = At<CIGBuilding>(8, 8);
             Tap(school);
-            Assert.Equal(new[] { "Upgrade", "Activate", "Demolish" }, Options());
-            Tap(Menu.buttons[1].transform);
+            Assert.Equal(new[] { "Activate", "Demolish" }, Options());
+            Tap(Menu.buttons[0].transform);
             Assert.True(school.Activated);
             Assert.Equal(1, school.CurrentLevel);
+            Assert.Equal("Level 0", Menu.subtitleLabel.text);
             Assert.Equal(new[] { "Upgrade", "Demolish" }, Options());
             Tap(At<CIGScenery>(15, 15));
             Assert.Equal(new[] { "Demolish" }, Options());
