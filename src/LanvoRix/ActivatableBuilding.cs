@@ -22,7 +22,7 @@ namespace LanvoRix
 
         public bool CanActivate
         {
-            get { return !Activated && state == BuildingState.Normal && !IsUpgrading; }
+            get { return !Activated && state == BuildingState.Normal; }
         }
 
         public override bool CanUpgrade

@@ -77,10 +77,6 @@ namespace LanvoRix
             while (_queue.Count > 0)
             {
                 Building building = _queue[0];
-                if (building.state == BuildingState.WaitingForDemolishing)
-                {
-                    building.StartDemolish(false, building.DemolishFinishTime);
-                }
                 if (Timing.time < building.DemolishFinishTime)
                 {
                     break;
