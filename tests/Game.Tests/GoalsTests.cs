@@ -25,10 +25,10 @@ namespace Game.Tests
             CIGGameState.Instance.EarnCurrencies(new Currencies(currency, amount));
         }
 
-        private static Dependency AddCashGoal(DependencyTree tree, string id, string target, string value)
+        private static Dependency AddCashGoal(DependencyTree tree, string id, string target, string value, string key = CIGGameState.BalanceKey)
         {
             DependencyTemplate template = tree.GetTemplate("cash-goal");
-            Dictionary<string, string> properties = new Dictionary<string, string>(template.Properties) { [target] = value };
+            Dictionary<string, string> properties = new Dictionary<string, string>(template.Properties) { [target] = value, ["key"] = key };
             tree.BeginMutating();
             Dependency goal = tree.CreateDependency(id, properties, template.ClassName);
             tree.Root.AddChild(goal);
@@ -71,6 +71,22 @@ namespace Game.Tests
             Earn("Cash", 80);
             Assert.Equal("True,False,False", states());
             Assert.Equal(100, min.ProgressMaximumValue);
+        }
+
+        [Fact]
+        public void AValueAboveTheIntRangeMeetsItsGoalsWithProgressHeldAtTheIntMaximum()
+        {
+            DependencyTree tree = StartTree();
+            Dependency cash = AddCashGoal(tree, "cash", "min", "1000");
+            Dependency stat = AddCashGoal(tree, "stat", "min", "1000", "Stat");
+
+            CIGGameState.Instance.EarnCurrencies(new Currencies("Cash", 3000000000m));
+            CIGGameState.Instance.SetValue("Stat", 3000000000m);
+
+            Assert.True(cash.Achieved);
+            Assert.True(stat.Achieved);
+            Assert.True(tree["daily-earn-200-cash"].Achieved);
+            Assert.Equal(int.MaxValue, cash.ProgressValue);
         }
 
         [Fact]

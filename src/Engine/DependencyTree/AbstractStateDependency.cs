@@ -228,9 +228,9 @@ namespace Engine.DependencyTree {
                     } else {
                         newAchieved = (long) newValue >= minInt && (long) newValue <= maxInt;
                     }
-                    // In the default unchecked context, values outside int range wrap:
-                    // 3,000,000,000 becomes -1,294,967,296.
-                    _progress = (int) (long) newValue;
+                    // Values outside the int range are held at its ends: 3,000,000,000 gives
+                    // int.MaxValue.
+                    _progress = (int) Math.Max(int.MinValue, Math.Min(int.MaxValue, (long) newValue));
                 } else if(newValue is float) {
                     float minFloat    = min.Length    > 0 ? getFloat(min)    : float.MinValue;
                     float maxFloat    = max.Length    > 0 ? getFloat(max)    : float.MaxValue;
@@ -264,10 +264,9 @@ namespace Engine.DependencyTree {
                     } else {
                         newAchieved = (decimal) newValue >= minFloat && (decimal) newValue <= maxFloat;
                     }
-                    // Converting decimal to int throws OverflowException outside int range. That
-                    // happens after newAchieved is computed, so achievement is not updated for
-                    // such values. The Currencies branch does the same.
-                    _progress = (int) ((decimal) newValue);
+                    // Held in the int range, as the long branch does; a plain conversion would
+                    // throw before the achievement is set. The Currencies branch does the same.
+                    _progress = (int) Math.Max(int.MinValue, Math.Min(int.MaxValue, (decimal) newValue));
                 } else if(newValue is bool) {
                     // Only eq is used. An empty or non-boolean eq throws and is logged by the
                     // catch.
@@ -292,7 +291,7 @@ namespace Engine.DependencyTree {
                     } else {
                         newAchieved = currency >= minFloat && currency <= maxFloat;
                     }
-                    _progress = (int) currency;
+                    _progress = (int) Math.Max(int.MinValue, Math.Min(int.MaxValue, currency));
                 } else {
                     throw new System.InvalidOperationException("GameState property "+GetProperty(StateKeyPropertyName)+" is of an unsupported type: "+newValue.GetType());
                 }

@@ -293,8 +293,9 @@ namespace Engine.DependencyTree
                     else
                         internalAchieved = (value >= min) && (value <= max);
                     // Progress is an int, so long, float and double changes are converted and
-                    // fractional parts are truncated toward zero.
-                    _progress = (int)value;
+                    // fractional parts are truncated toward zero; a long or decimal change outside
+                    // the int range is held at its ends.
+                    _progress = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, value));
                 }
                 else if (newValue is float)
                 {
@@ -351,9 +352,7 @@ namespace Engine.DependencyTree
                         internalAchieved = Math.Abs(value - equal) <= 2 * decimalEpsilon;
                     else
                         internalAchieved = (value >= min) && (value <= max);
-                    // The explicit decimal-to-int conversion throws OverflowException when the
-                    // change is outside the int range, which sends control to the catch.
-                    _progress = (int)value;
+                    _progress = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, value));
                 }
                 else if (newValue is Currencies)
                 {
@@ -379,7 +378,7 @@ namespace Engine.DependencyTree
                         internalAchieved = value == equal;
                     else
                         internalAchieved = (value >= min) && (value <= max);
-                    _progress = (int)value;
+                    _progress = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, value));
                 }
                 else
                 {
