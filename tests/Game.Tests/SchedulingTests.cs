@@ -62,6 +62,8 @@ namespace Game.Tests
             Start();
             DateTime utc = Timing.ToUtc(Timing.time);
             Assert.InRange((DateTime.UtcNow - utc).TotalSeconds, -1, 1);
+            Timing.scale = 4;
+            Assert.InRange((Timing.ToUtc(Timing.time + 3600) - DateTime.UtcNow).TotalSeconds, 899, 901);
 
             long expected = new DateTime(2024, 3, 5, 6, 7, 8, DateTimeKind.Local).ToUniversalTime().Ticks / TimeSpan.TicksPerSecond;
             Assert.Equal(expected, Timing.ConvertYMDhmsToUtc("20240305060708"));

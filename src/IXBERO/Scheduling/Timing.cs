@@ -211,7 +211,7 @@ namespace IXBERO.Scheduling
 
         private DateTime ToUtc_internal (double seconds)
         {
-            return new DateTime ((long)(seconds * 1E7 - (_offset + _baseTime - _startTicks)));
+            return new DateTime (_startTicks + (long)((seconds * 1E7 - _offset - _baseTime) / GameScale));
         }
 
         private void Awake ()
