@@ -137,6 +137,31 @@ namespace Game.Tests
             });
         }
 
+        private static IEnumerator StopsTheOthers(List<string> log, string name, List<IEnumerator> routines)
+        {
+            yield return null;
+            log.Add(name);
+            routines.FindAll(Scheduler.Instance.IsRunning).ForEach(Scheduler.Instance.StopRoutine);
+            yield return null;
+            log.Add(name + " again");
+        }
+
+        [Fact]
+        public void ARoutineStoppedEarlierInTheFrameIsNotAdvanced()
+        {
+            Start();
+            var log = new List<string>();
+            var routines = new List<IEnumerator>();
+            routines.Add(StopsTheOthers(log, "a", routines));
+            routines.Add(StopsTheOthers(log, "b", routines));
+            routines.ForEach(Scheduler.Instance.StartRoutine);
+
+            EngineLoop.RunFrames(3);
+
+            Assert.Equal(2, log.Count);
+            Assert.Equal(log[0] + " again", log[1]);
+        }
+
         [Fact]
         public void StoppingTheOnlyWaiterOfAChildResumesItsOwnWaiters()
         {

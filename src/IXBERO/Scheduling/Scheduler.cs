@@ -42,6 +42,13 @@ namespace IXBERO.Scheduling
             // Iterates over a copy because Execute removes and re-adds entries during the loop.
             foreach (IEnumerator routine in new List<IEnumerator>(Routines.Keys))
             {
+                if (!IsRunning(routine))
+                {
+                    // Stopped by a routine that ran earlier in this frame. The lookup gave it an id
+                    // again, which CleanupRoutine had already removed.
+                    _uniqueIdentifiers.Remove(routine);
+                    continue;
+                }
                 var current = routine.Current;
                 if (current != null)
                 {
