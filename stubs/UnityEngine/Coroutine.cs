@@ -26,6 +26,15 @@ namespace UnityEngine
         public void Reset() { }
     }
 
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly System.Func<bool> predicate;
+
+        public WaitUntil(System.Func<bool> predicate) { this.predicate = predicate; }
+
+        public override bool keepWaiting { get { return !this.predicate(); } }
+    }
+
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; protected internal set; }

@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using IXBERO.Scheduling;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace Game.Tests
@@ -238,6 +241,33 @@ namespace Game.Tests
             task.Unpause();
             EngineLoop.RunFrames(2);
             Assert.Contains(Errors, e => e.Contains("Type missmatch"));
+        }
+
+        private static IEnumerator<IYieldStatement> Fetch(UnityWebRequest request, List<string> log)
+        {
+            yield return CoYield.On(request);
+            log.Add("answer in: " + request.isDone);
+        }
+
+        [Fact]
+        public void ARoutineWaitingOnAWebRequestResumesWhenItIsDoneOnBothSchedulers()
+        {
+            Start();
+            foreach (IScheduler scheduler in new IScheduler[] { new IXBEROScheduler(Scheduler.Instance), new UnityScheduler() })
+            {
+                var log = new List<string>();
+                var server = new TcpListener(IPAddress.Loopback, 0);
+                server.Start();
+                UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/");
+                request.SendWebRequest();
+                scheduler.StartCoroutine(Fetch(request, log));
+                EngineLoop.RunFrames(3);
+                Assert.Empty(log);
+
+                server.Stop();
+                RunUntil(() => log.Count > 0);
+                Assert.Equal(new[] { "answer in: True" }, log);
+            }
         }
 
         [Fact]

@@ -23,9 +23,13 @@ namespace IXBERO.Scheduling
         private object _yieldable;
         private YieldType _type;
 
+        /// <summary>
+        /// Neither Unity nor the Scheduler waits on a UnityWebRequest itself, so both get a wait
+        /// until the sent request is done.
+        /// </summary>
         public static IYieldStatement On(UnityWebRequest webRequest)
         {
-            return new CoYield(YieldType.WWW, webRequest);
+            return new CoYield(YieldType.WWW, new WaitUntil(() => webRequest.isDone));
         }
 
         /// <summary>

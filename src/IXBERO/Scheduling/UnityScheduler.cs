@@ -78,8 +78,8 @@ namespace IXBERO.Scheduling
         private bool IsSupportedYieldable(object yieldable)
         {
             // Null waits one frame. Coroutine derives from YieldInstruction, so nested wrappers
-            // count as supported.
-            return yieldable == null || yieldable is AsyncOperation || yieldable is YieldInstruction;
+            // count as supported; Unity waits on a CustomYieldInstruction's keepWaiting.
+            return yieldable == null || yieldable is AsyncOperation || yieldable is YieldInstruction || yieldable is CustomYieldInstruction;
         }
 
         private void CreateScheduleExecutor()
