@@ -329,8 +329,10 @@ namespace Engine.DependencyTree
                                     Double.MaxValue;
                     double equal = equalsValue.Length > 0 ? Double.Parse(equalsValue, CultureInfo.InvariantCulture) :
                                     Double.NaN;
+                    // Subtracting the start-of-day value leaves rounding error, so eq is matched as
+                    // in the float branch.
                     if (!Double.IsNaN(equal))
-                        internalAchieved = Math.Abs(value - equal) <= 2 * Double.Epsilon;
+                        internalAchieved = Mathf.Approximately((float)value, (float)equal);
                     else
                         internalAchieved = (value >= min) && (value <= max);
                     _progress = (int)value;
