@@ -283,6 +283,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GiftEntriesStoredAsAnotherCollectionAreStartedAnew()
+        {
+            string name;
+            var game = NewPlayer("a", out name);
+            var ssp = game.SSPStorages.Get("SSP_Gift_Storage").Contents;
+            ssp["Claimed_Gifts"] = new Dictionary<string, object>();
+            ssp["Sent_Gifts"] = new List<object>();
+            Storage.Get(StorageLifecycle.Forever).GetDictionary("giftController")["PlayerIndependentSendGifts"] = new List<object>();
+            Assert.True(game.Gifts.CanSendGift(new Friend("x", "x", new Dictionary<string, GameInfo>())));
+            var gift = new Gift(Guid.NewGuid().ToString(), name, "cash", 5);
+            Assert.Single(Wait(game.Gifts.ClaimGifts(new List<IGift> { gift })).Result);
+        }
+
+        [Fact]
         public void ScoreIsRankedAndTheBoardsAreFetchedGloballyAndPerCountry()
         {
             string name;

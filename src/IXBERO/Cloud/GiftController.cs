@@ -75,7 +75,7 @@ namespace IXBERO.Cloud
                 // A missing list is created empty on first read, so callers never see null.
                 if (!CurrentStorage.ContainsKey(SSP_Gift_ClaimedGiftsKey) || !(CurrentStorage[SSP_Gift_ClaimedGiftsKey] is List<object>))
                 {
-                    CurrentStorage.Add(SSP_Gift_ClaimedGiftsKey, new List<object>());
+                    CurrentStorage[SSP_Gift_ClaimedGiftsKey] = new List<object>();
                 }
 
                 return (List<object>)CurrentStorage[SSP_Gift_ClaimedGiftsKey];
@@ -96,7 +96,7 @@ namespace IXBERO.Cloud
                 // A missing dictionary is created empty on first read, like ClaimedGifts.
                 if (!_playerIndependentStorage.ContainsKey(PlayerIndependentSendGifts_Key) || !(_playerIndependentStorage[PlayerIndependentSendGifts_Key] is Dictionary<string, object>))
                 {
-                    _playerIndependentStorage.Add(PlayerIndependentSendGifts_Key, new Dictionary<string, object>());
+                    _playerIndependentStorage[PlayerIndependentSendGifts_Key] = new Dictionary<string, object>();
                 }
 
                 return (Dictionary<string, object>)_playerIndependentStorage[PlayerIndependentSendGifts_Key];
@@ -108,16 +108,15 @@ namespace IXBERO.Cloud
 
         /// <summary>
         /// Writes the same UTC timestamp to both stores so either one can block a repeat send.
-        /// Dictionary.Add throws if the friend already has an entry, so CanSendGift must pass
-        /// first.
+        /// An entry the friend already has (two sends started together) takes the new time.
         /// </summary>
         private void AddSentGift(IFriend friend)
         {
             // Must match the format parsed in RemoveOldSentGifts, or ParseExact throws there.
             var sentGiftString = DateTime.UtcNow.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
-            SentGifts.Add(friend.AccountUuid, sentGiftString);
-            PlayerIndependentSentGifts.Add(friend.AccountUuid, sentGiftString);
+            SentGifts[friend.AccountUuid] = sentGiftString;
+            PlayerIndependentSentGifts[friend.AccountUuid] = sentGiftString;
         }
 
         private Dictionary<string, object> SentGifts
@@ -126,7 +125,7 @@ namespace IXBERO.Cloud
             {
                 if (!CurrentStorage.ContainsKey(Sent_Gifts_Key) || !(CurrentStorage[Sent_Gifts_Key] is Dictionary<string, object>))
                 {
-                    CurrentStorage.Add(Sent_Gifts_Key, new Dictionary<string, object>());
+                    CurrentStorage[Sent_Gifts_Key] = new Dictionary<string, object>();
                 }
 
                 return (Dictionary<string, object>)CurrentStorage[Sent_Gifts_Key];
