@@ -14,6 +14,7 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value) { this.fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
         public void AddField(string fieldName, int i) { this.AddField(fieldName, i.ToString()); }
+        public byte[] data { get { return new FormUrlEncodedContent(this.fields).ReadAsByteArrayAsync().Result; } }
     }
 }
 
@@ -33,6 +34,7 @@ namespace UnityEngine.Networking
     {
         internal byte[] payload;
         public string contentType { get; set; }
+        public byte[] data { get { return this.payload; } }
     }
 
     public class UploadHandlerRaw : UploadHandler
@@ -87,10 +89,9 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
-            var body = new FormUrlEncodedContent(formData.fields);
             return new UnityWebRequest(uri, kHttpVerbPOST)
             {
-                uploadHandler = new UploadHandlerRaw(body.ReadAsByteArrayAsync().Result) { contentType = "application/x-www-form-urlencoded" }
+                uploadHandler = new UploadHandlerRaw(formData.data) { contentType = "application/x-www-form-urlencoded" }
             };
         }
 

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using IXBERO.Cloud;
 using IXBERO.Storage;
 using UnityEngine;
@@ -71,6 +75,52 @@ namespace Game.Tests
             b.Playernames.ClearInstall();
             Assert.False(b.Playernames.IsInstallRegistered || b.Playernames.IsLinkedToPlayerName);
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TokenRequestsStartedTogetherWithOtherCredentialsEachGetTheirOwnToken()
+        {
+            string name;
+            var names = NewPlayer("a", out name).Playernames;
+            var player = names.RequestPlayerAccessToken("friends");
+            var install = names.RequestInstallAccessToken("friends");
+            Assert.Equal("read-write:" + names.InstallUuid, ((AccessToken)Wait(player).Result).Scope);
+            Assert.Equal("read-write", ((AccessToken)Wait(install).Result).Scope);
+        }
+
+        [Fact]
+        public void ATokenTypeInCapitalsIsAccepted()
+        {
+            var names = StartDevice("a").Playernames;
+            Assert.Null(Wait(names.RegisterInstall()).Error);
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            Task.Run(() =>
+            {
+                using (var client = server.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                    string line;
+                    int length = 0;
+                    while ((line = reader.ReadLine()) != "")
+                    {
+                        length = line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase) ? int.Parse(line.Substring(15)) : length;
+                    }
+                    reader.ReadBlock(new char[length], 0, length);
+                    string body = "{\"access_token\":\"t\",\"token_type\":\"Bearer\",\"expires_in\":3600,\"scope\":\"read-write\"}";
+                    client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body));
+                }
+            });
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+            try
+            {
+                Assert.Equal("t", Wait(names.RequestInstallAccessToken("friends")).Result.Token);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", _server.Url);
+                server.Stop();
+            }
         }
 
         [Fact]

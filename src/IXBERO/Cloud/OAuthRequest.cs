@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -9,7 +10,7 @@ namespace IXBERO.Cloud
 	 * Yieldable OAuth token request built on UnityWebRequest.
 	 * 
 	 * Supports the password grant and the refresh token grant.
-	 * Concurrent requests to the same end point share one UnityWebRequest.
+	 * Concurrent requests to the same end point with the same form share one UnityWebRequest.
 	 */
 	public class OAuthRequest : CustomYieldInstruction
 	{
@@ -27,9 +28,8 @@ namespace IXBERO.Cloud
 		private const string RefreshTokenKey = "refresh_token";
 
 		/// <summary>
-		/// Shared by endpoint URL, not by form contents. A request to a busy endpoint reuses the
-		/// running response even if its username, token or scope differ. Entries are overwritten
-		/// but never removed.
+		/// The running request per endpoint URL. A request to a busy endpoint reuses the running
+		/// response only when its form is the same. Entries are overwritten but never removed.
 		/// </summary>
 		private static readonly Dictionary<string, UnityWebRequest> _busy = new Dictionary<string, UnityWebRequest>();
 		private readonly UnityWebRequest _request;
@@ -81,9 +81,9 @@ namespace IXBERO.Cloud
 
 		private OAuthRequest(string endPoint, WWWForm form)
 		{
-			// While another request to this URL is still running, this one attaches to it and
-			// discards its own form.
-			if (IsLocked(endPoint))
+			// While another request to this URL with the same form is still running, this one
+			// attaches to it.
+			if (IsLocked(endPoint) && _busy[endPoint].uploadHandler.data.SequenceEqual(form.data))
 			{
 				_request = _busy[endPoint];
 				return;
@@ -132,9 +132,9 @@ namespace IXBERO.Cloud
 							NoInternet = false,
 						};
 					}
-					else if (GetJsonString(response, "token_type", "") == "bearer")
+					else if (string.Equals(GetJsonString(response, "token_type", ""), "bearer", StringComparison.OrdinalIgnoreCase))
 					{
-						// Only a token_type of exactly "bearer" is accepted. A missing expires_in
+						// A token_type of "bearer" in any case is accepted. A missing expires_in
 						// gives 0 seconds, which HasExpired's 30-second margin already treats as
 						// expired.
 						var accessT = GetJsonString(response, "access_token", "");
