@@ -599,22 +599,19 @@ namespace IXBERO.Cloud {
     }
 
     /// <summary>
-    /// Only reports entries when the new list is longer than the old one. For example, old [a,b]
-    /// and new [a,c] report nothing, while old [a] and new [a,c] report c. Matching is by
-    /// AccountUuid.
+    /// Reports the entries of the new list that the old one lacks. For example, old [a,b] and new
+    /// [a,c] report c, and old [a] and new [a,c] report c. Matching is by AccountUuid.
     /// </summary>
     List<IFriend> FindNew(List<Friend> oldFriends, List<Friend> friends) {
       List<IFriend> result = new List<IFriend>();
-      if(friends.Count > oldFriends.Count) {
-        List<string> oldUUIDs = new List<string>();
-        foreach(Friend oldFriend in oldFriends) {
-          oldUUIDs.Add(oldFriend.AccountUuid);
-        }
+      List<string> oldUUIDs = new List<string>();
+      foreach(Friend oldFriend in oldFriends) {
+        oldUUIDs.Add(oldFriend.AccountUuid);
+      }
 
-        foreach(Friend friend in friends) {
-          if(!oldUUIDs.Contains(friend.AccountUuid)) {
-            result.Add(friend);
-          }
+      foreach(Friend friend in friends) {
+        if(!oldUUIDs.Contains(friend.AccountUuid)) {
+          result.Add(friend);
         }
       }
       return result;

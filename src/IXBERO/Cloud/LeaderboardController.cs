@@ -167,10 +167,10 @@ namespace IXBERO.Cloud {
         private int LeaderboardTopPages { get { return (_leaderboardTopSize + _pageSize - 1) / _pageSize; } }
 
         [System.Obsolete("Currently not used.")]
-        public DateTime VotesResetAt { get { return storage.ContainsKey (VotesResetAtKey) ? (DateTime)storage [VotesResetAtKey] : DateTime.UtcNow; } private set { storage[LeaderboardPageKey] = value; } }
+        public DateTime VotesResetAt { get { return storage.ContainsKey (VotesResetAtKey) ? (DateTime)storage [VotesResetAtKey] : DateTime.UtcNow; } private set { storage[VotesResetAtKey] = value; } }
 
         [System.Obsolete("Currently not used.")]
-        public int VotesLeft { get { return storage.ContainsKey (VotesLeftKey) ? (int)storage [VotesLeftKey] : -1; } private set { storage[LeaderboardPageKey] = value; } }
+        public int VotesLeft { get { return storage.ContainsKey (VotesLeftKey) ? (int)storage [VotesLeftKey] : -1; } private set { storage[VotesLeftKey] = value; } }
 
 
         // -- Country Related -- //

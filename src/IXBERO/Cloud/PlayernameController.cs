@@ -226,6 +226,7 @@ namespace IXBERO.Cloud
             InstallUuid = "";
             InstallSecret = "";
             PlayerUuid = "";
+            _installAccessToken = null;
         }
 
         public CloudRequest<IAccessToken, PlayernameErrors?> RequestPlayerAccessToken(string resourceName)
@@ -702,7 +703,7 @@ namespace IXBERO.Cloud
         private JSONValue jsonDeviceInfo()
         {
             return new JSONValue(new JSONObject {
-                    { "devicePlatform", new JSONValue(SystemInfo.deviceModel) },
+                    { "devicePlatform", new JSONValue(Application.platform.ToString()) },
                     { "deviceHardware", new JSONValue(SystemInfo.deviceModel) },
                     { "deviceOs", new JSONValue(SystemInfo.operatingSystem) },
                     { "deviceType", new JSONValue(SystemInfo.deviceType.ToString()) }
