@@ -190,7 +190,7 @@ namespace LanvoRix
             spriteRenderer.sortingOrder = sortingOrder + 1;
             if (bottomRenderer != null)
             {
-                bottomRenderer.sortingOrder = 0;
+                bottomRenderer.sortingOrder = sortingOrder;
             }
 
             Vector3 scale = Vector3.one;

@@ -102,13 +102,11 @@ namespace LanvoRix
                 if (prefab != iconInfo.Prefab || priority != iconInfo.Priority
                     || action != iconInfo.Action)
                 {
-                    iconInfo.Prefab = prefab;
-                    iconInfo.Priority = priority;
-                    iconInfo.Action = action;
-
                     // Refresh when the changed entry is the one shown, since it may have dropped,
-                    // or when it can now match or beat the shown one.
+                    // or when it can now match or beat the shown one. The entry is replaced, so
+                    // the shown one still tells which prefab and action are on screen.
                     refresh = currentIconInfo == iconInfo || priority >= currentIconInfo.Priority;
+                    iconInfos[key] = new IconInfo(key, iconInfo.IconType, prefab, priority, action, iconInfo.ManageOwnHiddenState);
                 }
             }
             else
@@ -161,7 +159,7 @@ namespace LanvoRix
             }
 
             // When the winner changes but shares the same prefab, the existing icon object is kept
-            // as it is.
+            // and runs the new winner's action when tapped.
             if (nextIconInfo != currentIconInfo)
             {
                 if (nextIconInfo == null)
@@ -225,6 +223,12 @@ namespace LanvoRix
                             }
                         }
                     }
+                }
+                else if (_icon != null && nextIconInfo.Action != currentIconInfo.Action)
+                {
+                    Clickable clickable = Clickable.Instance(_icon);
+                    clickable.OnClickEvent -= currentIconInfo.Action;
+                    clickable.OnClickEvent += nextIconInfo.Action;
                 }
 
                 currentIconInfo = nextIconInfo;

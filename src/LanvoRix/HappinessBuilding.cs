@@ -70,7 +70,7 @@ namespace LanvoRix
         protected override void OnUpgradeCompleted(double upgradedTime)
         {
             base.OnUpgradeCompleted(upgradedTime);
-            Happiness = Happiness + UpgradeHappiness(CurrentLevel);
+            Happiness = Happiness + UpgradeHappiness(CurrentLevel + 1);
         }
 
         protected override void OnSerialize(Dictionary<string, object> values)

@@ -595,7 +595,7 @@ namespace LanvoRix
 
 			this.tiles.Remove(index);
 
-			if (serialize && this.serializing != null && CanSerialize(tile))
+			if (serialize && !this.deserializing && this.serializing != null && CanSerialize(tile))
 			{
 				this.serializing.Serialize();
 			}
@@ -603,10 +603,17 @@ namespace LanvoRix
 
 		/// <summary>
 		/// Expects tile.Index to already hold the new position. The old cells are cleared only when
-		/// oldIndex is still registered in tiles.
+		/// oldIndex is still registered in tiles. A new footprint past the grid's edge is refused:
+		/// the tile stays at oldIndex.
 		/// </summary>
 		public void MoveTileFrom(GridTile tile, GridIndex oldIndex, bool serialize)
 		{
+			if (!this.IsWithinBounds(tile.Index) || !this.IsWithinBounds(tile.Index.u - tile.CurrentSize.u + 1, tile.Index.v - tile.CurrentSize.v + 1))
+			{
+				tile.Index = oldIndex;
+				return;
+			}
+
 			int notMatchCount = 0;
 			if (this.tiles.ContainsKey(oldIndex))
 			{

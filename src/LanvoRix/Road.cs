@@ -222,6 +222,10 @@ namespace LanvoRix
 
                     _foregroundRenderer.sprite = foreground[_spriteIndex];
                 }
+                else if (_foregroundRenderer != null)
+                {
+                    _foregroundRenderer.sprite = null;
+                }
             }
 
             renderer.sprite = sprite;

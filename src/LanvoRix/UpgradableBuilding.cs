@@ -97,8 +97,8 @@ namespace LanvoRix
 
         protected void CompleteUpgrade(double upgradedTime)
         {
-            _currentLevel++;
             OnUpgradeCompleted(upgradedTime);
+            _currentLevel++;
             if (UpgradeCompletedEvent != null)
             {
                 UpgradeCompletedEvent(upgradedTime);
@@ -106,6 +106,9 @@ namespace LanvoRix
             SendMessage("UpdateOverlay", SendMessageOptions.DontRequireReceiver);
         }
 
+        /// <summary>
+        /// Runs while CurrentLevel is still the level the upgrade starts from.
+        /// </summary>
         protected virtual void OnUpgradeCompleted(double upgradedTime)
         {
         }

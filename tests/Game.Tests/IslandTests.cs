@@ -184,6 +184,14 @@ namespace Game.Tests
             Assert.Same(shop, Grid[14, 12].Tile);
             Assert.Equal(new[] { "park" }, Grid.GetNeighbourTiles(shop).Select(t => t.name));
             Assert.DoesNotContain(warnings, w => w.Contains("notMatchCount"));
+
+            // A move whose footprint reaches past the grid's edge leaves the tile where it was.
+            shop.Index = new GridIndex(14, 0);
+            Grid.MoveTileFrom(shop, new GridIndex(14, 12), true);
+            Assert.Equal(new GridIndex(14, 12), shop.Index);
+            Assert.Same(shop, Grid[14, 11].Tile);
+            Assert.Same(shop, Grid[14, 12].Tile);
+            Assert.Equal("!shop", Stored("Grid")["14,12"]);
         }
 
         // Job 3
@@ -202,6 +210,9 @@ namespace Game.Tests
             Assert.Equal("house", house.name);
             Assert.Equal(new Vector2(0.5f, -2.75f), (Vector2)house.transform.localPosition);
             Assert.Equal(29, house.GetComponent<SpriteRenderer>().sortingOrder);
+            house.bottomRenderer = new GameObject("bottom").AddComponent<SpriteRenderer>();
+            house.UpdateTransform();
+            Assert.Equal(28, house.bottomRenderer.sortingOrder);
             Assert.Null(Grid.FindTileAt(new GridIndex(17, 17), new GridSize(2, 2)));
             Assert.Equal(new[] { "road", "road", "house" }, Grid.GetNeighbourTiles(Grid[4, 5].Tile).Select(t => t.name));
 
@@ -240,6 +251,21 @@ namespace Game.Tests
             Assert.False(Build("road", 15, 14));
             EngineLoop.RunFrame();
             Assert.True(replaced == null);
+        }
+
+        [Fact]
+        public void ARoadsForegroundFollowsItsShape()
+        {
+            Begin();
+            Build("road", 14, 14);
+            Road road = At<Road>(14, 14);
+            road.foreground = new Sprite[16];
+            road.foreground[1] = new Sprite { name = "fence" };
+            Build("road", 14, 13);
+            SpriteRenderer front = road.transform.Cast<Transform>().Single().GetComponent<SpriteRenderer>();
+            Assert.Equal("fence", front.sprite.name);
+            Assert.True(Destroyer.Demolish(Grid[14, 13].Tile));
+            Assert.Null(front.sprite);
         }
 
         [Fact]
@@ -391,6 +417,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnUpgradeGivesAtLeastOnePointOfHappiness()
+        {
+            Begin();
+            HappinessBuilding school = At<HappinessBuilding>(8, 8);
+            school.baseHappinessValue = 1;
+            school.Activate();
+            Assert.Equal(1, school.Happiness);
+            school.StartUpgrade();
+            Pass(601);
+            Assert.Equal(2, school.Happiness);
+        }
+
+        [Fact]
         public void AnInactiveBuildingLoadsWithoutHappiness()
         {
             Stored("Grid")["14,12"] = "school";
@@ -491,6 +530,28 @@ namespace Game.Tests
             Grid[5, 4].Tile.Hidden = false;
             Assert.True(shown.enabled);
             Assert.Throws<ArgumentException>(() => icons.RemoveIcon(""));
+        }
+
+        [Fact]
+        public void TheShownIconFollowsItsEntrysNewPrefabAndActionAndANewWinnersAction()
+        {
+            Begin();
+            GridTile house = Grid[5, 4].Tile;
+            GridTileIcon icons = GridTileIcon.Instance(house);
+            GameObject mark = new GameObject("mark");
+            GameObject flag = new GameObject("flag");
+            List<string> taps = new List<string>();
+            icons.SetIcon("a", BuildingIcon.Cash, mark, GridTileIcon.LowPriority, icon => taps.Add("a"));
+            icons.SetIcon("a", BuildingIcon.Cash, flag, GridTileIcon.LowPriority, icon => taps.Add("a"));
+            EngineLoop.RunFrame();
+            Clickable shown = house.GetComponentsInChildren<Clickable>().Single();
+            Assert.Equal("flag(Clone)", shown.name);
+
+            icons.SetIcon("b", BuildingIcon.Cash, flag, GridTileIcon.NormalPriority, icon => taps.Add("b"));
+            shown.gameObject.SendMessage("OnClick");
+            icons.SetIcon("b", BuildingIcon.Cash, flag, GridTileIcon.NormalPriority, icon => taps.Add("b again"));
+            shown.gameObject.SendMessage("OnClick");
+            Assert.Equal(new[] { "b", "b again" }, taps);
         }
 
         // Job 9
