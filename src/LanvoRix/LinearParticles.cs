@@ -54,7 +54,10 @@ namespace LanvoRix
             for (int i = 0; i < initialParticleCount; i++)
             {
                 Particle particle = CreateParticle();
-                RandomizeParticle(particle);
+                if (particle != null)
+                {
+                    RandomizeParticle(particle);
+                }
             }
 
             SetNextSpawnTime();
@@ -66,18 +69,22 @@ namespace LanvoRix
             {
                 // This is a loop rather than an if, so a long frame still produces every spawn
                 // that fell due during it.
-                while (Time.time >= nextSpawnTime)
+                while (Time.time > nextSpawnTime)
                 {
                     Particle particle = CreateParticle();
-                    RandomizeParticle(particle);
-                    MoveParticleToStart(particle);
+                    if (particle != null)
+                    {
+                        RandomizeParticle(particle);
+                        MoveParticleToStart(particle);
+                    }
                     SetNextSpawnTime();
                 }
             }
 
-            Bounds worldBounds = new Bounds();
-            worldBounds.center = transform.TransformPoint(bounds.center);
-            worldBounds.extents = transform.TransformDirection(bounds.extents);
+            Bounds worldBounds = new Bounds(transform.TransformPoint(bounds.min), Vector3.zero);
+            worldBounds.Encapsulate(transform.TransformPoint(bounds.max));
+            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.min.x, bounds.max.y, bounds.min.z)));
+            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.max.x, bounds.min.y, bounds.max.z)));
 
             // Removal waits until after the foreach, because the list can't be changed while it is
             // enumerated.
@@ -207,9 +214,10 @@ namespace LanvoRix
         /// </summary>
         private void MoveParticleToStart(Particle particle)
         {
-            Bounds worldBounds = new Bounds();
-            worldBounds.center = transform.TransformPoint(bounds.center);
-            worldBounds.extents = transform.TransformDirection(bounds.extents);
+            Bounds worldBounds = new Bounds(transform.TransformPoint(bounds.min), Vector3.zero);
+            worldBounds.Encapsulate(transform.TransformPoint(bounds.max));
+            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.min.x, bounds.max.y, bounds.min.z)));
+            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.max.x, bounds.min.y, bounds.max.z)));
 
             Bounds particleBounds = new Bounds();
             if (particle.spriteRenderer == null)
@@ -261,10 +269,10 @@ namespace LanvoRix
                 }
             }
 
-            Vector3 newPos = particle.gameObject.transform.localPosition;
+            Vector3 newPos = particle.gameObject.transform.position;
             newPos.x += velocity.x * passValue;
             newPos.y += velocity.y * passValue;
-            particle.gameObject.transform.localPosition = newPos;
+            particle.gameObject.transform.position = newPos;
         }
 
         private void SetNextSpawnTime()

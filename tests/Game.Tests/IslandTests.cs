@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using CIGEnums;
 using IXBERO.Core;
 using IXBERO.Scheduling;
@@ -592,6 +593,24 @@ namespace Game.Tests
             Assert.True(bounds.Contains(new Vector3(boat.localPosition.x, boat.localPosition.y, bounds.center.z)));
             Assert.InRange(boat.localScale.x, 0.8f, 1.2f);
             Assert.Equal(boat.localScale.x, boat.localScale.y);
+        }
+
+        [Fact]
+        public void CloudsWithoutDelayEnterAtTheEdgeOfTheirScaledArea()
+        {
+            Start();
+            Transform clouds = IsometricIsland.Current.transform.Find("Clouds");
+            LinearParticles emitter = clouds.GetComponent<LinearParticles>();
+            clouds.localScale = new Vector3(2f, 2f, 1f);
+            emitter.minDelay = 0f;
+            emitter.maxDelay = 0f;
+            Thread frames = new Thread(() => EngineLoop.RunFrames(2)) { IsBackground = true };
+            frames.Start();
+            Assert.True(frames.Join(TimeSpan.FromSeconds(5)), "the frames did not end");
+
+            Assert.Equal(4, clouds.childCount);
+            Bounds spawned = clouds.GetChild(3).GetComponent<SpriteRenderer>().bounds;
+            Assert.InRange(spawned.max.x - clouds.TransformPoint(emitter.bounds.min).x, 0f, 0.01f + 2f * 0.5f / 30f + 0.001f);
         }
     }
 }
