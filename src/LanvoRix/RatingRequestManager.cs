@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 using IXBERO.Storage;
 using CIG;
@@ -42,8 +43,8 @@ namespace LanvoRix
 		#region PersistantStorageVars
 
 		/// <summary>
-		/// Stored as DateTime text. When absent, DateTime(0) stands for never shown, so the
-		/// seven-day wait has already passed.
+		/// Stored as DateTime text of the invariant culture. When absent, DateTime(0) stands for
+		/// never shown, so the seven-day wait has already passed.
 		/// </summary>
 		private DateTime LastShown
 		{
@@ -51,12 +52,12 @@ namespace LanvoRix
 			{
 				var storageRoot = Storage.Get(StorageLifecycle.Player).Root;
 				return storageRoot.ContainsKey(LastShownKey) ?
-					DateTime.Parse((string)storageRoot[LastShownKey]) :
+					DateTime.Parse((string)storageRoot[LastShownKey], CultureInfo.InvariantCulture) :
 					new DateTime(0);
 			}
 			set
 			{
-				Storage.Get(StorageLifecycle.Player).Root[LastShownKey] = value.ToString();
+				Storage.Get(StorageLifecycle.Player).Root[LastShownKey] = value.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
