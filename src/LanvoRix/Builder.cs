@@ -20,7 +20,7 @@ namespace LanvoRix
             GridTile prefabTile = prefab.GetComponent<GridTile>();
             GridSize size = mirrored ? new GridSize(prefabTile.gridSizeV, prefabTile.gridSizeU) : new GridSize(prefabTile.gridSizeU, prefabTile.gridSizeV);
 
-            if (!grid.IsWithinBounds(index) || !grid.IsWithinBounds(index.u - size.u + 1, index.v - size.v + 1))
+            if (!grid.IsWithinBounds(index, size))
             {
                 Debug.LogWarning(string.Format("{0} {1} at {2} does not fit on the grid.", prefab.name, size, index));
                 return false;

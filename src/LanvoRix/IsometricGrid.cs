@@ -608,7 +608,7 @@ namespace LanvoRix
 		/// </summary>
 		public void MoveTileFrom(GridTile tile, GridIndex oldIndex, bool serialize)
 		{
-			if (!this.IsWithinBounds(tile.Index) || !this.IsWithinBounds(tile.Index.u - tile.CurrentSize.u + 1, tile.Index.v - tile.CurrentSize.v + 1))
+			if (!this.IsWithinBounds(tile.Index, tile.CurrentSize))
 			{
 				tile.Index = oldIndex;
 				return;
@@ -777,6 +777,14 @@ namespace LanvoRix
 		public bool IsWithinBounds(int u, int v)
 		{
 			return u >= 0 && v >= 0 && u < Size.u && v < Size.v;
+		}
+
+		/// <summary>
+		/// The whole footprint of that size, with its largest corner at index, lies on the grid.
+		/// </summary>
+		public bool IsWithinBounds(GridIndex index, GridSize size)
+		{
+			return this.IsWithinBounds(index) && this.IsWithinBounds(index.u - size.u + 1, index.v - size.v + 1);
 		}
 	}
 }
