@@ -81,10 +81,7 @@ namespace LanvoRix
                 }
             }
 
-            Bounds worldBounds = new Bounds(transform.TransformPoint(bounds.min), Vector3.zero);
-            worldBounds.Encapsulate(transform.TransformPoint(bounds.max));
-            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.min.x, bounds.max.y, bounds.min.z)));
-            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.max.x, bounds.min.y, bounds.max.z)));
+            Bounds worldBounds = WorldBounds;
 
             // Removal waits until after the foreach, because the list can't be changed while it is
             // enumerated.
@@ -214,10 +211,7 @@ namespace LanvoRix
         /// </summary>
         private void MoveParticleToStart(Particle particle)
         {
-            Bounds worldBounds = new Bounds(transform.TransformPoint(bounds.min), Vector3.zero);
-            worldBounds.Encapsulate(transform.TransformPoint(bounds.max));
-            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.min.x, bounds.max.y, bounds.min.z)));
-            worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.max.x, bounds.min.y, bounds.max.z)));
+            Bounds worldBounds = WorldBounds;
 
             Bounds particleBounds = new Bounds();
             if (particle.spriteRenderer == null)
@@ -273,6 +267,22 @@ namespace LanvoRix
             newPos.x += velocity.x * passValue;
             newPos.y += velocity.y * passValue;
             particle.gameObject.transform.position = newPos;
+        }
+
+        /// <summary>
+        /// The area of bounds in the world: all its corners moved out of local space, so the
+        /// emitter's scale counts and the extents stay positive.
+        /// </summary>
+        private Bounds WorldBounds
+        {
+            get
+            {
+                Bounds worldBounds = new Bounds(transform.TransformPoint(bounds.min), Vector3.zero);
+                worldBounds.Encapsulate(transform.TransformPoint(bounds.max));
+                worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.min.x, bounds.max.y, bounds.min.z)));
+                worldBounds.Encapsulate(transform.TransformPoint(new Vector3(bounds.max.x, bounds.min.y, bounds.max.z)));
+                return worldBounds;
+            }
         }
 
         private void SetNextSpawnTime()
