@@ -99,19 +99,19 @@ public static class Program
     {
         PopupManager manager = PopupManager.InstanceIfAvailable;
         Transform[] open = manager == null ? new Transform[0] : manager.transform.Cast<Transform>().Where(popup => popup.gameObject.activeSelf).ToArray();
-        UnusEtSemiClickManager menus = UnusEtSemiClickManager.InstanceIfAvailable;
-        if (menus != null && menus.UnemiUIElement.gameObject.activeSelf)
+        ContextMenuClickManager menus = ContextMenuClickManager.InstanceIfAvailable;
+        if (menus != null && menus.ContextMenuUIElement.gameObject.activeSelf)
         {
-            open = open.Append(menus.UnemiUIElement.transform).ToArray();
+            open = open.Append(menus.ContextMenuUIElement.transform).ToArray();
         }
         if (OverlayUIManager.IsAvailable)
         {
-            open = open.Concat(OverlayUIManager.Instance.UI3DObject.GetComponentsInChildren<OverlayUI>().Where(o => !(o is OverlayUnemi)).Select(o => o.transform)).ToArray();
+            open = open.Concat(OverlayUIManager.Instance.UI3DObject.GetComponentsInChildren<OverlayUI>().Where(o => !(o is OverlayContextMenu)).Select(o => o.transform)).ToArray();
         }
         Console.WriteLine(open.Length == 0 ? "No popup or menu is open." : "");
         foreach (Transform shown in open)
         {
-            Console.WriteLine((shown.GetComponent<OverlayUnemi>() != null ? "Menu " : shown.GetComponent<OverlayUI>() != null ? "Overlay " : "Popup ") + Path(shown));
+            Console.WriteLine((shown.GetComponent<OverlayContextMenu>() != null ? "Menu " : shown.GetComponent<OverlayUI>() != null ? "Overlay " : "Popup ") + Path(shown));
             foreach (UIWidget widget in shown.GetComponentsInChildren<UIWidget>().Where(w => w.enabled))
             {
                 string text = widget is UILabel label ? label.text : widget is UITexture image && image.mainTexture != null ? "image " + image.mainTexture.width + "x" + image.mainTexture.height : "";
@@ -120,7 +120,7 @@ public static class Program
                     Console.WriteLine("  " + Path(widget.transform) + ": " + text);
                 }
             }
-            OverlayUnemi menu = shown.GetComponent<OverlayUnemi>();
+            OverlayContextMenu menu = shown.GetComponent<OverlayContextMenu>();
             foreach (GameObject button in menu == null ? new GameObject[0] : menu.buttons.Where(b => b.activeSelf))
             {
                 Console.WriteLine("  " + Path(button.transform) + ": " + string.Join(", ", button.transform.Cast<Transform>().Select(icon => icon.name)));

@@ -16,11 +16,11 @@ public class BuildingOverlayController : OverlayController
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
-		// IsAvailable is checked first, so WasAssignedUnemi, which goes through the manager
+		// IsAvailable is checked first, so WasAssignedContextMenu, which goes through the manager
 		// instance, is read only while the manager exists. The shared menu is closed only if this
 		// controller holds it.
-		if (UnusEtSemiClickManager.IsAvailable && WasAssignedUnemi)
-			UnusEtSemiClickManager.Instance.CloseUnemi();
+		if (ContextMenuClickManager.IsAvailable && WasAssignedContextMenu)
+			ContextMenuClickManager.Instance.CloseContextMenu();
 	}
 
 	public override double TimeLeft
@@ -129,7 +129,7 @@ public class BuildingOverlayController : OverlayController
 		if (upgradableBuilding != null)
 		{
 			upgradableBuilding.UpgradeCompletedEvent -= OnBuildingChangeCompleted;
-			upgradableBuilding.UpgradeStartedEvent -= RefreshUnemi;
+			upgradableBuilding.UpgradeStartedEvent -= RefreshContextMenu;
 		}
 		building.ConstructionCompletedEvent -= OnBuildingChangeCompleted;
 	}
@@ -137,13 +137,13 @@ public class BuildingOverlayController : OverlayController
 	#region Event Handlers
 	private void OnBuildingChangeCompleted(double upgradeCompletedTime)
 	{
-		RefreshUnemi();
+		RefreshContextMenu();
 	}
 	#endregion
 
-	public override void RefreshUnemi()
+	public override void RefreshContextMenu()
 	{
-		base.RefreshUnemi();
+		base.RefreshContextMenu();
 	}
 		
 	private bool IsUpspeedable()
@@ -163,13 +163,13 @@ public class BuildingOverlayController : OverlayController
 		return ((UpgradableBuilding)building).IsUpgrading;
 	}
 		
-	public override void OpenUnemi()
+	public override void OpenContextMenu()
 	{
 		CIGAudioManager.Instance.PlayAudioClip(AudioClipType.Click);
 
 		if (IsUpspeedable())
 		{
-			// The speed-up popup replaces the menu. base.OpenUnemi is skipped, so no buttons are
+			// The speed-up popup replaces the menu. base.OpenContextMenu is skipped, so no buttons are
 			// added and OpenMenu does not subscribe to events.
 			PopupManager.Instance.RequestFirstPopup<BuildingSpeedupPopupState>(delegate(State state)
 				{
@@ -178,19 +178,19 @@ public class BuildingOverlayController : OverlayController
 		}
 		else
 		{
-			base.OpenUnemi();
+			base.OpenContextMenu();
 
-			if (UnemiMenu.arrows != null)
+			if (ContextMenu.arrows != null)
 			{
 				// Movement arrows frame the tile footprint only for movable buildings; otherwise
 				// they are hidden.
 				if (building.movable)
 				{
-					UnemiMenu.arrows.SetToSurround(building.tile.Size);
+					ContextMenu.arrows.SetToSurround(building.tile.Size);
 				}
 				else
 				{
-					UnemiMenu.arrows.SetEnabled(false);
+					ContextMenu.arrows.SetEnabled(false);
 				}
 			}
 		}
@@ -205,7 +205,7 @@ public class BuildingOverlayController : OverlayController
 		if (upgradableBuilding != null)
 		{
 			upgradableBuilding.UpgradeCompletedEvent += OnBuildingChangeCompleted;
-			upgradableBuilding.UpgradeStartedEvent += RefreshUnemi;
+			upgradableBuilding.UpgradeStartedEvent += RefreshContextMenu;
 		}
 		building.ConstructionCompletedEvent += OnBuildingChangeCompleted;
 	}

@@ -205,7 +205,7 @@ public class CIGGameStart : MonoBehaviour
             {
                 overlay.building = prefab.GetComponent<Building>();
             }
-            foreach (UnemiButton option in prefab.GetComponents<UnemiButton>())
+            foreach (ContextMenuButton option in prefab.GetComponents<ContextMenuButton>())
             {
                 option.iconPrefab = prefabs[option.GetType().Name + "Icon"];
             }
@@ -430,13 +430,13 @@ public class CIGGameStart : MonoBehaviour
         overlays.UI3DObject = ui3D;
         overlays.uiElementPrefab = NewOverlay<OverlayUI>("Overlay", prefabs).gameObject;
 
-        OverlayUnemi menu = NewOverlay<OverlayUnemi>("Unemi", ui3D);
+        OverlayContextMenu menu = NewOverlay<OverlayContextMenu>("ContextMenu", ui3D);
         menu.buttons = Enumerable.Range(0, 4).Select(i => NewChild("Button" + i, menu.menuContainer)).ToArray();
-        menu.arrows = NewChild("Arrows", menu.menuContainer).AddComponent<UnemiArrows>();
+        menu.arrows = NewChild("Arrows", menu.menuContainer).AddComponent<ContextMenuArrows>();
         menu.arrows.arrows = Enumerable.Range(0, 4).Select(i => NewSprite("Arrow" + i, menu.arrows.gameObject)).ToArray();
         menu.arrows.cellSize = IsometricIsland.Current.grid.elementSize;
         menu.SetVisible(false);
-        new GameObject("UnusEtSemiClickManager").AddComponent<UnusEtSemiClickManager>().unemi = menu;
+        new GameObject("ContextMenuClickManager").AddComponent<ContextMenuClickManager>().contextMenu = menu;
 
         Pling pling = NewChild("Pling", prefabs).AddComponent<Pling>();
         pling.Sprite = AddWidget<UISprite>(pling, "Sprite");

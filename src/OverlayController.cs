@@ -3,12 +3,12 @@ using UnityEngine;
 
 /// <summary>
 /// Base for objects with a floating overlay of their own (created on first use) and the single
-/// shared menu held by UnusEtSemiClickManager.
+/// shared menu held by ContextMenuClickManager.
 /// </summary>
 public abstract class OverlayController : MonoBehaviour
 {
 	private OverlayUI _overlay;
-	private OverlayUnemi _unemiMenu;
+	private OverlayContextMenu _contextMenu;
 	
 	public abstract double TimeLeft { get; }
 	public abstract float Progress { get; }
@@ -21,9 +21,9 @@ public abstract class OverlayController : MonoBehaviour
 
 	private bool _isDestroying;
 	
-	public bool WasAssignedUnemi
+	public bool WasAssignedContextMenu
 	{
-		get { return UnusEtSemiClickManager.Instance.HasUnemiMenu(this); }
+		get { return ContextMenuClickManager.Instance.HasContextMenu(this); }
 	}
 
 	protected bool HasOverlay
@@ -46,9 +46,9 @@ public abstract class OverlayController : MonoBehaviour
 		}
 	}
 	
-	protected OverlayUnemi UnemiMenu
+	protected OverlayContextMenu ContextMenu
 	{
-		get { return UnusEtSemiClickManager.Instance.UnemiUIElement; }
+		get { return ContextMenuClickManager.Instance.ContextMenuUIElement; }
 	}
 
 	public virtual bool HasSpeedup
@@ -107,11 +107,11 @@ public abstract class OverlayController : MonoBehaviour
 	}
 	#endregion
 	
-	public void RefreshOverlayAndUnemi()
+	public void RefreshOverlayAndContextMenu()
 	{
-		if (WasAssignedUnemi)
+		if (WasAssignedContextMenu)
 		{
-			RefreshUnemi();
+			RefreshContextMenu();
 		}
 		UpdateOverlay();
 	}
@@ -122,30 +122,30 @@ public abstract class OverlayController : MonoBehaviour
 			Overlay.UpdatePosition(TrackingObject);
 	}
 	
-	public void RepositionUnemi()
+	public void RepositionContextMenu()
 	{
-		if (WasAssignedUnemi)
-			UnemiMenu.UpdatePosition(TrackingObject);
+		if (WasAssignedContextMenu)
+			ContextMenu.UpdatePosition(TrackingObject);
 	}
 	
-	#region Unemi
-	public virtual void OpenUnemi()
+	#region Context menu
+	public virtual void OpenContextMenu()
 	{
 		// Position and text are set before the buttons; OpenMenu comes last because it sets
 		// Controller and shows the menu.
-		UnemiMenu.UpdatePosition(TrackingObject);
-		SetText(UnemiMenu);
-		AddUnemiButtons(GetComponents<UnemiButton>());
+		ContextMenu.UpdatePosition(TrackingObject);
+		SetText(ContextMenu);
+		AddContextMenuButtons(GetComponents<ContextMenuButton>());
 		OpenMenu();
 	}
 	
-	public virtual void RefreshUnemi()
+	public virtual void RefreshContextMenu()
 	{
-		if (WasAssignedUnemi)
+		if (WasAssignedContextMenu)
 		{
-			ClearUnemiElements();
-			SetText(UnemiMenu);
-			AddUnemiButtons(GetComponents<UnemiButton>());
+			ClearContextMenuElements();
+			SetText(ContextMenu);
+			AddContextMenuButtons(GetComponents<ContextMenuButton>());
 		}
 	}
 	
@@ -167,49 +167,49 @@ public abstract class OverlayController : MonoBehaviour
 		}
 	}
 		
-	public void ClearUnemiElements()
+	public void ClearContextMenuElements()
 	{
-		if (UnemiMenu == null || gameObject == null)
+		if (ContextMenu == null || gameObject == null)
 		{
-			Debug.LogError(string.Format("UnemiMenu == null || gameObject == null"));
+			Debug.LogError(string.Format("ContextMenu == null || gameObject == null"));
 			return;
 		}
 
-		// Handler i belongs to button i because AddUnemiButtons records one handler per button in
+		// Handler i belongs to button i because AddContextMenuButtons records one handler per button in
 		// slot order. A mismatch is logged.
-		for (int i = 0; i < UnemiMenu.ButtonsUsed; i++)
+		for (int i = 0; i < ContextMenu.ButtonsUsed; i++)
 		{
-			if (UnemiMenu.buttons != null && i < UnemiMenu.buttons.Length && UnemiMenu.buttons[i] != null)
+			if (ContextMenu.buttons != null && i < ContextMenu.buttons.Length && ContextMenu.buttons[i] != null)
 			{
 				if (_registeredClickHandlers != null && i < _registeredClickHandlers.Count)
 				{
-					LanvoRix.Clickable C = UnemiMenu.buttons[i].GetComponent<LanvoRix.Clickable>();
+					LanvoRix.Clickable C = ContextMenu.buttons[i].GetComponent<LanvoRix.Clickable>();
 					if (C != null)
 						C.OnClickEvent -= _registeredClickHandlers[i];
 					else
-						Debug.LogError(string.Format("{0}: UnemiMenu.buttons[i = {1}] has no Clickable component",name,i));
+						Debug.LogError(string.Format("{0}: ContextMenu.buttons[i = {1}] has no Clickable component",name,i));
 				}
 				else
 				{
-					Debug.LogError(string.Format("{0}: UnemiMenu.ButtonsUsed {1} does not match _registeredClickHandlers.Count {2}",name,UnemiMenu.ButtonsUsed,_registeredClickHandlers.Count));
+					Debug.LogError(string.Format("{0}: ContextMenu.ButtonsUsed {1} does not match _registeredClickHandlers.Count {2}",name,ContextMenu.ButtonsUsed,_registeredClickHandlers.Count));
 				}
 				// Unity's Destroy takes effect at the end of the frame, so the children still
 				// exist until then.
-				foreach (Transform child in UnemiMenu.buttons[i].transform)
+				foreach (Transform child in ContextMenu.buttons[i].transform)
 				{
 					Destroy(child.gameObject);
 				}
 			}
 			else
 			{
-				Debug.LogError(string.Format("{0}: UnemiMenu.ButtonsUsed {1} does not match UnemiMenu.buttons.Length {2}",name,UnemiMenu.ButtonsUsed,UnemiMenu.buttons.Length));
+				Debug.LogError(string.Format("{0}: ContextMenu.ButtonsUsed {1} does not match ContextMenu.buttons.Length {2}",name,ContextMenu.ButtonsUsed,ContextMenu.buttons.Length));
 			}
 		}
-		// Emptied so the next AddUnemiButtons starts at index 0, matching button slot 0.
+		// Emptied so the next AddContextMenuButtons starts at index 0, matching button slot 0.
 		if (_registeredClickHandlers != null)
 			_registeredClickHandlers.Clear();
 
-		UnemiMenu.ClearOverlay();
+		ContextMenu.ClearOverlay();
 	}
 	
 	public void HideUIOverlay()
@@ -223,12 +223,12 @@ public abstract class OverlayController : MonoBehaviour
 	{
 		TweenObject();
 		HideUIOverlay();
-		UnemiMenu.Controller = this;
-		SetProgressbarAndText(UnemiMenu);
-		UnemiMenu.SetVisible(true);
+		ContextMenu.Controller = this;
+		SetProgressbarAndText(ContextMenu);
+		ContextMenu.SetVisible(true);
 	}
 	
-	protected virtual void SetProgressbarAndText(OverlayUnemi overlay)
+	protected virtual void SetProgressbarAndText(OverlayContextMenu overlay)
 	{
 		SetText(overlay);
 		
@@ -245,20 +245,20 @@ public abstract class OverlayController : MonoBehaviour
 	}
 	#endregion
 
-	#region UnemiButton Management
-	protected void AddUnemiButtons(UnemiButton[] attachedButtons)
+	#region ContextMenuButton Management
+	protected void AddContextMenuButtons(ContextMenuButton[] attachedButtons)
 	{
-		if (UnemiMenu.ButtonsUsed > 0) { //can happen if you call OpenUnemi while the UnemiMenu is still open
-			Debug.LogError("Adding Unemi buttons to nonempty list");
-			ClearUnemiElements();
+		if (ContextMenu.ButtonsUsed > 0) { //can happen if you call OpenContextMenu while the ContextMenu is still open
+			Debug.LogError("Adding ContextMenu buttons to nonempty list");
+			ClearContextMenuElements();
 		}
 		
-		foreach (UnemiButton button in attachedButtons)
+		foreach (ContextMenuButton button in attachedButtons)
 		{
 			if (button.OptionPossible())
 			{
-				GameObject o = UnemiMenu.GetNextUnusedButton();
-				// The handler's index must equal its button slot; ClearUnemiElements unsubscribes
+				GameObject o = ContextMenu.GetNextUnusedButton();
+				// The handler's index must equal its button slot; ClearContextMenuElements unsubscribes
 				// by that index.
 				_registeredClickHandlers.Add(button.OnClick);
 				LanvoRix.Clickable.Instance(o).OnClickEvent += button.OnClick;
@@ -267,8 +267,8 @@ public abstract class OverlayController : MonoBehaviour
 		}
 		
 		// ButtonsUsed counts only options that passed OptionPossible.
-		UnemiMenu.CenterButtons();
-		UnemiMenu.SetButtonsVisible(UnemiMenu.ButtonsUsed);
+		ContextMenu.CenterButtons();
+		ContextMenu.SetButtonsVisible(ContextMenu.ButtonsUsed);
 	}
 	#endregion
 		

@@ -89,9 +89,9 @@ namespace LanvoRix
         /// </summary>
         private void OnTap()
         {
-            if (UnusEtSemiClickManager.IsAvailable)
+            if (ContextMenuClickManager.IsAvailable)
             {
-                UnusEtSemiClickManager.Instance.OnBuildingClicked(gameObject);
+                ContextMenuClickManager.Instance.OnBuildingClicked(gameObject);
             }
         }
 

@@ -16,7 +16,7 @@ namespace Game.Tests
     /// </summary>
     public class OverlayTests : GameTest
     {
-        private static OverlayUnemi Menu { get { return UnusEtSemiClickManager.Instance.UnemiUIElement; } }
+        private static OverlayContextMenu Menu { get { return ContextMenuClickManager.Instance.ContextMenuUIElement; } }
 
         private static void Begin()
         {
@@ -27,7 +27,7 @@ namespace Game.Tests
         /// <summary>The options the menu shows, by their icons.</summary>
         private static string[] Options()
         {
-            return Menu.buttons.Take(Menu.ButtonsUsed).Select(b => b.transform.Cast<Transform>().Last().name.Replace("UnemiButtonIcon(Clone)", "")).ToArray();
+            return Menu.buttons.Take(Menu.ButtonsUsed).Select(b => b.transform.Cast<Transform>().Last().name.Replace("ContextMenuButtonIcon(Clone)", "")).ToArray();
         }
 
         private static T At<T>(int u, int v) { return IsometricIsland.Current.grid[u, v].Tile.GetComponent<T>(); }
@@ -49,7 +49,7 @@ namespace Game.Tests
 
         private static OverlayUI OverlayOf(Component building)
         {
-            return GameObject.Find("UI3D").GetComponentsInChildren<OverlayUI>(true).SingleOrDefault(o => o.OwnerObject == building.gameObject && !(o is OverlayUnemi));
+            return GameObject.Find("UI3D").GetComponentsInChildren<OverlayUI>(true).SingleOrDefault(o => o.OwnerObject == building.gameObject && !(o is OverlayContextMenu));
         }
 
         private static void Tap(Component target)

@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// The building menu's cancel option, while the building is in the island's demolish queue.
 /// </summary>
-public class CancelDemolishUnemiButton : UnemiButton
+public class CancelDemolishContextMenuButton : ContextMenuButton
 {
 	public override bool OptionPossible()
 	{
@@ -16,6 +16,6 @@ public class CancelDemolishUnemiButton : UnemiButton
 	public override void OnClick(GameObject button)
 	{
 		IsometricIsland.Current.destroyer.Cancel(GetComponent<Building>());
-		GetComponent<OverlayController>().RefreshUnemi();
+		GetComponent<OverlayController>().RefreshContextMenu();
 	}
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 /// The four arrows of the building menu, one at the middle of each side of a footprint of grid
 /// cells, placed from the footprint's front corner (its largest u and v).
 /// </summary>
-public class UnemiArrows : MonoBehaviour
+public class ContextMenuArrows : MonoBehaviour
 {
 	public GameObject[] arrows;
 	public Vector2 cellSize = new Vector2(1f, 0.5f);

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The building menu's activate option, for a standing activatable building not yet activated.
 /// </summary>
-public class ActivateUnemiButton : UnemiButton
+public class ActivateContextMenuButton : ContextMenuButton
 {
 	public override bool OptionPossible()
 	{

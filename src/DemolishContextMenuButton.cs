@@ -5,7 +5,7 @@ using UnityEngine;
 /// The building menu's demolish option: a standing building that is not upgrading joins the
 /// island's demolish queue.
 /// </summary>
-public class DemolishUnemiButton : UnemiButton
+public class DemolishContextMenuButton : ContextMenuButton
 {
 	public override bool OptionPossible()
 	{
@@ -15,6 +15,6 @@ public class DemolishUnemiButton : UnemiButton
 	public override void OnClick(GameObject button)
 	{
 		IsometricIsland.Current.destroyer.Demolish(GetComponent<Building>().tile);
-		GetComponent<OverlayController>().RefreshUnemi();
+		GetComponent<OverlayController>().RefreshContextMenu();
 	}
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 /// One option of the building menu, carried by the building's object. When the option is possible
 /// it takes a button slot of the menu, shows its icon there and handles the slot's tap.
 /// </summary>
-public abstract class UnemiButton : MonoBehaviour
+public abstract class ContextMenuButton : MonoBehaviour
 {
 	public GameObject iconPrefab;
 

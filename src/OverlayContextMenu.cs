@@ -4,11 +4,11 @@ using UnityEngine;
 /// The building menu: an overlay with a row of button slots, taken in order and centred, and the
 /// arrows around a movable building.
 /// </summary>
-public class OverlayUnemi : OverlayUI
+public class OverlayContextMenu : OverlayUI
 {
 	public GameObject[] buttons;
 	public float buttonSpacing = 80f;
-	public UnemiArrows arrows;
+	public ContextMenuArrows arrows;
 
 	public int ButtonsUsed { get; private set; }
 

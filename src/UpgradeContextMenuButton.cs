@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The building menu's upgrade option: the standing building goes up one level on the game clock.
 /// </summary>
-public class UpgradeUnemiButton : UnemiButton
+public class UpgradeContextMenuButton : ContextMenuButton
 {
 	public override bool OptionPossible()
 	{
