@@ -15,13 +15,13 @@ public class CIGXPBalloon : CIGSpeechBalloon
 	public override void OnIconClicked(CIGFeedbackManager.VehicleWithMission vehicleWithMission)
 	{
 		// Integer Random.Range excludes the max, so XP gained is 15 to 32 inclusive.
-		int xpGained = global::UnityEngine.Random.Range(15, 33);
-		global::LanvoRix.Currencies currencies = new global::LanvoRix.Currencies("XP", xpGained);
+		int xpGained = UnityEngine.Random.Range(15, 33);
+		Currencies currencies = new Currencies("XP", xpGained);
 		// XP is earned before the label is built, and the label reads the amount back from the
 		// same Currencies object.
 		this.gameState.EarnCurrencies(currencies);
-		string text = global::LanvoRix.Formatter.Instance.GameCurrency(currencies.GetValue("XP"), 0);
-		global::IXBERO.Core.SingletonMonobehaviour<IconManager>.Instance.Show(CIGEnums.PlingType.XP, text, vehicleWithMission.Vehicle.transform.position);
+		string text = Formatter.Instance.GameCurrency(currencies.GetValue("XP"), 0);
+		IXBERO.Core.SingletonMonobehaviour<IconManager>.Instance.Show(CIGEnums.PlingType.XP, text, vehicleWithMission.Vehicle.transform.position);
 		// The base call runs after the reward so the balloon closes only once XP is granted.
 		base.OnIconClicked(vehicleWithMission);
 	}
