@@ -21,7 +21,7 @@ public sealed class OverlayUIManager : SingletonMonobehaviour<OverlayUIManager>
 				return ui;
 		}
 
-		GameObject go = Instantiate(uiElementPrefab) as GameObject;
+		GameObject go = Instantiate(uiElementPrefab);
 		go.transform.parent = UI3DObject.transform;
 		OverlayUI overlay = go.GetComponent<OverlayUI>();
 		overlay.Controller = controller;

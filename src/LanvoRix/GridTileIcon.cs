@@ -173,7 +173,7 @@ namespace LanvoRix
                     if (nextIconInfo.Prefab != null)
                     {
                         // The flip is taken from the tile only when the icon is created.
-                        _icon = (GameObject)UnityEngine.Object.Instantiate(nextIconInfo.Prefab);
+                        _icon = UnityEngine.Object.Instantiate(nextIconInfo.Prefab);
                         _iconRenderer = _icon.GetComponent<SpriteRenderer>();
                         if (_iconRenderer != null)
                         {

@@ -103,14 +103,14 @@ namespace LanvoRix
 
 		public GridPoint(GridIndex index)
 		{
-			this.u = (float)index.u;
-			this.v = (float)index.v;
+			this.u = index.u;
+			this.v = index.v;
 		}
 
 		public GridPoint(GridPoint point)
 		{
-			this.u = (float)point.u;
-			this.v = (float)point.v;
+			this.u = point.u;
+			this.v = point.v;
 		}
 
 		public override string ToString()

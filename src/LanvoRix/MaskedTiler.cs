@@ -75,7 +75,7 @@ namespace LanvoRix
                     }
                     else
                     {
-                        GameObject newObject = (GameObject)Instantiate(
+                        GameObject newObject = Instantiate(
                             go,
                             new Vector3(position.x + column * stepX, position.y + line * stepY, position.z),
                             Quaternion.identity);

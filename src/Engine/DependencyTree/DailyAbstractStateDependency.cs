@@ -276,7 +276,7 @@ namespace Engine.DependencyTree
                         internalAchieved = (value == equal);
                     else
                         internalAchieved = (value >= min) && (value <= max);
-                    _progress = (int)value;
+                    _progress = value;
                 }
                 else if (newValue is long)
                 {
