@@ -29,7 +29,7 @@ namespace UnityEngine
             foreach (Type t in components) this.AddComponent(t);
         }
 
-        internal GameObject(string name, bool withTransform)
+        internal GameObject(string name, bool registered)
         {
             this.goName = name;
             var tr = new Transform();
