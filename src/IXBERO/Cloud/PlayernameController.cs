@@ -418,11 +418,11 @@ namespace IXBERO.Cloud
                 }
             }
 
-            var log = LoginPlayer(username, password);
-            yield return log;
-            if (log.Error != null)
+            var login = LoginPlayer(username, password);
+            yield return login;
+            if (login.Error != null)
             {
-                yield return CheckErrors(log.Error);
+                yield return CheckErrors(login.Error);
             }
 
             // The comparison is ordinal and case-sensitive, so a name differing only in case
@@ -463,11 +463,11 @@ namespace IXBERO.Cloud
 
             if (!HasInstallAccessToken)
             {
-                var log = LoginInstall(InstallUuid, InstallSecret);
-                yield return log;
-                if (log.Error != null)
+                var installLogin = LoginInstall(InstallUuid, InstallSecret);
+                yield return installLogin;
+                if (installLogin.Error != null)
                 {
-                    yield return CheckErrors(log.Error);
+                    yield return CheckErrors(installLogin.Error);
                 }
             }
 
@@ -503,7 +503,7 @@ namespace IXBERO.Cloud
             // Codes 401, 402, 410 and 411 are cast straight to PlayernameErrors, so those enum
             // members must keep these numeric values. For example 410 becomes
             // (PlayernameErrors)410. Every other code maps to GeneralError.
-            if ((code >= 401 && code <= 402) || (code >= 410 && code <= 411))
+            if ((code >= (int)PlayernameErrors.WrongPassword && code <= (int)PlayernameErrors.UnknownPlayername) || (code >= (int)PlayernameErrors.PlayernameTaken && code <= (int)PlayernameErrors.InvalidPlayername))
             {
                 return new YieldError<PlayernameErrors?>((PlayernameErrors)error.ErrorCode);
             }
@@ -648,7 +648,7 @@ namespace IXBERO.Cloud
             string url = string.Format(AccountsCall, _serverUrl, installAccessToken.Token);
             // An empty email and a false subscription flag are always sent.
             JSONValue body = jsonPlayer(username, password, "", false);
-            ApiRequest request = Cloud.ApiRequest.Post(url, body, _buildVersion.ToString(), _quanoTroGameId);
+            ApiRequest request = ApiRequest.Post(url, body, _buildVersion.ToString(), _quanoTroGameId);
             yield return request;
             if (request.Result != null)
             {
