@@ -157,8 +157,8 @@ namespace IXBERO.Cloud {
     /// </summary>
     public IEnumerable<IFriend> Invites {
       get {
-        foreach(IFriend b in invites) {
-          yield return b;
+        foreach(IFriend invite in invites) {
+          yield return invite;
         }
       }
     }
@@ -168,8 +168,8 @@ namespace IXBERO.Cloud {
     /// </summary>
     public IEnumerable<string> KnownFriends {
       get {
-        foreach(string b in readInvites) {
-          yield return b;
+        foreach(string name in readInvites) {
+          yield return name;
         }
       }
     }
@@ -193,8 +193,8 @@ namespace IXBERO.Cloud {
     /// </summary>
     public IEnumerable<IFriend> Friends {
       get {
-        foreach(IFriend b in friends) {
-          yield return b;
+        foreach(IFriend friend in friends) {
+          yield return friend;
         }
       }
     }
@@ -204,8 +204,8 @@ namespace IXBERO.Cloud {
     /// </summary>
     public IEnumerable<string> Invited {
       get {
-        foreach(string b in invited) {
-          yield return b;
+        foreach(string name in invited) {
+          yield return name;
         }
       }
     }

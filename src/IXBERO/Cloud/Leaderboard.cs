@@ -175,13 +175,12 @@ namespace IXBERO.Cloud
         IDictionary<string, object> IStorable.ToStorage()
         {
             // Stores the live list instance.
-            var result = new Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 [RecordsKey] = _records,
                 [FirstRankKey] = _firstRank,
                 [SizeKey] = _size
             };
-            return result;
         }
     }
 }

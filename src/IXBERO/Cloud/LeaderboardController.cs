@@ -241,7 +241,7 @@ namespace IXBERO.Cloud {
 		public Leaderboard GetCountryLocal () {
 	        // Gated on the player's login, as the global view: both read only the cache.
 	        if (_playernames.IsPlayerLoggedIn && !InCountryTop) {
-                return CollectAndCreateBoard (_pageSize * 3, CountryBoardsCache, CountyLocalPages ());
+                return CollectAndCreateBoard (_pageSize * 3, CountryBoardsCache, CountryLocalPages ());
 	        }
             return new Leaderboard ();
 		}
@@ -588,7 +588,7 @@ namespace IXBERO.Cloud {
                 var countryPages = TopPages();
                 
                 globalPages.UnionWith (GlobalLocalPages());
-                countryPages.UnionWith (CountyLocalPages());
+                countryPages.UnionWith (CountryLocalPages());
 
                 foreach (int page in globalPages) {
                     FetchLeaderboard(_boardName, page);
@@ -608,7 +608,7 @@ namespace IXBERO.Cloud {
             var countryPages = TopPages();
 
             globalPages.UnionWith (GlobalLocalPages());
-            countryPages.UnionWith (CountyLocalPages());
+            countryPages.UnionWith (CountryLocalPages());
 
             foreach (int page in globalPages) {
                 yield return FetchLeaderboard(_boardName, page);
@@ -631,7 +631,7 @@ namespace IXBERO.Cloud {
         /// Empty when the country page is unknown or the player is in the country top. For country
         /// page 1 the set includes page 0.
         /// </summary>
-        private HashSet<int> CountyLocalPages() {
+        private HashSet<int> CountryLocalPages() {
             var res = new HashSet<int> ();
             if (CountryPage == -1 || InCountryTop)
                 return res;

@@ -236,10 +236,10 @@ namespace IXBERO.Cloud
 				var response = Json.Decode(request.Result.Data.ToString(), ref success);
 				if (success)
 				{
-					var messages = ReceivedMessage.FromJson(response);
-					if (messages != null)
+					var receivedMessage = ReceivedMessage.FromJson(response);
+					if (receivedMessage != null)
 					{
-						yield return new YieldResult<IReceivedMessage>(messages);
+						yield return new YieldResult<IReceivedMessage>(receivedMessage);
 					}
 					else
 					{

@@ -51,29 +51,27 @@ public class HmacSha256
         // Contruct two byte arrays that we will 
         // use as pads in the hash operation
         //
-        byte[] padOne = new byte[BlockSize];
-        Array.Copy(_key, padOne, BlockSize);
+        byte[] outerPad = new byte[BlockSize];
+        Array.Copy(_key, outerPad, BlockSize);
 
-        byte[] padTwo = new byte[BlockSize];
-        Array.Copy(_key, padTwo, BlockSize);
+        byte[] innerPad = new byte[BlockSize];
+        Array.Copy(_key, innerPad, BlockSize);
 
         //
         // XOR the pad with another string
         //
         for (int i = 0; i < BlockSize; i++)
         {
-            // padTwo is the inner pad, hashed together with the message first. padOne is the outer
-            // pad, hashed with that inner digest.
-            padOne[i] = (byte)(padOne[i] ^ 0x5c);
-            padTwo[i] = (byte)(padTwo[i] ^ 0x36);
+            outerPad[i] = (byte)(outerPad[i] ^ 0x5c);
+            innerPad[i] = (byte)(innerPad[i] ^ 0x36);
         }
         
 
         //
-        // Generate the hash from the padOne array and
+        // Generate the hash from the outerPad array and
         // the result of the first hash operation appended
         //
-        ReadOnlyCollection<byte> result = Sha256.HashBytes(padOne, Sha256.HashBytes(padTwo, message));
+        ReadOnlyCollection<byte> result = Sha256.HashBytes(outerPad, Sha256.HashBytes(innerPad, message));
         // Copied into a new array so the caller gets a mutable 32-byte result.
         byte[] genericResult = new byte[result.Count];
         result.CopyTo(genericResult, 0);
