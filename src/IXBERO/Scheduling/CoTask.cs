@@ -114,14 +114,13 @@ namespace IXBERO.Scheduling
 
         public object UnityYieldable()
         {
-            // Needs Start to have been called and the scheduler to return an IYieldStatement;
-            // otherwise this throws.
-            return ((IYieldStatement)_onComplete).UnityYieldable();
+            // Needs Start to have been called; otherwise this throws.
+            return _onComplete.UnityYieldable();
         }
 
         public object UnityYieldable(MonoBehaviour runner)
         {
-            return ((IYieldStatement)_onComplete).UnityYieldable(runner);
+            return _onComplete.UnityYieldable(runner);
         }
 
         public object IXBEROYieldable()
@@ -258,12 +257,12 @@ namespace IXBERO.Scheduling
 
         public object UnityYieldable()
         {
-            return ((IYieldStatement)_onComplete).UnityYieldable();
+            return _onComplete.UnityYieldable();
         }
 
         public object UnityYieldable(MonoBehaviour runner)
         {
-            return ((IYieldStatement)_onComplete).UnityYieldable(runner);
+            return _onComplete.UnityYieldable(runner);
         }
 
         public object IXBEROYieldable()
