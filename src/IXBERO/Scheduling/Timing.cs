@@ -187,7 +187,7 @@ namespace IXBERO.Scheduling
             // The clock is rebased before the scale changes, so time already passed keeps the old
             // scale and the clock does not jump. This must happen before _scale is assigned,
             // because GameTimeWithoutOffset reads it.
-            _baseTime = (long)(1E7 * GameTimeWithoutOffset);
+            _baseTime = (long)(TimeSpan.TicksPerSecond * GameTimeWithoutOffset);
             _startTicks = DateTime.UtcNow.Ticks;
 
             _state [Timing.StartTicksKey] = _startTicks;
@@ -211,7 +211,7 @@ namespace IXBERO.Scheduling
 
         private DateTime ToUtc_internal (double seconds)
         {
-            return new DateTime (_startTicks + (long)((seconds * 1E7 - _offset - _baseTime) / GameScale));
+            return new DateTime (_startTicks + (long)((seconds * TimeSpan.TicksPerSecond - _offset - _baseTime) / GameScale));
         }
 
         private void Awake ()
