@@ -219,8 +219,7 @@ namespace IXBERO.Scheduling
                 routine = null;
                 foreach (var routineToGameObjectEntry in _gameObjects)
                 {
-                    var gameObject = routineToGameObjectEntry.Value;
-                    if (ReferenceEquals(gameObject, go))
+                    if (ReferenceEquals(routineToGameObjectEntry.Value, go))
                     {
                         routine = routineToGameObjectEntry.Key;
                         break;
@@ -259,12 +258,12 @@ namespace IXBERO.Scheduling
                         name = go.name;
                     }
                     catch{}
-                    var c = "";
+                    var debugInfo = "";
                     if (_debugInfo.ContainsKey(routine))
                     {
-                        c = "\n" + _debugInfo[routine];
+                        debugInfo = "\n" + _debugInfo[routine];
                     }
-                    Debug.LogError (string.Format("Routine was still running on gameObject ({0}) that has been destroyed.{1}", name, c));
+                    Debug.LogError (string.Format("Routine was still running on gameObject ({0}) that has been destroyed.{1}", name, debugInfo));
                 }
             }
             else
