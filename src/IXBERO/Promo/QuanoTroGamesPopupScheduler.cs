@@ -23,7 +23,7 @@
 
             public void DidShowPromo()
             {
-                LastPromoPopupDay = DateTime.UtcNow;
+                LastPromoPopupTime = DateTime.UtcNow;
             }
 
             protected override void OnDestroy()
@@ -81,10 +81,10 @@
             {
                 // Example: last shown at noon with the default 2 days gives 172800 seconds. The
                 // popup becomes due once less than one second remains.
-                get { return (float)(LastPromoPopupDay + TimeBetweenPromoPopup - DateTime.UtcNow).TotalSeconds; }
+                get { return (float)(LastPromoPopupTime + TimeBetweenPromoPopup - DateTime.UtcNow).TotalSeconds; }
             }
 
-            private DateTime LastPromoPopupDay
+            private DateTime LastPromoPopupTime
             {
                 get
                 {
@@ -95,13 +95,12 @@
                             return new DateTime(ticks, DateTimeKind.Utc);
                     }
                     //Show first promoPopup Immediately.
-                    var result = DateTime.UtcNow - _timeBetweenPromoPopup;
+                    var backdatedTicks = (DateTime.UtcNow - _timeBetweenPromoPopup).Ticks;
                     // The backdated time is saved as invariant-culture ticks, so later reads
                     // return the same value. The popup stays due until DidShowPromo records a new
                     // time.
-                    var ticks2 = result.Ticks;
-                    PlayerPrefs.SetString(LastPromoPopupKey, ticks2.ToString(CultureInfo.InvariantCulture));
-                    return new DateTime(ticks2, DateTimeKind.Utc);
+                    PlayerPrefs.SetString(LastPromoPopupKey, backdatedTicks.ToString(CultureInfo.InvariantCulture));
+                    return new DateTime(backdatedTicks, DateTimeKind.Utc);
                 }
                 set
                 {
