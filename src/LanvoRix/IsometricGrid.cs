@@ -725,7 +725,7 @@ namespace LanvoRix
 			GridIndex origin = tile.Index;
 			GridSize size = tile.CurrentSize;
 
-			var names = new List<GridTile > ();
+			var neighbours = new List<GridTile > ();
 
 			for (var v = origin.v; v > origin.v-size.v; v--)  // as grids can be rectangle
 			{
@@ -738,7 +738,7 @@ namespace LanvoRix
 						GridElement elem = this.elements[u, v];
 						if (elem.Tile != null)
 						{
-							names.Add(elem.Tile);
+							neighbours.Add(elem.Tile);
 						}
 					}
 				}
@@ -755,13 +755,13 @@ namespace LanvoRix
 						GridElement elem = this.elements[u, v];
 						if (elem.Tile != null)
 						{
-							names.Add(elem.Tile);
+							neighbours.Add(elem.Tile);
 						}
 					}
 				}
 			}
 
-			return names; 
+			return neighbours; 
 		}
 
 		/// <summary>

@@ -229,7 +229,7 @@ namespace LanvoRix
                 return;
             }
 
-            Vector3 velocity = (Vector3)(-particle.velocity.normalized);
+            Vector3 velocity = -particle.velocity.normalized;
             Bounds testBounds = particleBounds;
 
             float passValue = 0.0f;

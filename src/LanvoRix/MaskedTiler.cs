@@ -55,7 +55,7 @@ namespace LanvoRix
                 stepY = -stepY;
             }
 
-            bool disableOriginalObject = true;
+            bool showOriginalObject = true;
 
             // Splitting on '\n' keeps any '\r' as a character, and that character is tiled unless
             // it is listed in maskChars.
@@ -70,7 +70,7 @@ namespace LanvoRix
                         // The original object occupies cell (0,0).
                         if (column == 0 && line == 0)
                         {
-                            disableOriginalObject = false;
+                            showOriginalObject = false;
                         }
                     }
                     else
@@ -100,7 +100,7 @@ namespace LanvoRix
             }
 
             // The original's renderer stays enabled unless cell (0,0) is a mask character.
-            spriteRenderer.enabled = disableOriginalObject;
+            spriteRenderer.enabled = showOriginalObject;
 
             // Copies are parented only after the loop, so instantiating `go` never clones the
             // copies made earlier.
