@@ -9,7 +9,7 @@ public class SSPCreatePopupState : PopupBaseState
 {
     public PlayernameController Playernames;
 
-    public bool ValidDateInput(string playername, string password)
+    public bool ValidDataInput(string playername, string password)
     {
         return Playernames.IsValidPlayername(playername) && Playernames.IsValidPassword(password);
     }

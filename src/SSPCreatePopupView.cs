@@ -37,7 +37,7 @@ public class SSPCreatePopupView : PopupBaseView
 
 	public void OnInputChanged()
 	{
-		_hasValidInput = ((SSPCreatePopupState)State).ValidDateInput(PlayerNameInputbox.value, PasswordInputbox.value);
+		_hasValidInput = ((SSPCreatePopupState)State).ValidDataInput(PlayerNameInputbox.value, PasswordInputbox.value);
 		UpdateCreateButton();
 	}
 
