@@ -121,7 +121,7 @@ namespace LanvoRix
 		{
 			get
 			{
-				return Time.realtimeSinceStartup >= 60; // MinimalUserSessionLengthForPopupMinutes * 60
+				return Time.realtimeSinceStartup >= MinimalUserSessionLengthForPopupMinutes * 60;
 			}
 		}
 
