@@ -77,7 +77,6 @@ namespace Game.Tests
             EngineLoop.RunFrame();
         }
 
-        // Job 1
         [Fact]
         public void ASavedIslandIsRebuiltWithEachTilesData()
         {
@@ -119,7 +118,6 @@ namespace Game.Tests
             Assert.Contains(warnings, w => w.Contains("does not fit on the grid"));
         }
 
-        // Job 2
         [Fact]
         public void BuildingMovingAndRemovingSaveTheGridAndTheTileData()
         {
@@ -167,7 +165,7 @@ namespace Game.Tests
             Assert.Equal("road", Stored("Grid")["12,5"]);
         }
 
-        // Mend: a mirrored 2x1 shop covers u 12 and v 11..12; moving and neighbours follow that.
+        // A mirrored 2x1 shop covers u 12 and v 11..12; moving and neighbours follow that.
         [Fact]
         public void AMirroredTileMovesAndFindsNeighboursByItsCurrentFootprint()
         {
@@ -195,7 +193,6 @@ namespace Game.Tests
             Assert.Equal("!shop", Stored("Grid")["14,12"]);
         }
 
-        // Job 3
         [Fact]
         public void CoordinatesAndQueries()
         {
@@ -222,7 +219,6 @@ namespace Game.Tests
             Assert.False(Grid.IsWithinBounds(-1, 0));
         }
 
-        // Job 4
         [Fact]
         public void RoadsShowTheirShapeAndBridgesWhereTypesCross()
         {
@@ -284,7 +280,6 @@ namespace Game.Tests
             Assert.True(At<Road>(3, 5).IsAccessableFrom(Direction.NE, RoadType.Canal));
         }
 
-        // Job 5
         [Fact]
         public void BuildingsConstructUpgradeAndDemolishOnTheGameClock()
         {
@@ -387,7 +382,6 @@ namespace Game.Tests
             Assert.Null(Grid[15, 15].Tile);
         }
 
-        // Job 6
         [Fact]
         public void HappinessFollowsCompletionUpgradesAndDemolish()
         {
@@ -440,7 +434,6 @@ namespace Game.Tests
             Assert.Equal(0, At<HappinessBuilding>(14, 12).Happiness);
         }
 
-        // Job 7
         [Fact]
         public void TheStartsCarAndWalkerDriveAlongTheRoadsOfTheirTypeAcrossTheBridges()
         {
@@ -486,7 +479,6 @@ namespace Game.Tests
             Assert.Equal(new GridPoint(10.5f, 7.5f).ToString(), ferry.CurrentLocation.ToString());
         }
 
-        // Job 8
         [Fact]
         public void TileIconsShowTheHighestPriorityAndRunTheirTapAction()
         {
@@ -555,7 +547,6 @@ namespace Game.Tests
             Assert.Equal(new[] { "b", "b again" }, taps);
         }
 
-        // Job 9
         [Fact]
         public void TheSceneryLayersMoveAsTheirCodeComputes()
         {

@@ -57,7 +57,6 @@ namespace Game.Tests
             target.gameObject.SendMessage(target is Building ? "OnTap" : "OnClick");
         }
 
-        // Job 1
         [Fact]
         public void ABuildingShowsTheTimerOfItsRunningStepUntilItIsDone()
         {
@@ -119,7 +118,6 @@ namespace Game.Tests
             }
         }
 
-        // Job 2
         [Fact]
         public void ATapOpensTheMenuWhichFollowsTheBuildingUntilASecondTapClosesIt()
         {
@@ -264,7 +262,6 @@ namespace Game.Tests
             return IsometricIsland.Current.grid.transform.Find(vehicle).GetComponentsInChildren<Clickable>();
         }
 
-        // Job 3
         [Fact]
         public void ABalloonComesToAVehicleAndItsTapEarnsItsRewardShowsAPlingAndClosesIt()
         {
@@ -305,7 +302,6 @@ namespace Game.Tests
             Assert.Single(Balloons("walker"));
         }
 
-        // Job 4
         [Fact]
         public void APlingRisesAndFadesOverItsTimeThenGoes()
         {
@@ -322,7 +318,6 @@ namespace Game.Tests
             Assert.True(pling == null);
         }
 
-        // Job 5
         [Fact]
         public void OpeningTheMenuFlashesTheBuildingBackToItsExactScale()
         {
@@ -373,7 +368,6 @@ namespace Game.Tests
             Assert.Equal(0.6f, bar.value, 3);
         }
 
-        // Job 6
         [Fact]
         public void TheUIRootHeightFollowsTheCameraDensityAndFormFactor()
         {
