@@ -95,20 +95,26 @@ namespace Game.Tests
             Assert.Null(Wait(names.RegisterInstall()).Error);
             var server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
+            // The game's own downloads (the promo images) may come here too; only the token request is answered.
             Task.Run(() =>
             {
-                using (var client = server.AcceptTcpClient())
+                bool answered = false;
+                while (!answered)
                 {
-                    var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
-                    string line;
-                    int length = 0;
-                    while ((line = reader.ReadLine()) != "")
+                    using (var client = server.AcceptTcpClient())
                     {
-                        length = line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase) ? int.Parse(line.Substring(15)) : length;
+                        var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                        string line = reader.ReadLine();
+                        answered = line.StartsWith("POST /login/");
+                        int length = 0;
+                        while ((line = reader.ReadLine()) != "")
+                        {
+                            length = line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase) ? int.Parse(line.Substring(15)) : length;
+                        }
+                        reader.ReadBlock(new char[length], 0, length);
+                        string body = answered ? "{\"access_token\":\"t\",\"token_type\":\"Bearer\",\"expires_in\":3600,\"scope\":\"read-write\"}" : "";
+                        client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + (answered ? "200 OK" : "404 Not Found") + "\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body));
                     }
-                    reader.ReadBlock(new char[length], 0, length);
-                    string body = "{\"access_token\":\"t\",\"token_type\":\"Bearer\",\"expires_in\":3600,\"scope\":\"read-write\"}";
-                    client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body));
                 }
             });
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
